@@ -1,0 +1,11 @@
+internal static class Program
+{
+	private static void Main(string[] args)
+	{
+		// The using block disposes the game after Run returns.
+		using (MainGame game = new MainGame())
+		{
+			game.Run();
+		}
+	}
+}

@@ -1,0 +1,301 @@
+using System;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Storage;
+using FloodedRenderEngine.Drawing;
+
+/// <summary>
+/// The first screen that appears on powerup does not contain a menu.
+/// We still need a "press start" screen before presenting the game,
+/// due to the current rules about with the XNA Framework requires
+/// user input before starting certain features like displaying the
+/// signin menu.
+/// </summary>
+sealed class TitleScreen : GameScreen
+{
+    #region Properties
+
+    private Texture2D image;
+    private Texture2D image_;
+    private Texture2D extraImage;
+
+    /// <summary>Countdown before the game starts once a profile is loaded</summary>
+    private float anim_Alpha;
+    /// <summary>Fade-in alpha of the title</summary>
+    private float anim_Back;
+    /// <summary>Still waiting for a player to choose a profile</summary>
+    private bool awaitingPlayer;
+    private Vector2 stringPosition;
+    private Rectangle effectBounds;
+    /// <summary>Signing in or loading the profile</summary>
+    private bool profileDataLoading;
+    /// <summary>The signing in message has been shown</summary>
+    private bool needsToWait;
+    /// <summary>Player is attempting to sign in</summary>
+    private bool attemptingSignIn;
+    /// <summary>The storage device selector is open</summary>
+    private bool isWaitingForSignIn;
+    /// <summary>Has started exiting the screen</summary>
+    private bool isExiting;
+    private int pressedPlayer;
+    private int newPlayer = -1;
+
+    #endregion
+
+    #region Initialization
+    /// <summary>
+    /// Constructor.
+    /// </summary>
+    public TitleScreen()
+    {
+        TransitionOnTime = TimeSpan.FromSeconds(1.0);
+        TransitionOffTime = TimeSpan.FromSeconds(1.0);
+
+        // Seconds counted down after the profile loads before gameplay is started.
+        anim_Alpha = 2f;
+        anim_Back = 0f;
+        awaitingPlayer = true;
+        isExiting = false;
+        
+        stringPosition = new Vector2(GameContext.ScreenSize.X * 0.5f, GameContext.ScreenSize.Y * 0.5f);
+        effectBounds = new Rectangle(0, 0, GameContext.ScreenSize.X, GameContext.ScreenSize.Y);
+
+        IsPopup = true;
+    }
+    #endregion
+
+    #region Load Content
+    /// <summary>
+    /// Load graphics content for the game screen.
+    /// </summary>
+    public override void LoadContent()
+    {
+        // Textures load on a worker thread; Draw uses image, so base.LoadContent runs only after
+        // both are loaded.
+        new Thread(LoadingThread).Start();
+    }
+
+    public override void UnloadContent()
+    {
+        image = null;
+        image_ = null;
+        extraImage = null;
+        base.UnloadContent();
+    }
+
+    private void DisplayData()
+    {
+        base.LoadContent();
+    }
+
+    /// <summary>
+    /// Loads the title images away from the main thread, so the main thread
+    /// can keep drawing while this thread is doing its job.
+    /// </summary>
+    private void LoadingThread()
+    {
+        ContentManager content = ScreenManager.Content;
+        image = content.Load<Texture2D>(@"Gui/BTWIntro");
+        image_ = content.Load<Texture2D>(@"Gui/SignUpLogoAlpha");
+
+        DisplayData();
+    }
+    #endregion
+
+    #region Update
+    /// <summary>
+    /// Updates the state of this screen based on profiles
+    /// </summary>
+    public override void Update(float elapsedTime,
+                                 bool screenHasFocus, bool coveredByOtherScreen)
+    {
+        if (awaitingPlayer)
+        {
+            anim_Back = Math.Min(anim_Back + elapsedTime * 0.5f, 1f);
+        }
+        else
+        {
+            anim_Alpha -= elapsedTime;
+            
+            // isExiting guards against queueing gameplay twice in the frames before ExitScreen
+            // takes effect.
+            if (anim_Alpha < 0f && !IsExiting && !isExiting)
+            {
+                preExitScreen();
+            }
+        }
+
+        if (isExiting)
+        {
+            ExitScreen();
+            isExiting = false;
+        }
+        
+        // The storage selector opens only after the sign-in message has been drawn and the guide
+        // is closed, since it cannot show while the guide is visible.
+        if (awaitingPlayer && attemptingSignIn && needsToWait && !isWaitingForSignIn && !Guide.IsVisible)
+        {
+            try{
+                // The user has indicated who they are trying to choose to play as,
+                // now let them choose where the profile data is stored.
+                attemptingSignIn = false;
+                profileDataLoading = true;
+                // The selector completes asynchronously in OnStorageDeviceSelected; if the call
+                // throws, the loading state is dropped so the player can press again.
+                StorageDevice.BeginShowSelector(OnStorageDeviceSelected, null);
+                isWaitingForSignIn = true;
+            }
+            catch
+            {
+                profileDataLoading = false;
+            }
+        }
+
+        base.Update(elapsedTime, screenHasFocus, coveredByOtherScreen);
+    }
+    #endregion
+
+    #region Handle Input
+    /// <summary>
+    /// Wait for a player to press a button, then sign them in.
+    /// </summary>
+    public override void HandleInput(InputState input)
+    {
+        // Input is taken only until a player has been chosen.
+        if (awaitingPlayer && newPlayer < 1)
+        {
+            pressedPlayer = -1;
+            PlayerIndex player = PlayerIndex.One;
+            // The && binds only to the Enter test, so newPlayer < 0 restricts just that key.
+            if (input.IsNewButtonPress(Buttons.A, out player) ||
+                input.IsNewButtonPress(Buttons.Start, out player) || input.IsNewKeyPress(Keys.A, out player) || input.IsNewKeyPress(Keys.Enter, out player) && newPlayer < 0)
+            {
+                pressedPlayer = (int)player;
+
+                // Already signed-in players with a connected pad go straight to storage selection;
+                // anyone else is shown the sign-in guide.
+                if (Gamer.SignedInGamers[player] != null && GamePad.GetCapabilities(player).IsConnected)
+                {
+                    // Since this is all async we need to wait for the
+                    // requests to come back.
+                    if (!Guide.IsVisible)
+                    {
+                        newPlayer = pressedPlayer;
+                        attemptingSignIn = true;
+                        profileDataLoading = true;
+                    }
+                }
+                else
+                {
+                    // Otherwise we need to show the sign in screen, this will let
+                    // users select who is playing, and also add new users as needed.
+                    if (!Guide.IsVisible)
+                    {
+                        Guide.ShowSignIn(1, false);
+                    }
+                }
+            }
+
+            base.HandleInput(input);
+        }
+    }
+    #endregion
+
+    #region Draw
+    /// <summary>
+    /// This is called when the screen should draw itself.
+    /// </summary>
+    public override void Draw(float elapsedTime)
+    {
+        float alpha;
+        
+        if (awaitingPlayer)
+        {
+            ScreenManager.SetBackgroundFade(1f, 1);
+            alpha = anim_Back;
+        } else
+        {
+            ScreenManager.SetBackgroundFade(1f - TransitionAlpha, 1);
+            alpha = MathHelper.Clamp(anim_Back * (1f - TransitionAlpha), 0f, 1f);
+        }
+
+        Color col = new Color(1f, 1f, 1f) * alpha;
+        
+        DrawingManager.DrawOnHudLayer(
+            image, stringPosition, null, col,
+            0f, new Vector2((float)image.Width * 0.5f, (float)image.Height * 0.5f),
+            GameContext.TextScale, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+        if (!profileDataLoading && !isExiting)
+        {
+            if(GameContext.IsPlayingOnWindows || GameContext.IsPlayingOnXbox){
+                DrawingManager.DrawOnHudLayer(image_,
+                    new Vector2(GameContext.ScreenSize.X - (150 + image_.Width) * GameContext.TextScale, GameContext.ScreenSize.Y - (100 + image_.Height) * GameContext.TextScale), null,
+                    col, 0f, Vector2.Zero, GameContext.TextScale, SpriteEffects.None, 0f,
+                    OverlayHudLayer.Middle1);
+            }
+        }
+        
+        if(profileDataLoading || isExiting){
+            // Set from Draw, so the storage selector in Update waits until this message has
+            // appeared at least once.
+            needsToWait = true;
+            string text = "Signing In...";
+            DrawingManager.DrawOnHudLayer(ScreenManager.MenuFont, text,
+                new Vector2(GameContext.ScreenSize.X * 0.5f, GameContext.ScreenSize.Y - 300f * GameContext.TextScale),
+                new Color(1f, 1f, 1f) * (1f - TransitionAlpha) * 0.3f, 0f,
+                ScreenManager.MenuFont.MeasureString(text) * 0.5f, GameContext.TextScale * 0.6f,
+                SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+        }
+    }
+    #endregion
+
+    #region Async Guide Calls
+    protected void OnStorageDeviceSelected(IAsyncResult result)
+    {
+        if (result.IsCompleted)
+        {
+            // Cleared before EndShowSelector; a cancelled selection resets newPlayer so another
+            // button press can start over.
+            isWaitingForSignIn = false;
+
+            // We test to see if the player followed through with choosing
+            // a storage device.
+            StorageDevice device = StorageDevice.EndShowSelector(result);
+            if (device != null)
+            {
+                // Set activePlayer properly
+                GameContext.activePlayer = (PlayerIndex)newPlayer;
+                GameContext.Settings.LoadGame(ScreenManager.Content, device);
+
+                // Make sure we load preferences for later purposes!
+                AudioManager.LoadPreferences();
+
+                // Leaving the waiting state starts the anim_Alpha countdown in Update.
+                awaitingPlayer = false;
+                return;
+            }
+
+            profileDataLoading = false;
+            newPlayer = -1;
+        }
+    }
+
+    private void preExitScreen()
+    {
+        // Gameplay and HUD are queued before this screen exits, so there is no frame with no
+        // screen.
+        ScreenManager.AddScreen(new GameplayScreen2());
+        ScreenManager.AddOverlayScreen(new HudScreen());
+        GameplayScreen2.keepCachedMaskAlive = false;
+
+        _ = GameContext.MessageTimer;
+
+        isExiting = true;
+    }
+
+    #endregion
+}

@@ -1,0 +1,358 @@
+using System;
+using System.Linq;
+
+using FloodedRenderEngine;
+using FloodedRenderEngine.Drawing;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+using FarseerPhysics;
+using FarseerPhysics.Dynamics;
+using FarseerPhysics.Dynamics.Joints;
+using FarseerPhysics.Factories;
+
+/// <summary>
+/// A figure that walks across the screen, bounces at the edges and drops a bomb when its assigned
+/// button is pressed. With no body it stays at a fixed position.
+/// </summary>
+internal sealed class Walker
+{
+    public bool IsActive;
+
+    private Body movementDeterminerBody;
+    private float movementSpeed;
+    private float moveDirection;
+    private ParticleHub particleHub;
+    private float nextBombDropTimer;
+    private int bombHoldCount;
+    private float moveStartDelay;
+    private int animatationTileIndex;
+    private DrawRequest drawingInfo;
+    private bool bombDropping;
+    private float bombDropHalfAnimationAddress;
+    private DrawRequest drawingInfoBombs;
+    private DrawRequest drawingInfoArms;
+    private Rectangle messageIconSourceRect;
+    private Buttons thrownThangerButton;
+    public PlayerIndex ControllingPlayer;
+    private PersonalParticleEmittor[] thrownBombTrailParsEmittors;
+    private float throwBreakWordsTimerF;
+    private string throwBreakWordsContentString;
+    private float throwBreakWordsAlpha;
+    public static SpriteFont MessageFont = null;
+    /// <summary>
+    /// Position used when there is no physics body, in physics units.
+    /// </summary>
+    private Vector2 spawnPositionInC;
+    public Walker(ParticleHub particleHub, float spawnHeight, bool spawnOnRight
+        , bool withoutBody, float startDelay, Buttons thrownThangerButton
+        , PlayerIndex controllingPlayer)
+    {
+        this.particleHub = particleHub;
+        if (!withoutBody)
+        {
+            movementDeterminerBody = BodyFactory.CreateRectangle(MainGame.PhysicsWorld, 1.59375f, 0.734375f, 1, Vector2.Zero);
+            movementDeterminerBody.BodyType = BodyType.Dynamic;
+            movementDeterminerBody.Restitution = 0.3f;
+            movementDeterminerBody.Friction = 0.1f;
+            movementDeterminerBody.FixedRotation = true;
+            movementDeterminerBody.IgnoreGravity = true;
+
+            // The body collides with nothing; it only carries the movement and the position.
+            movementDeterminerBody.CollidesWith = Category.None;
+            movementDeterminerBody.CollisionCategories = Category.Cat3;
+            movementDeterminerBody.UserData = this;
+        }
+
+        movementSpeed = 3f;
+        moveDirection = 1;
+
+        animatationTileIndex = GameContext.SpriteSheet.GetTileByName("MainCharIdle").TileIndex;
+
+
+        drawingInfo = new DrawRequest();
+        drawingInfo.texture = GameContext.SpriteSheet.Texture;
+        drawingInfo.pivot = new Vector2(0.5f);
+        drawingInfo.isPivotRelative = true;
+        drawingInfo.scaleRatio = new Vector2(1);
+        drawingInfo.sourceRectangle = GameContext.SpriteSheet.Tiles[animatationTileIndex].SourceRectangle;
+        drawingInfo.rotation = 0;
+
+        drawingInfoBombs = new DrawRequest();
+        drawingInfoBombs.texture = GameContext.SpriteSheet.Texture;
+        drawingInfoBombs.pivot = new Vector2(0.5f);
+        drawingInfoBombs.isPivotRelative = true;
+        drawingInfoBombs.tint = Color.White;
+        drawingInfoBombs.scaleRatio = new Vector2(1);
+        // When there is no body, the bomb and arm drawing in Draw read movementDeterminerBody, so
+        // Draw needs a body whenever bombs are held or the arm animation is running.
+        drawingInfoBombs.sourceRectangle = GameContext.SpriteSheet.GetTileByName(StringTable.ResolveString(488860673)).SourceRectangle;
+
+        drawingInfoArms = new DrawRequest();
+        drawingInfoArms.texture = GameContext.SpriteSheet.Texture;
+        drawingInfoArms.pivot = new Vector2(0.5f);
+        drawingInfoArms.isPivotRelative = true;
+        drawingInfoArms.tint = Color.White;
+        drawingInfoArms.scaleRatio = new Vector2(1);
+        drawingInfoArms.sourceRectangle = GameContext.SpriteSheet.GetTileByName("MainCharThrow").SourceRectangle;
+
+        thrownBombTrailParsEmittors = new PersonalParticleEmittor[3];
+        thrownBombTrailParsEmittors[0] = new PersonalParticleEmittor(15f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(6), Vector2.Zero, Vector2.Zero, false);
+        thrownBombTrailParsEmittors[1] = new PersonalParticleEmittor(40f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(7), Vector2.Zero, Vector2.Zero, false);
+        thrownBombTrailParsEmittors[2] = new PersonalParticleEmittor(15f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(8), Vector2.Zero, Vector2.Zero, false);
+
+        messageIconSourceRect = GameContext.SpriteSheet.GetTileByName("NiceProgressBar").SourceRectangle;
+
+        Spawn(spawnHeight, spawnOnRight, withoutBody, startDelay, thrownThangerButton, controllingPlayer);
+    }
+    public Vector2 GetPosition()
+    {
+        if (movementDeterminerBody != null)
+        {
+            return movementDeterminerBody.Position;
+        }
+        return spawnPositionInC;
+    }
+    public void SetPosition(Vector2 value)
+    {
+        if (movementDeterminerBody != null)
+        {
+            movementDeterminerBody.Position = value;
+            return;
+        }
+        spawnPositionInC = value;
+    }
+    public Color GetTint()
+    {
+        return drawingInfo.tint;
+    }
+
+    public void Spawn(float spawnHeight, bool spawnOnRight
+        , bool withoutBody, float startDelay, Buttons thrownThangerButton
+        , PlayerIndex controllingPlayer)
+    {
+        this.thrownThangerButton = thrownThangerButton;
+        ControllingPlayer = controllingPlayer;
+        moveStartDelay = startDelay;
+        IsActive = true;
+        // Spawns 100 pixels off the chosen edge, divided by 64 to get physics units.
+        float spawnX = -100f;
+        if (spawnOnRight)
+        {
+            spawnX = GameContext.ScreenSize.X + 100f;
+        }
+        Vector2 spawnPosition = new Vector2(spawnX / 64f, spawnHeight / 64f);
+        SetPosition(spawnPosition);
+        if (!withoutBody)
+        {
+            movementDeterminerBody.Rotation = 0;
+            movementDeterminerBody.Enabled = true;
+            movementDeterminerBody.ResetDynamics();
+            // bombHoldCount is at least 1; the amount added depends on GameContext.RandomInt.
+            bombHoldCount = 1 + GameContext.RandomInt() / 5;
+        }
+        else
+        {
+            bombHoldCount = 0;
+        }
+
+        throwBreakWordsTimerF = 0;
+        throwBreakWordsContentString = string.Empty;
+        throwBreakWordsAlpha = 0;
+
+        // Tint follows the face-button colour; any other button keeps the previous tint.
+        if (this.thrownThangerButton == Buttons.A)
+        {
+            drawingInfo.tint = Color.Green;
+        }
+        else if (this.thrownThangerButton == Buttons.B)
+        {
+            drawingInfo.tint = Color.Red;
+        }
+        else if (this.thrownThangerButton == Buttons.X)
+        {
+            drawingInfo.tint = new Color(1, 112, 225);
+        }
+        else if (this.thrownThangerButton == Buttons.Y)
+        {
+            drawingInfo.tint = Color.Yellow;
+        }
+        drawingInfoArms.tint = drawingInfo.tint;
+    }
+
+    public void ShowMessage(string content, float timer)
+    {
+        throwBreakWordsTimerF = timer;
+        throwBreakWordsContentString = content;
+    }
+
+    /// <summary>
+    /// Updates the walker; returns true when its gamepad is not connected
+    /// </summary>
+    public bool Update3(float elapsedTime)
+    {
+        if (movementDeterminerBody != null)
+        {
+            // A held button repeats a drop at most every 0.5 seconds, while bombs remain.
+            if (GamePad.GetState(ControllingPlayer).IsButtonDown(thrownThangerButton) && nextBombDropTimer < 0 && bombHoldCount > 0)
+            {
+                // No drops while the walker is off screen and heading further out, past either
+                // edge.
+                if (!(movementDeterminerBody.Position.X < -0.15625f && moveDirection < 0))
+                {
+                    if (!(movementDeterminerBody.Position.X> 20.15625f && moveDirection > 0))
+                    {
+                        particleHub.Emit(movementDeterminerBody.Position + new Vector2(0, 0.1875f), moveDirection > 0);
+                        nextBombDropTimer = 0.5f;
+                        bombHoldCount--;
+                        bombDropping = true;
+                        GameplayScreen.RumbleLevels[(int)ControllingPlayer].Y += 0.5f;
+                    }
+                }
+            }
+            nextBombDropTimer -= elapsedTime;
+
+            if (bombDropping)
+            {
+                // The arm swings out over a quarter second, then swings back at the same rate.
+                bombDropHalfAnimationAddress = Math.Min(1, bombDropHalfAnimationAddress + elapsedTime * 4);
+                if (bombDropHalfAnimationAddress == 1)
+                {
+                    bombDropping = false;
+                }
+            }
+            else
+            {
+                bombDropHalfAnimationAddress = Math.Max(0, bombDropHalfAnimationAddress - elapsedTime * 4);
+            }
+            if (moveStartDelay < 0)
+            {
+                movementDeterminerBody.LinearVelocity = new Vector2(movementSpeed * moveDirection, 0);
+            }
+            else
+            {
+                moveStartDelay -= elapsedTime;
+            }
+            // Turning happens 100 pixels beyond each edge (1.5625 units); the screen width is
+            // assumed to be about 20 units.
+            if ((movementDeterminerBody.Position.X < -1.5625f && moveDirection < 0) || (movementDeterminerBody.Position.X > 21.5625f && moveDirection > 0))
+            {
+                moveDirection = -moveDirection;
+                bombHoldCount = 1 + GameContext.RandomInt() / 10;
+                movementSpeed = 2.9f + GameContext.RandomInt() * 0.1f;
+            }
+        }
+        else
+        {
+            // Without a body the walker always faces left, so the trail sits on its right.
+            moveDirection = -1;
+        }
+        int fres = 0;
+        while (fres < thrownBombTrailParsEmittors.Length )
+        {
+            if (moveDirection > 0)
+            {
+                thrownBombTrailParsEmittors[fres].Position = GetPosition() * 64 + new Vector2(-50, 4);
+            }
+            else
+            {
+                thrownBombTrailParsEmittors[fres].Position = GetPosition() * 64 + new Vector2(50, 4);
+            }
+            thrownBombTrailParsEmittors[fres].Update(elapsedTime);
+            fres++;
+        }
+        // Reports true while its controller is disconnected; the caller decides what to do about
+        // it.
+        if (GamePad.GetCapabilities(ControllingPlayer).IsConnected)
+        {
+            return false;
+        }
+        return true;
+    }
+
+    public void Draw(float elapsedTime)
+    {
+        bool flipHorizontal = false;
+        if (moveDirection > 0)
+        {
+            flipHorizontal = true;
+        }
+
+        drawingInfo.position = GetPosition() * 64;
+        drawingInfo.hFlip = flipHorizontal;
+
+        DrawingManager.DrawOnLayer(drawingInfo, 5, DrawingBlendingType.AlphaBlend);
+
+        if (bombDropHalfAnimationAddress > 0)
+        {
+            if (flipHorizontal)
+            {
+                drawingInfoArms.position = movementDeterminerBody.Position * 64 + new Vector2(-6.5f, 16);
+                drawingInfoArms.pivot = new Vector2(1, 0.5f);
+                // The arm rotates up to a quarter turn, in the direction the walker faces.
+                drawingInfoArms.rotation = bombDropHalfAnimationAddress * -MathHelper.Pi * 0.5f;
+            }
+            else
+            {
+                drawingInfoArms.position = movementDeterminerBody.Position * 64 + new Vector2(6.5f, 16);
+                drawingInfoArms.pivot = new Vector2(0, 0.5f);
+                drawingInfoArms.rotation = bombDropHalfAnimationAddress * MathHelper.Pi * 0.5f;
+            }
+            DrawingManager.DrawOnLayer(drawingInfoArms, 5, DrawingBlendingType.AlphaBlend);
+        }
+        for (int i = 0; i < bombHoldCount; i++)
+        {
+            if (flipHorizontal)
+            {
+                drawingInfoBombs.position = movementDeterminerBody.Position * 64 + new Vector2(-25 + i * 13, -30);
+            }
+            else
+            {
+                drawingInfoBombs.position = movementDeterminerBody.Position * 64 + new Vector2((25 - i * 13), -30);
+            }
+            drawingInfoBombs.rotation = 0;
+
+            DrawingManager.DrawOnLayer(drawingInfoBombs, 5, DrawingBlendingType.AlphaBlend);
+        }
+
+        if (throwBreakWordsTimerF > 0)
+        {
+            throwBreakWordsTimerF -= elapsedTime;
+
+            // The message fades in while more than 1 second remains, then fades out during the
+            // last second.
+            if (throwBreakWordsTimerF > 1)
+            {
+                throwBreakWordsAlpha = Math.Min(1, throwBreakWordsAlpha + elapsedTime);
+            }
+            else
+            {
+                throwBreakWordsAlpha = Math.Max(0, throwBreakWordsAlpha - elapsedTime);
+            }
+            Vector2 writingPosition = new Vector2(0.4f);
+            DrawRequest drInfo = new DrawRequest(GameContext.SpriteSheet.Texture
+                    , drawingInfo.position + new Vector2(10, 40), false, messageIconSourceRect
+                    , 0, Vector2.One
+                    , new Vector2(0, 0.5f), true
+                    , Color.White * throwBreakWordsAlpha, false
+                    , false, null);
+            DrawingManager.DrawOnLayer(drInfo, 3, DrawingBlendingType.AlphaBlend);
+            drInfo = new DrawRequest(MessageFont
+                    , throwBreakWordsContentString
+                    , drawingInfo.position + new Vector2(70, 38)
+                    , new Vector2(0, MessageFont.MeasureString(throwBreakWordsContentString).Y * 0.5f)
+                    , false, false, 0
+                    , writingPosition, Color.White * throwBreakWordsAlpha);
+            DrawingManager.DrawOnLayer(drInfo, 3, DrawingBlendingType.AlphaBlend);
+        }
+    }
+
+    public void Deactivate()
+    {
+        IsActive = false;
+        // Throws if the walker was spawned without a body.
+        movementDeterminerBody.Enabled = false;
+    }
+}
