@@ -1,6 +1,7 @@
 #region Using Statements
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 #endregion
@@ -36,11 +37,21 @@ public sealed partial class AudioManager : GameComponent
 		{
 			// Without audio hardware engine stays null, and Update and Dispose skip it.
 			engine = new AudioEngine(Settings);
+
+			// One wave bank and one sound bank per category, next to the settings file. Without
+			// audio hardware the first wave bank throws, and the catch below drops what was loaded.
+			string folder = Path.GetDirectoryName(Settings);
+			foreach (SoundCategory category in Enum.GetValues(typeof(SoundCategory)))
+			{
+				soundwaves[(int)category] = new WaveBank(engine, Path.Combine(folder, category + ".xwb"));
+				sounds[(int)category] = new SoundBank(engine, Path.Combine(folder, category + ".xsb"));
+			}
 		}
 		catch (NoAudioHardwareException)
 		{
-			// no audio support
+			// no audio support; songs are muted too, as they would need the same hardware
 			engine = null;
+			GameContext.IsMuted = true;
 
 			foreach (SoundBank bank in sounds.Values)
 			{
@@ -51,6 +62,39 @@ public sealed partial class AudioManager : GameComponent
 				bank.Dispose();
 			}
 		}
+	}
+
+	/// <summary>
+	/// Makes the single instance, reading the XACT settings file from the content folder, and
+	/// adds it to the game's components.
+	/// </summary>
+	public static void Initialize(Game game, string settingsFile)
+	{
+		instance = new AudioManager(game, Path.Combine(game.Content.RootDirectory, settingsFile));
+		game.Components.Add(instance);
+	}
+	#endregion
+
+	#region Volume
+	/// <summary>
+	/// Sets the XACT category's volume from the game's settings.
+	/// </summary>
+	public static void ApplyVolume(SoundCategory category)
+	{
+		if (instance == null || instance.engine == null)
+			return;
+
+		float volume = category == SoundCategory.Music ? GameContext.MusicVolume : GameContext.EffectsVolume;
+		instance.engine.GetCategory(category.ToString()).SetVolume(volume);
+	}
+
+	/// <summary>
+	/// Applies the loaded music and effects volumes.
+	/// </summary>
+	public static void LoadPreferences()
+	{
+		ApplyVolume(SoundCategory.Music);
+		ApplyVolume(SoundCategory.SFX);
 	}
 	#endregion
 
@@ -70,6 +114,40 @@ public sealed partial class AudioManager : GameComponent
 	/// </summary>
 	private static List<CueInstance> playingSFX = new List<CueInstance>();
 	private static Stack<CueInstance> freeSFX = new Stack<CueInstance>();
+
+	/// <summary>
+	/// Plays a cue from the category's sound bank and keeps it in playingSFX until it stops.
+	/// Silent without an audio engine.
+	/// </summary>
+	public static void PlaySound(SoundCategory category, string cueName)
+	{
+		if (instance == null || instance.engine == null)
+			return;
+
+		CueInstance state = freeSFX.Count > 0 ? freeSFX.Pop() : new CueInstance();
+		state.Cue = instance.sounds[(int)category].GetCue(cueName);
+		state.Position = Vector3.Zero;
+		state.Velocity = Vector3.Zero;
+		// 3D must be applied before Play, or Update may not apply it later.
+		UpdateSFXPosition(state);
+		state.Cue.Play();
+		playingSFX.Add(state);
+	}
+
+	public static void Play(SoundCategory category, string cueName)
+	{
+		PlaySound(category, cueName);
+	}
+
+	/// <summary>
+	/// Places the cue at its position relative to the listener.
+	/// </summary>
+	private static void UpdateSFXPosition(CueInstance state)
+	{
+		emitter.Position = state.Position;
+		emitter.Velocity = state.Velocity;
+		state.Cue.Apply3D(listener, emitter);
+	}
 
 	#endregion
 

@@ -14,7 +14,7 @@ sealed class CreditsScreen : GameScreen
     /// <summary>The credit lines</summary>
     private List<string> credits;
     /// <summary>Counter for calculating scroll time</summary>
-    static float posY = GameContext.ScreenSize.Y;
+    static float posY = GameContext.ReferenceResolution.Y;
 
     #endregion
 
@@ -25,9 +25,9 @@ sealed class CreditsScreen : GameScreen
     /// </summary>
     public CreditsScreen()
     {
-        IsPopup = false;
-        TransitionOffTime = TimeSpan.FromSeconds(0.5);
-        TransitionOnTime = TimeSpan.FromSeconds(0.5);
+        SetPopup(false);
+        SetTransitionOffTime(TimeSpan.FromSeconds(0.5));
+        SetTransitionOnTime(TimeSpan.FromSeconds(0.5));
     }
 
     /// <summary>
@@ -69,7 +69,7 @@ sealed class CreditsScreen : GameScreen
     /// </summary>
     public override void HandleInput(InputState input)
     {
-        if (input.IsMenuCancel(GameContext.activePlayer))
+        if (input.IsMenuCancel(GameContext.ActivePlayerIndex))
         {
             ExitScreen();
         }
@@ -91,13 +91,13 @@ sealed class CreditsScreen : GameScreen
 
         // posY is static, so the scroll position carries over between visits to the credits
         // instead of starting again at the bottom.
-        posY -= elapsedTime * (100f * GameContext.TimeScale);
+        posY -= elapsedTime * (100f * GameContext.ResolutionScale);
         int ln = credits.Count;
         // Wraps once the last line has scrolled off the top; with 14 lines and time scale 1, posY
         // wraps below -560.
-        if (posY < -(ln * (40f * GameContext.TimeScale)))
+        if (posY < -(ln * (40f * GameContext.ResolutionScale)))
         {
-            posY = GameContext.ScreenSize.Y;
+            posY = GameContext.ReferenceResolution.Y;
         }
     }
 
@@ -112,15 +112,15 @@ sealed class CreditsScreen : GameScreen
     {
         base.Draw(elapsedTime);
 
-        float scale = 0.4f * GameContext.TextScale;
-        Vector2 position = new Vector2(300f * GameContext.TextScale, posY);
+        float scale = 0.4f * GameContext.ResolutionScale;
+        Vector2 position = new Vector2(300f * GameContext.ResolutionScale, posY);
 
         for (int i = 0; i < credits.Count; ++i)
         {
             // Off-screen lines still advance Y so later lines keep their spacing.
-            if (position.Y < -40f * GameContext.TimeScale || position.Y > GameContext.ScreenSize.Y)
+            if (position.Y < -40f * GameContext.ResolutionScale || position.Y > GameContext.ReferenceResolution.Y)
             {
-                position.Y += 40f * GameContext.TimeScale;
+                position.Y += 40f * GameContext.ResolutionScale;
                 continue;
             }
 
@@ -150,20 +150,20 @@ sealed class CreditsScreen : GameScreen
             // Empty entries are blank spacer lines that only take up vertical space.
             if (data != string.Empty)
             {
-                DrawingManager.DrawOnHudLayer(ScreenManager.BmpFont, credits[i], position,
-                    new Color(1f, 1f, 1f) * alpha * Alpha2, 0f, Vector2.Zero, scale,
-                    SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), credits[i], position,
+                    new Color(1f, 1f, 1f) * alpha * TransitionAlpha(), 0f, Vector2.Zero, scale,
+                    SpriteEffects.None, 0f, 1);
             }
-            position.Y += 40f * GameContext.TimeScale;
+            position.Y += 40f * GameContext.ResolutionScale;
         }
 
-        Vector2 hintPosition = new Vector2(150f, GameContext.ScreenSize.Y - 100);
-        DrawingManager.DrawOnHudLayer(ScreenManager.ButtonBack, hintPosition, null,
-            Color.White * Alpha2, 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+        Vector2 hintPosition = new Vector2(150f, GameContext.ReferenceResolution.Y - 100);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().CancelButtonTexture, hintPosition, null,
+            Color.White * TransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
         string description = StringTable.ResolveString(488858344);
-        hintPosition.X += ScreenManager.ButtonBack.Width * 0.5f + 10f;
-        DrawingManager.DrawOnHudLayer(ScreenManager.BmpFont, description, hintPosition, Color.White * Alpha2,
-            0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+        hintPosition.X += GetScreenManager().CancelButtonTexture.Width * 0.5f + 10f;
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), description, hintPosition, Color.White * TransitionAlpha(),
+            0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, 1);
     }
 
     #endregion

@@ -88,28 +88,28 @@ sealed class FlameBullet
             }
         }
 
-        this.tiles[0] = GameContext.TileManager.GetTileByName("Bomb-model-01").TileIndex;
-        this.tiles[1] = GameContext.TileManager.GetTileByName("Bomb-model-02").TileIndex;
-        this.tiles[2] = GameContext.TileManager.GetTileByName("Bomb-model-03").TileIndex;
-        this.tiles[3] = GameContext.TileManager.GetTileByName("Bomb-model-04").TileIndex;
-        this.tiles[4] = GameContext.TileManager.GetTileByName("Bomb-model-05").TileIndex;
-        this.tiles[5] = GameContext.TileManager.GetTileByName("Bomb-model-06").TileIndex;
+        this.tiles[0] = GameContext.SurfaceMaterial.GetTileByName("Bomb-model-01").TileIndex;
+        this.tiles[1] = GameContext.SurfaceMaterial.GetTileByName("Bomb-model-02").TileIndex;
+        this.tiles[2] = GameContext.SurfaceMaterial.GetTileByName("Bomb-model-03").TileIndex;
+        this.tiles[3] = GameContext.SurfaceMaterial.GetTileByName("Bomb-model-04").TileIndex;
+        this.tiles[4] = GameContext.SurfaceMaterial.GetTileByName("Bomb-model-05").TileIndex;
+        this.tiles[5] = GameContext.SurfaceMaterial.GetTileByName("Bomb-model-06").TileIndex;
 
         this.drawReq = new DrawRequest();
-        this.drawReq.texture = GameContext.TileManager.Texture;
+        this.drawReq.texture = GameContext.SurfaceMaterial.Texture;
         this.drawReq.pivot = new Vector2(0.5f);
         this.drawReq.isPivotRelative = true;
         this.drawReq.tint = Color.White;
         this.drawReq.scaleRatio = new Vector2(1.0f);
-        this.drawReq.sourceRectangle = GameContext.TileManager.Tiles[this.currentTile].SourceRectangle;
+        this.drawReq.sourceRectangle = GameContext.SurfaceMaterial.Tiles[this.currentTile].SourceRectangle;
 
         this.drawReqOff = new DrawRequest();
-        this.drawReqOff.texture = GameContext.TileManager.Texture;
+        this.drawReqOff.texture = GameContext.SurfaceMaterial.Texture;
         this.drawReqOff.pivot = new Vector2(0.5f);
         this.drawReqOff.isPivotRelative = true;
         this.drawReqOff.tint = Color.White;
         this.drawReqOff.scaleRatio = new Vector2(1.0f);
-        this.drawReqOff.sourceRectangle = GameContext.TileManager.GetTileByName("propeller-spin").SourceRectangle;
+        this.drawReqOff.sourceRectangle = GameContext.SurfaceMaterial.GetTileByName("propeller-spin").SourceRectangle;
 
         this.px = new ParticleEffect();
         SceneManager.ActiveScene.GetTemplateItem("ParticleEffect-bomb-explosion").CopyValuesTo(this.px);
@@ -293,7 +293,7 @@ sealed class FlameBullet
         if (this.currentBody != null)
             this.drawReq.rotation = this.currentBody.Rotation;
         
-        this.drawReq.sourceRectangle = GameContext.TileManager.Tiles[this.currentTile].SourceRectangle;
+        this.drawReq.sourceRectangle = GameContext.SurfaceMaterial.Tiles[this.currentTile].SourceRectangle;
         DrawingManager.DrawOnLayer(this.drawReq, 5, DrawingBlendingType.AlphaBlend);
         
         // propeller

@@ -55,6 +55,13 @@ public sealed class GameContext : GameComponent
     public static int LoadedLimit = 1001;
     public static float MusicVolume = 0.5f;
     public static float EffectsVolume = 1f;
+    public static float PlayTime;
+    public static bool GameOver;
+    public static bool GameStarted;
+    public static bool IsPlayingOnWindows = true;
+    public static bool IsPlayingOnXbox = false;
+    public static float MessageTimer;
+    public static Vector2 Level2DBoundaries = new Vector2(20f, 11.25f);
     private NetworkSessionProperties sessionProperties;
     private bool receivedEndMessage;
     private bool isJoiningSession;
@@ -151,6 +158,16 @@ public sealed class GameContext : GameComponent
     public static int GetTargetCounterValue()
     {
         return targetCounter;
+    }
+
+    public static int GetLevel()
+    {
+        return (int)GetFloatSettingValue();
+    }
+
+    public static int RandomInt()
+    {
+        return MathHelper2.GetRandom().Next(0, 10);
     }
 
     public void ResetCollections()
@@ -797,6 +814,7 @@ public sealed class GameContext : GameComponent
         }
         // Set last, so Update and settings saves do nothing until everything above is in place.
         isReady = true;
+        RequestSettingsSave(false);
     }
 
     private static bool IsGamerServicesComponent(IGameComponent component)

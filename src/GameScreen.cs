@@ -3,6 +3,17 @@ using Microsoft.Xna.Framework;
 using FloodedRenderEngine.Drawing;
 
 /// <summary>
+/// The transition state a screen is in.
+/// </summary>
+public enum GameState
+{
+	TransitionOn,
+	Active,
+	TransitionOff,
+	Hidden
+}
+
+/// <summary>
 /// A screen is a single layer with its own update and draw logic that fades
 /// on and off as it is added to or removed from the screen manager.
 /// </summary>
@@ -15,6 +26,7 @@ public abstract class GameScreen
 	private bool isActive;
 	private bool isExiting;
 	private bool otherScreenHasFocus;
+	private bool coveredByOtherScreen;
 	private Features screenManager;
 	private float loadingFade;
 	private TimeSpan transitionOnTime = TimeSpan.Zero;
@@ -111,6 +123,11 @@ public abstract class GameScreen
 			(currentState == GameState.TransitionOn || currentState == GameState.Active);
 	}
 
+	public bool IsCoveredByOtherScreen()
+	{
+		return coveredByOtherScreen;
+	}
+
 	public Features GetScreenManager()
 	{
 		return screenManager;
@@ -139,6 +156,7 @@ public abstract class GameScreen
 	public virtual void Update(float deltaTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
 	{
 		this.otherScreenHasFocus = otherScreenHasFocus;
+		this.coveredByOtherScreen = coveredByOtherScreen;
 
 		if (!IsLoaded)
 			return;

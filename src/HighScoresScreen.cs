@@ -35,8 +35,8 @@ sealed class HighScoresScreen : GameScreen
         achievements = new List<ScoreList>();
         playerRanking = -1;
 
-        TransitionOnTime = TimeSpan.FromSeconds(0.5);
-        TransitionOffTime = TimeSpan.FromSeconds(0.5);
+        SetTransitionOnTime(TimeSpan.FromSeconds(0.5));
+        SetTransitionOffTime(TimeSpan.FromSeconds(0.5));
     }
 
     /// <summary>
@@ -58,14 +58,14 @@ sealed class HighScoresScreen : GameScreen
 
     public void LoadEntries()
     {
-        image = ScreenManager.Content.Load<Texture2D>(@"Gui/overlay_Achievements");
-        arrow = ScreenManager.Content.Load<Texture2D>(@"Gui/tutorialArrow");
+        image = GetScreenManager().GetContent().Load<Texture2D>(@"Gui/overlay_Achievements");
+        arrow = GetScreenManager().GetContent().Load<Texture2D>(@"Gui/tutorialArrow");
 
         // Cleared first so a reload does not stack a second copy of every list.
         achievements.Clear();
 
         //Load the regular Leaderboards
-        ScoreList leaders = GameContext.Settings.GetTopScores(true, 10);
+        ScoreList leaders = GameContext.Instance.BuildEntryList(true, 10);
 
         //Fill out any unused spots
         if (leaders.Count < 10)
@@ -103,7 +103,7 @@ sealed class HighScoresScreen : GameScreen
         playerRanking = -1;
         // Assumes the active player is signed in; an empty slot there would fail on the Gamertag
         // read.
-        string gamertag = Gamer.SignedInGamers[GameContext.activePlayer].Gamertag;
+        string gamertag = Gamer.SignedInGamers[GameContext.ActivePlayerIndex].Gamertag;
         for (int i = 0; i < achievements[0].Count; i++)
         {
             if (achievements[0][i].PlayerName == gamertag)
@@ -142,8 +142,8 @@ sealed class HighScoresScreen : GameScreen
     {
         base.HandleInput(input);
 
-        if (input.IsNewButtonPress(Buttons.B, GameContext.activePlayer) ||
-            input.IsNewButtonPress(Buttons.Back, GameContext.activePlayer))
+        if (input.IsNewButtonPress(Buttons.B, GameContext.ActivePlayerIndex) ||
+            input.IsNewButtonPress(Buttons.Back, GameContext.ActivePlayerIndex))
         {
             ExitScreen();
             return;
@@ -151,12 +151,12 @@ sealed class HighScoresScreen : GameScreen
 
         // The delete prompt needs a status flag for the player, a positive ranking and a non-zero
         // top score; Draw repeats the same test so the Y hint matches what input accepts.
-        if (ScreenManager.GetStatus(GameContext.activePlayer) && playerRanking > 0 && 
+        if (GetScreenManager().CanPlayerCommunicate(GameContext.ActivePlayerIndex) && playerRanking > 0 && 
             achievements.Count > 0 && achievements[0].Count > 0 && achievements[0][0].Score > 0)
         {
-            if (input.IsNewButtonPress(Buttons.Y, GameContext.activePlayer))
+            if (input.IsNewButtonPress(Buttons.Y, GameContext.ActivePlayerIndex))
             {
-                ScreenManager.SetConfirmation(GameContext.activePlayer, string.Format(StringTable.ResolveString(488859359), playerRanking.ToString()));
+                GetScreenManager().ShowMessageComposer(GameContext.ActivePlayerIndex, string.Format(StringTable.ResolveString(488859359), playerRanking.ToString()));
             }
         }
     }
@@ -186,17 +186,17 @@ sealed class HighScoresScreen : GameScreen
         
         // Squaring the transition alpha makes the slide ease; at alpha 0.5 the lists sit 5 pixels
         // up rather than 10.
-        float alpha = (float)Math.Pow(TransitionAlpha, 2d);
+        float alpha = (float)Math.Pow(TransitionAlpha(), 2d);
         float bonusY = -alpha * 20f;
 
         float baseScale = 0.45f;
-        float realScale = baseScale * GameContext.TextScale;
+        float realScale = baseScale * GameContext.ResolutionScale;
         float incrementX = 650f;
 
         for (int j = 0; j < achievements.Count; j++)
         {
             Color cr = Color.Red;
-            float afA = Alpha2;
+            float afA = TransitionAlpha();
             
             Vector2 namePosition = new Vector2(100f + incrementX * j, 80f + bonusY);
 
@@ -207,12 +207,12 @@ sealed class HighScoresScreen : GameScreen
                 DrawingManager.DrawOnHudLayer(
                     image, namePosition, null, new Color(cr.A, 255, 255) * afA,
                     0f, new Vector2(0f, 0f),
-                    GameContext.TextScale, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
-                namePosition.X += image.Width * GameContext.TextScale + 5f;
+                    GameContext.ResolutionScale, SpriteEffects.None, 0f, 1);
+                namePosition.X += image.Width * GameContext.ResolutionScale + 5f;
             }
             DrawingManager.DrawOnHudLayer(
-                ScreenManager.BmpFont, achievements[j].Caption(), namePosition, cr * afA, 0f, Vector2.Zero, realScale,
-                SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+                GetScreenManager().GetMainFont(), achievements[j].Caption(), namePosition, cr * afA, 0f, Vector2.Zero, realScale,
+                SpriteEffects.None, 0f, 1);
 
 
             // Always ten rows, even for lists with fewer entries; rows past Count only draw the
@@ -220,7 +220,7 @@ sealed class HighScoresScreen : GameScreen
             for (int i = 0, l = 10; i < l; i++)
             {
                 Color c = Color.Yellow;
-                float a = Alpha2;
+                float a = TransitionAlpha();
                 
                 Vector2 rankPosition = new Vector2(100f + incrementX * j, 115 + (i * 50) + bonusY);
                 float origX = rankPosition.X;
@@ -231,28 +231,28 @@ sealed class HighScoresScreen : GameScreen
 
                     if (data.ScoreText().Length > 0)
                     {
-                        DrawingManager.DrawOnHudLayer(ScreenManager.BmpFont, (i + 1).ToString(), rankPosition, c * a, 0f, Vector2.Zero, realScale,
-                            SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+                        DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), (i + 1).ToString(), rankPosition, c * a, 0f, Vector2.Zero, realScale,
+                            SpriteEffects.None, 0f, 1);
                     }
 
                     // Both branches advance X by the same 34 pixels (15 + 19 or 34), so names line
                     // up whether or not a label is shown.
                     rankPosition.X += 10f;
 
-                    if (achievements[j].IsDirty() && data.Label.Length > 0 && !GameContext.IsTrial)
+                    if (achievements[j].IsDirty() && data.Label.Length > 0 && !GameContext.IsTrialMode)
                     {
                         rankPosition.X += 15f;
 
                         c = Color.White;
                         DrawingManager.DrawOnHudLayer(
-                            image, rankPosition + new Vector2(0f, 8f * GameContext.TextScale), null, c * a,
+                            image, rankPosition + new Vector2(0f, 8f * GameContext.ResolutionScale), null, c * a,
                             0f, Vector2.Zero,
-                            GameContext.TextScale * 0.5f, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+                            GameContext.ResolutionScale * 0.5f, SpriteEffects.None, 0f, 1);
                         rankPosition.X += 19f;
 
                         c = Color.Red;
-                        DrawingManager.DrawOnHudLayer(ScreenManager.BmpFont, data.Label, rankPosition, c * a, 0f, Vector2.Zero, realScale,
-                            SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+                        DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), data.Label, rankPosition, c * a, 0f, Vector2.Zero, realScale,
+                            SpriteEffects.None, 0f, 1);
                     }
                     else
                     {
@@ -269,20 +269,20 @@ sealed class HighScoresScreen : GameScreen
                     {
                         displayName = displayName.Substring(0, 11) + "...";
                     }
-                    DrawingManager.DrawOnHudLayer(ScreenManager.BmpFont, displayName, rankPosition, c * a, 0f, Vector2.Zero, realScale,
-                        SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), displayName, rankPosition, c * a, 0f, Vector2.Zero, realScale,
+                        SpriteEffects.None, 0f, 1);
                     rankPosition.X += 150f;
 
                     //Draw the score number
-                    DrawingManager.DrawOnHudLayer(ScreenManager.BmpFont, data.ScoreText(), rankPosition, c * a, 0f,
-                        Vector2.Zero, realScale, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), data.ScoreText(), rankPosition, c * a, 0f,
+                        Vector2.Zero, realScale, SpriteEffects.None, 0f, 1);
                     rankPosition.X += 170f;
 
                     //Draw the stage
                     if (data.ScoreText().Length > 0)
                     {
-                        DrawingManager.DrawOnHudLayer(ScreenManager.BmpFont, data.StageText(), rankPosition, c * a, 0f,
-                            Vector2.Zero, realScale, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+                        DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), data.StageText(), rankPosition, c * a, 0f,
+                            Vector2.Zero, realScale, SpriteEffects.None, 0f, 1);
                     }
                 }
 
@@ -295,37 +295,37 @@ sealed class HighScoresScreen : GameScreen
                 if (i > 0 && !(j == 1 && achievements[j].Count == 1 && achievements[j][0].ScoreText().Length == 0))
                 {
                     DrawingManager.DrawOnHudLayer(
-                        arrow, rankPosition - new Vector2(100f * j, 0f), null, Color.White * Alpha2 * 0.5f,
+                        arrow, rankPosition - new Vector2(100f * j, 0f), null, Color.White * TransitionAlpha() * 0.5f,
                         0f, Vector2.Zero,
-                        1f, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+                        1f, SpriteEffects.None, 0f, 1);
                 }
             }
             
             DrawingManager.DrawOnHudLayer(
-                arrow, new Vector2(640f, 340f), null, Color.White * Alpha2 * 0.5f,
+                arrow, new Vector2(640f, 340f), null, Color.White * TransitionAlpha() * 0.5f,
                 (float)(Math.PI * 0.5), new Vector2((float)arrow.Width * 0.5f, (float)arrow.Height * 0.5f),
-                new Vector2(0.75f, 1f), SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+                new Vector2(0.75f, 1f), SpriteEffects.None, 0f, 1);
         }
 
-        Vector2 hintPosition = new Vector2(150f, GameContext.ScreenSize.Y - 100);
-        DrawingManager.DrawOnHudLayer(ScreenManager.ButtonBack, hintPosition, null,
-            Color.White * Alpha2, 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+        Vector2 hintPosition = new Vector2(150f, GameContext.ReferenceResolution.Y - 100);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().CancelButtonTexture, hintPosition, null,
+            Color.White * TransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
         string description = StringTable.ResolveString(488858344);
-        hintPosition.X += ScreenManager.ButtonBack.Width * 0.5f + 10f;
-        DrawingManager.DrawOnHudLayer(ScreenManager.BmpFont, description, hintPosition, Color.White * Alpha2, 
-            0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+        hintPosition.X += GetScreenManager().CancelButtonTexture.Width * 0.5f + 10f;
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), description, hintPosition, Color.White * TransitionAlpha(), 
+            0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, 1);
 
-        if (ScreenManager.GetStatus(GameContext.activePlayer) && playerRanking > 0 &&
+        if (GetScreenManager().CanPlayerCommunicate(GameContext.ActivePlayerIndex) && playerRanking > 0 &&
             achievements.Count > 0 && achievements[0].Count > 0 && achievements[0][0].Score > 0)
         {
-            hintPosition = new Vector2(800f, GameContext.ScreenSize.Y - 100);
-            DrawingManager.DrawOnHudLayer(ScreenManager.ButtonY, hintPosition, null,
-                Color.White * Alpha2, 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+            hintPosition = new Vector2(800f, GameContext.ReferenceResolution.Y - 100);
+            DrawingManager.DrawOnHudLayer(GetScreenManager().HighlightTexture, hintPosition, null,
+                Color.White * TransitionAlpha(), 0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
 
             description = StringTable.ResolveString(488858804);
-            hintPosition.X += ScreenManager.ButtonY.Width * 0.5f + 10f;
-            DrawingManager.DrawOnHudLayer(ScreenManager.BmpFont, description, hintPosition, Color.White * Alpha2,
-                0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+            hintPosition.X += GetScreenManager().HighlightTexture.Width * 0.5f + 10f;
+            DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), description, hintPosition, Color.White * TransitionAlpha(),
+                0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, 1);
         }
     }
 

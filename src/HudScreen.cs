@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FloodedRenderEngine.Drawing;
+using BombThoseWheelers;
 
 /// <summary>
 /// The main menu with its start, options, credits, help and quit entries.

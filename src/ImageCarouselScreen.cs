@@ -77,11 +77,11 @@ internal sealed class ImageCarouselScreen : GameScreen
 		// Back hint at x 150, 100 units above the bottom, with text 10 units right of the
 		// half-width icon.
 		Vector2 position = new Vector2(150, GameContext.ReferenceResolution.Y - 100);
-		DrawingManager.DrawOnHudLayer(GetScreenManager().AcceptButtonTexture, position, null, Color.White * TransitionAlpha(), 0, Vector2.Zero,
+		DrawingManager.DrawOnHudLayer(GetScreenManager().CancelButtonTexture, position, null, Color.White * TransitionAlpha(), 0, Vector2.Zero,
 			0.5f, SpriteEffects.None, 0, 1);
 
 		string backText = StringTable.ResolveString(488858344);
-		position.X += GetScreenManager().AcceptButtonTexture.Width * 0.5f + 10;
+		position.X += GetScreenManager().CancelButtonTexture.Width * 0.5f + 10;
 		DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), backText, position, Color.White * TransitionAlpha(), 0, Vector2.Zero,
 			0.6f, SpriteEffects.None, 0, 1);
 

@@ -24,7 +24,7 @@ sealed class ImageScreen : GameScreen
     {
         SetTransitionOnTime(TimeSpan.FromSeconds(1.0));
         SetTransitionOffTime(TimeSpan.FromSeconds(0.3));
-        SetIsPopup(true);
+        SetPopup(true);
     }
 
     public void AddAccepted(EventHandler<PlayerIndexEventArgs> handler)
@@ -54,11 +54,11 @@ sealed class ImageScreen : GameScreen
     {
         // Only the starting player's controller is read; B is checked first, so pressing both in
         // one frame closes without accepting.
-        if (input.IsNewButtonPress(Buttons.B, GameContext.StartPlayer))
+        if (input.IsNewButtonPress(Buttons.B, GameContext.ActivePlayerIndex))
         {
             ExitScreen();
         }
-        else if (input.IsNewButtonPress(Buttons.A, GameContext.StartPlayer))
+        else if (input.IsNewButtonPress(Buttons.A, GameContext.ActivePlayerIndex))
         {
             // The screen starts exiting before the accepted handlers run. They always get
             // PlayerIndex.One, whichever player pressed.
@@ -75,14 +75,14 @@ sealed class ImageScreen : GameScreen
     {
         base.Draw(deltaSeconds);
         // Darkens the screens behind it by up to 60%, using layer 1.
-        GetScreenManager().DarkenScreen((1.0f - TransitionPosition()) * 0.6f, 1);
+        GetScreenManager().DrawFade((1.0f - GetTransitionPosition()) * 0.6f, 1);
 
         // Image centered on screen, shrinking during the second half of the transition
         DrawingManager.DrawOnHudLayer(_image,
-            new Vector2(GameContext.ScreenDimensions.X, GameContext.ScreenDimensions.Y) * 0.5f,
+            new Vector2(GameContext.ReferenceResolution.X, GameContext.ReferenceResolution.Y) * 0.5f,
             null, Color.White, 0.0f,
             new Vector2(_image.Width, _image.Height) * 0.5f,
-            GameContext.SpriteScale * (1.0f - Math.Max(TransitionPosition() - 0.5f, 0.0f)),
+            GameContext.ResolutionScale * (1.0f - Math.Max(GetTransitionPosition() - 0.5f, 0.0f)),
             SpriteEffects.None, 0.0f, 1);
     }
 }

@@ -7,6 +7,7 @@ using FloodedRenderEngine.Drawing;
 using FloodedRenderEngine.SceneItems;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using BombThoseWheelers;
 
 /// <summary>
 /// Title sequence: fade in, walkers enter for 5 s, chase for 20 s, walkers leave for 2 s, then fade
@@ -62,8 +63,8 @@ internal sealed class IntroScreen : GameScreen
         phaseTime = 0f;
         fadeAlpha = 1f;
         exitTime = 0f;
-        dn(TimeSpan.FromSeconds(1.5));
-        dp(TimeSpan.FromSeconds(0.5));
+        SetTransitionOnTime(TimeSpan.FromSeconds(1.5));
+        SetTransitionOffTime(TimeSpan.FromSeconds(0.5));
     }
 
     private Vector2 CameraPosition
@@ -74,16 +75,16 @@ internal sealed class IntroScreen : GameScreen
 
     public override void LoadContent()
     {
-        if (!Features.od)
+        if (!Features.ContentLoaded)
         {
             return;
         }
 
         // Ground center sits 44 px above the bottom edge, and its 1.375 m (88 px) height puts its
         // top 88 px above the bottom.
-        Vector2 groundCenter = new Vector2(GameContext.gl.X / 2f / PixelsPerMeter, (GameContext.gl.Y - 44) / PixelsPerMeter);
+        Vector2 groundCenter = new Vector2(GameContext.ReferenceResolution.X / 2f / PixelsPerMeter, (GameContext.ReferenceResolution.Y - 44) / PixelsPerMeter);
         // Width is 1.2 screens in meters; a 1280 px screen gives 24 m.
-        ground = BodyFactory.CreateRectangle(MainGame.PhysicsWorld, GameContext.gl.X * 1.2f / PixelsPerMeter, 1.375f, 1f, groundCenter);
+        ground = BodyFactory.CreateRectangle(MainGame.PhysicsWorld, GameContext.ReferenceResolution.X * 1.2f / PixelsPerMeter, 1.375f, 1f, groundCenter);
         ground.IsStatic = true;
         ground.Restitution = 0.3f;
         ground.Friction = 0.5f;
@@ -91,15 +92,15 @@ internal sealed class IntroScreen : GameScreen
         particles = new ParticlePool2();
 
         walkers = new WalkerList();
-        walkers.SpawnWalkerDetailed(100f, true, true, 0f, Buttons.Y, GameContext.gj);
-        walkers.SpawnWalkerDetailed(200f, true, true, 0.1f, Buttons.X, GameContext.gj);
-        walkers.SpawnWalkerDetailed(300f, true, true, 0.2f, Buttons.B, GameContext.gj);
-        walkers.SpawnWalkerDetailed(400f, true, true, 0.3f, Buttons.A, GameContext.gj);
+        walkers.SpawnWalkerDetailed(100f, true, true, 0f, Buttons.Y, GameContext.ActivePlayerIndex);
+        walkers.SpawnWalkerDetailed(200f, true, true, 0.1f, Buttons.X, GameContext.ActivePlayerIndex);
+        walkers.SpawnWalkerDetailed(300f, true, true, 0.2f, Buttons.B, GameContext.ActivePlayerIndex);
+        walkers.SpawnWalkerDetailed(400f, true, true, 0.3f, Buttons.A, GameContext.ActivePlayerIndex);
 
         layers = new List<TileSprite>();
         // Layer order matters: ScrollCamera and Chase use indices 7, 8, 9, 10 and 12 of this list.
         TileSprite backdrop = new TileSprite(StringTable.ResolveString(488859517), camera.ScreenCenter, 8, LayerBlending);
-        backdrop.SetScale(new Vector2(GameContext.gl.X, 1f));
+        backdrop.SetScale(new Vector2(GameContext.ReferenceResolution.X, 1f));
         layers.Add(backdrop);
         layers.Add(new SceneSprite(StringTable.ResolveString(488859488), new Vector2(660f, 300f), 2f));
         layers.Add(new SceneSprite(StringTable.ResolveString(488859542), new Vector2(225f, 335f), 2f));
@@ -108,13 +109,13 @@ internal sealed class IntroScreen : GameScreen
         layers.Add(new SceneSprite(StringTable.ResolveString(488859608), new Vector2(1030f, 150f), 4f));
         layers.Add(new SceneSprite(StringTable.ResolveString(488859599), new Vector2(795f, 400f), 4f));
         // Index 7 scrolls at 0.91 of the camera speed for parallax.
-        layers.Add(new TileSprite(StringTable.ResolveString(488859646), new Vector2(120f, GameContext.gl.Y), new Vector2(0f, 1f), true, true, new Vector2(365.7f, 0f), 6, LayerBlending));
+        layers.Add(new TileSprite(StringTable.ResolveString(488859646), new Vector2(120f, GameContext.ReferenceResolution.Y), new Vector2(0f, 1f), true, true, new Vector2(365.7f, 0f), 6, LayerBlending));
         // Index 8; its scroll speed is read back during the chase as the current camera speed.
-        layers.Add(new TileSprite(StringTable.ResolveString(488859618), new Vector2(0f, GameContext.gl.Y), new Vector2(0f, 1f), true, true, new Vector2(400f, 0f), 6, LayerBlending));
+        layers.Add(new TileSprite(StringTable.ResolveString(488859618), new Vector2(0f, GameContext.ReferenceResolution.Y), new Vector2(0f, 1f), true, true, new Vector2(400f, 0f), 6, LayerBlending));
         // Indices 9 and 10 are wrapped at 1100 px and 900 px.
         layers.Add(new TileSprite(StringTable.ResolveString(488859158), new Vector2(400f, 585f), false, 6, LayerBlending));
         layers.Add(new TileSprite(StringTable.ResolveString(488859142), new Vector2(900f, 585f), false, 6, LayerBlending));
-        layers.Add(new TileSprite(StringTable.ResolveString(488859190), new Vector2(GameContext.gl.X / 2f, GameContext.gl.Y - 52), 6, LayerBlending));
+        layers.Add(new TileSprite(StringTable.ResolveString(488859190), new Vector2(GameContext.ReferenceResolution.X / 2f, GameContext.ReferenceResolution.Y - 52), 6, LayerBlending));
         // Index 12, wrapped at 1280 px.
         layers.Add(new TileSprite(StringTable.ResolveString(488859208), new Vector2(1180f, 628f), false, 4, LayerBlending));
         layers.Add(new SceneSprite(StringTable.ResolveString(488859261), new Vector2(107f, 229f), 4f));
@@ -131,17 +132,17 @@ internal sealed class IntroScreen : GameScreen
     {
         // Skipping sets up the normal fade-out, so the exit path is the same as when the sequence
         // ends.
-        if (tv() == 0f && input.bt(Buttons.A, GameContext.gj))
+        if (GetTransitionPosition() == 0f && input.IsNewButtonPress(Buttons.A, GameContext.ActivePlayerIndex))
         {
             fadeState = FadeState.FadingOut;
-            GameplayScreen2.db = true;
+            GameplayScreen2.IsPaused = true;
         }
         base.HandleInput(input);
     }
 
     public override void Update(float elapsed, bool otherScreenHasFocus, bool coveredByOtherScreen)
     {
-        if (!otherScreenHasFocus && !coveredByOtherScreen && tv() == 0f && !dq())
+        if (!otherScreenHasFocus && !coveredByOtherScreen && GetTransitionPosition() == 0f && !GetIsExiting())
         {
             // A phase change made during the previous frame is seen here, so every phase starts
             // from phaseTime 0.
@@ -193,19 +194,19 @@ internal sealed class IntroScreen : GameScreen
                 {
                     if (phaseTime < 0.3f)
                     {
-                        walkers[0].rt(StringTable.ResolveString(488860819), 1.1f);
+                        walkers[0].ShowMessage(StringTable.ResolveString(488860819), 1.1f);
                     }
                     else if (phaseTime < 0.6f)
                     {
-                        walkers[2].rt(StringTable.ResolveString(488860890), 1.1f);
+                        walkers[2].ShowMessage(StringTable.ResolveString(488860890), 1.1f);
                     }
                     else if (phaseTime < 0.8f)
                     {
-                        walkers[3].rt(StringTable.ResolveString(488862465), 1.1f);
+                        walkers[3].ShowMessage(StringTable.ResolveString(488862465), 1.1f);
                     }
                     else
                     {
-                        walkers[1].rt(StringTable.ResolveString(488862539), 1.1f);
+                        walkers[1].ShowMessage(StringTable.ResolveString(488862539), 1.1f);
                     }
                 }
 
@@ -213,7 +214,7 @@ internal sealed class IntroScreen : GameScreen
                 Vector2 speed = layers[8].ScrollSpeed;
                 // Reads pursuer 7, so LinePursuers must have spawned at least 8. Once it passes
                 // the camera, speed drops by 100 px/s each second down to 100.
-                if (particles[7].us().X * PixelsPerMeter > CameraPosition.X)
+                if (particles[7].GetPosition().X * PixelsPerMeter > CameraPosition.X)
                 {
                     if (speed.X > 100f)
                     {
@@ -262,7 +263,7 @@ internal sealed class IntroScreen : GameScreen
                     // screen center.
                     for (int i = 0; i < walkers.Count; i++)
                     {
-                        walkers[i].rt(new Vector2((camera.ScreenCenter.X + 2500f) / PixelsPerMeter, walkers[i].rt().Y));
+                        walkers[i].SetPosition(new Vector2((camera.ScreenCenter.X + 2500f) / PixelsPerMeter, walkers[i].GetPosition().Y));
                     }
                     // A further second passes at full cover before the screen exits.
                     exitTime = Math.Min(1f, exitTime + elapsed);
@@ -281,7 +282,7 @@ internal sealed class IntroScreen : GameScreen
                 // True only on the first fading frame, because alpha starts at 1.
                 if (fadeAlpha == 1f)
                 {
-                    GameplayScreen2.db = true;
+                    GameplayScreen2.IsPaused = true;
                 }
                 fadeAlpha = Math.Max(0f, fadeAlpha - elapsed);
                 if (fadeAlpha == 0f)
@@ -303,7 +304,7 @@ internal sealed class IntroScreen : GameScreen
         for (int i = 0; i < WalkerOffsets.Length; i++)
         {
             // Only X is set; each walker keeps its current Y.
-            walkers[i].rt(new Vector2((CameraPosition.X + WalkerOffsets[i] + shift) / PixelsPerMeter, walkers[i].rt().Y));
+            walkers[i].SetPosition(new Vector2((CameraPosition.X + WalkerOffsets[i] + shift) / PixelsPerMeter, walkers[i].GetPosition().Y));
         }
     }
 
@@ -320,33 +321,33 @@ internal sealed class IntroScreen : GameScreen
         {
             // Pursuers start 3000 px behind the camera and are spaced 150 px; with 15, the last is
             // 900 px behind.
-            particles[i].jm(new Vector2((CameraPosition.X - 3000f + spacing) / PixelsPerMeter, particles[i].us().Y));
+            particles[i].SetPosition(new Vector2((CameraPosition.X - 3000f + spacing) / PixelsPerMeter, particles[i].GetPosition().Y));
             spacing += 150f;
             // -1.5625 m/s is -100 px/s at 64 px per meter.
-            particles[i].jn(new Vector2(-1.5625f, 0f));
+            particles[i].SetVelocity(new Vector2(-1.5625f, 0f));
 
             // Splits pursuers into sixths by index. With 15, 13-14 get 0, 11-12 get 1, 8-10 get 2,
             // 6-7 get 3 and 3-5 get 4; 0-2 keep their spawned value.
             double sixth = particles.Count / 6d;
             if (i > sixth * 5d)
             {
-                particles[i].jc = 0;
+                particles[i].Variant = 0;
             }
             else if (i > sixth * 4d)
             {
-                particles[i].jc = 1;
+                particles[i].Variant = 1;
             }
             else if (i > sixth * 3d)
             {
-                particles[i].jc = 2;
+                particles[i].Variant = 2;
             }
             else if (i > sixth * 2d)
             {
-                particles[i].jc = 3;
+                particles[i].Variant = 3;
             }
             else if (i > sixth)
             {
-                particles[i].jc = 4;
+                particles[i].Variant = 4;
             }
         }
     }
@@ -377,7 +378,7 @@ internal sealed class IntroScreen : GameScreen
     public override void Draw(float elapsed)
     {
         DrawingManager.ActiveDrawingCamera = 0;
-        if (tw() == GameState.Active)
+        if (GetCurrentState() == GameState.Active)
         {
             DrawingManager.DrawGPUParticles(5);
             foreach (TileSprite layer in layers)
@@ -391,7 +392,7 @@ internal sealed class IntroScreen : GameScreen
         {
             // The overlay is drawn even when the scene is not active, so a fade can cover any
             // state.
-            tx().oe(ty() * fadeAlpha, 1);
+            GetScreenManager().DrawFade(TransitionAlpha() * fadeAlpha, 1);
         }
         DrawingManager.ActiveDrawingCamera = 4;
         base.Draw(elapsed);

@@ -9,6 +9,7 @@ using FloodedRenderEngine.Drawing;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using BombThoseWheelers;
 
 /// <summary>
 /// Represents the bomb wheel and the stack of bombs beside it.
@@ -94,10 +95,10 @@ internal sealed class LivesIndicator
         stopper.UserData = this;
         stopper.OnCollision += stopper_OnCollision;
 
-        indexTileWheel = GameContext.SpriteSheet.GetTileByName("Wheel").TileIndex;
+        indexTileWheel = GameContext.SurfaceMaterial.GetTileByName("Wheel").TileIndex;
 
         drawInfoWheel = new DrawRequest();
-        drawInfoWheel.texture = GameContext.SpriteSheet.Texture;
+        drawInfoWheel.texture = GameContext.SurfaceMaterial.Texture;
         drawInfoWheel.pivot = new Vector2(0.5f, 1);
         drawInfoWheel.isPivotRelative = true;
         drawInfoWheel.tint = Color.White;
@@ -105,12 +106,12 @@ internal sealed class LivesIndicator
         drawInfoWheel.rotation = stopper.Rotation;
 
         drawInfoBomb = new DrawRequest();
-        drawInfoBomb.texture = GameContext.SpriteSheet.Texture;
+        drawInfoBomb.texture = GameContext.SurfaceMaterial.Texture;
         drawInfoBomb.pivot = new Vector2(0.5f, 1);
         drawInfoBomb.isPivotRelative = true;
         drawInfoBomb.tint = Color.White;
         drawInfoBomb.scaleRatio = new Vector2(1);
-        drawBombSourceRect = GameContext.SpriteSheet.GetTileByName("Bomb").SourceRectangle;
+        drawBombSourceRect = GameContext.SurfaceMaterial.GetTileByName("Bomb").SourceRectangle;
         drawInfoBomb.sourceRectangle = drawBombSourceRect;
 
         balloonSprite = new TileSprite("Baloon", Vector2.Zero, false, 5, DrawingBlendingType.AlphaBlend);
@@ -136,7 +137,7 @@ internal sealed class LivesIndicator
 
         // The wheel sits 113 pixels above the bottom of the screen, divided by 64 to get physics
         // units.
-        Vector2 position = new Vector2(3.046875f, (GameContext.ScreenSize.Y - 113f) / 64f);    //Set the wheel to be in the proper position itself to start
+        Vector2 position = new Vector2(3.046875f, (GameContext.ReferenceResolution.Y - 113f) / 64f);    //Set the wheel to be in the proper position itself to start
         body.Position = position;
         body.Rotation = 0;
         body.Enabled = true;
@@ -149,10 +150,10 @@ internal sealed class LivesIndicator
 
         // Converted back to pixels, with a 4 pixel nudge; the draw position is fixed here and does
         // not follow the body afterwards.
-        drawInfoWheel.position = new Vector2(body.Position.X * 64 + 4, GameContext.ScreenSize.Y - 75);
-        drawInfoWheel.sourceRectangle = GameContext.SpriteSheet.Tiles[indexTileWheel].SourceRectangle;
+        drawInfoWheel.position = new Vector2(body.Position.X * 64 + 4, GameContext.ReferenceResolution.Y - 75);
+        drawInfoWheel.sourceRectangle = GameContext.SurfaceMaterial.Tiles[indexTileWheel].SourceRectangle;
 
-        balloonSprite.SetPosition(new Vector2(body.Position.X * 64 + 28, GameContext.ScreenSize.Y - 274));
+        balloonSprite.SetPosition(new Vector2(body.Position.X * 64 + 28, GameContext.ReferenceResolution.Y - 274));
 
         puzzleWinSprite = new TileSprite(StringTable.ResolveString(488861132), new Vector2(194, 525), false, 2, DrawingBlendingType.AlphaBlend);
         floorNumberIndicatorSprite = new TileSprite(StringTable.ResolveString(488861174), new Vector2(194, 525), false, 2, DrawingBlendingType.AlphaBlend);
@@ -187,7 +188,7 @@ internal sealed class LivesIndicator
             {
                 if (bombCount == PUZZLE_WIN_BEEPING_TRESHOLD)
                 {
-                    GameplayScreen.Audio.Spawn(PopupList.AudioCue.PuzzleWin);
+                    GameplayScreen.Audio.Spawn(PopupList.AudioCue.Ready);
                     // With float.MaxValue the shake never runs out, so the stack keeps shaking
                     // until ResetState.
                     objIndicatorShakeTimer = float.MaxValue;
@@ -276,7 +277,7 @@ internal sealed class LivesIndicator
         Vector2 shakeOffset = Vector2.Zero;
         if (objIndicatorShakeTimer > 0)
         {
-            shakeOffset = new Vector2(MathHelper2.GetRandomFloat(-2, 2), MathHelper2.GetRandomFloat(-2, 2));
+            shakeOffset = new Vector2(MathHelper2.NextFloat(-2, 2), MathHelper2.NextFloat(-2, 2));
             objIndicatorShakeTimer -= elapsedTime;
         }
 
@@ -286,16 +287,16 @@ internal sealed class LivesIndicator
         for (int i = 0; i < bombCount; i++)
         {
             drawInfoBomb.tint = Color.White * (1 - bombDrawing[i] * 0.6f);
-            drawInfoBomb.position = new Vector2(shakeOffset.X + body.Position.X * 64 - 2, shakeOffset.Y + GameContext.ScreenSize.Y - 95 - i * 18);
+            drawInfoBomb.position = new Vector2(shakeOffset.X + body.Position.X * 64 - 2, shakeOffset.Y + GameContext.ReferenceResolution.Y - 95 - i * 18);
             drawInfoBomb.sourceRectangle = new Rectangle(drawBombSourceRect.X, drawBombSourceRect.Y, drawBombSourceRect.Width, drawBombSourceRect.Height);
 
             DrawingManager.DrawOnLayer(drawInfoBomb, 4, DrawingBlendingType.AlphaBlend);
         }
 
-        balloonSprite.SetPosition(new Vector2(body.Position.X * 64 + 157, GameContext.ScreenSize.Y - 215));
+        balloonSprite.SetPosition(new Vector2(body.Position.X * 64 + 157, GameContext.ReferenceResolution.Y - 215));
         balloonSprite.Draw(elapsedTime);
 
-        balloonSprite.SetPosition(new Vector2(body.Position.X * 64 - 150, GameContext.ScreenSize.Y - 212));
+        balloonSprite.SetPosition(new Vector2(body.Position.X * 64 - 150, GameContext.ReferenceResolution.Y - 212));
         balloonSprite.Draw(elapsedTime);
 
         if (bombCount == 0)

@@ -36,10 +36,10 @@ public sealed class MainGame : Game
 
         #region Set resolution and audio
         
-        // Resolution is applied before the back buffer size is read from ScreenSize.
-        GameContext.ApplyResolution(GameContext.DesiredResolution.X, GameContext.DesiredResolution.Y);
-        graphics.PreferredBackBufferWidth = GameContext.ScreenSize.X;
-        graphics.PreferredBackBufferHeight = GameContext.ScreenSize.Y;
+        // Resolution is applied before the back buffer size is read from ScaledBackBufferSize.
+        GameContext.ComputeScaledResolution(GameContext.ReferenceResolution.X, GameContext.ReferenceResolution.Y);
+        graphics.PreferredBackBufferWidth = GameContext.ScaledBackBufferSize.X;
+        graphics.PreferredBackBufferHeight = GameContext.ScaledBackBufferSize.Y;
 
         AudioManager.Initialize(this, StringTable.ResolveString(488861289));
 
@@ -48,7 +48,7 @@ public sealed class MainGame : Game
         // When another application controls the music, this flag is set.
         if (!MediaPlayer.GameHasControl)
         {
-            GameContext.isRequiresMusic = true;
+            GameContext.IsMuted = true;
         }
 
         // Gravity points down the positive Y axis, matching screen coordinates.
@@ -64,7 +64,7 @@ public sealed class MainGame : Game
     {
         // Trial state is read on every activation, so a purchase made while the game is in the
         // background is seen on return.
-        GameContext.IsTrial = Guide.IsTrialMode;
+        GameContext.IsTrialMode = Guide.IsTrialMode;
 
         base.OnActivated(sender, args);
     }

@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FloodedRenderEngine.Drawing;
@@ -24,6 +25,22 @@ public sealed class MenuEntry
 
 	static Texture2D arrowTexture;
 	static Rectangle arrowRectangle;
+
+	/// <summary>
+	/// Loads the texture drawn behind every entry and finds the selection arrow's tile in the
+	/// surface material, which must already be loaded.
+	/// </summary>
+	public static void LoadContent(ContentManager content)
+	{
+		arrowTexture = content.Load<Texture2D>(@"Gui/tutorialArrow");
+		arrowRectangle = GameContext.SurfaceMaterial.GetTileByName("Bomb").SourceRectangle;
+	}
+
+	public static void UnloadContent()
+	{
+		arrowTexture = null;
+		arrowRectangle = Rectangle.Empty;
+	}
 
 	#endregion
 

@@ -39,7 +39,7 @@ public abstract class MenuScreen : GameScreen
         
         // Every menu starts under the starting player's control; subclasses set -1 to accept input
         // from any player.
-        ControllingPlayer = (int)GameContext.StartPlayer;
+        ControllingPlayer = (int)GameContext.ActivePlayerIndex;
         IsPopup = false;
     }
 
@@ -108,7 +108,7 @@ public abstract class MenuScreen : GameScreen
 
             // Select and cancel count only near the ends of a transition (position above 0.9 or
             // below 0.1), so a half-shown menu ignores them.
-            if (TransitionPosition() > 0.9f || TransitionPosition() < 0.1f)
+            if (GetTransitionPosition() > 0.9f || GetTransitionPosition() < 0.1f)
             {
                 if (input.MenuSelect((PlayerIndex)ControllingPlayer))
                 {
@@ -129,7 +129,7 @@ public abstract class MenuScreen : GameScreen
         {
             // With no controlling player, navigation is also held off during transitions, and no
             // sounds are played.
-            if (TransitionPosition() > 0.9f || TransitionPosition() < 0.1f)
+            if (GetTransitionPosition() > 0.9f || GetTransitionPosition() < 0.1f)
             {
                 if (input.MenuUp())
                 {
@@ -148,7 +148,7 @@ public abstract class MenuScreen : GameScreen
 
                 if (input.MenuSelect())
                 {
-                    OnSelectEntry(SelectedIndex, GameContext.StartPlayer);
+                    OnSelectEntry(SelectedIndex, GameContext.ActivePlayerIndex);
                 }
                 else if (input.MenuCancel())
                 {
@@ -194,7 +194,7 @@ public abstract class MenuScreen : GameScreen
         for (int i = 0; i < menuEntries.Count; i++)
         {
             // Entries are shown as selected only while this screen is active.
-            bool isSelected = IsActive() && (i == SelectedIndex);
+            bool isSelected = IsActiveForInput() && (i == SelectedIndex);
 
             menuEntries[i].Update(this, isSelected, deltaSeconds);
         }
@@ -208,36 +208,36 @@ public abstract class MenuScreen : GameScreen
         // Make the menu slide into place during transitions, using a
         // power curve to make things look more interesting (this makes
         // the movement slow down as it nears the end).
-        Vector2 position = new Vector2(GameContext.ScreenDimensions.X * 0.5f, 200.0f);
+        Vector2 position = new Vector2(GameContext.ReferenceResolution.X * 0.5f, 200.0f);
 
         if (IsPopup)
         {
             // Popups darken what lies behind them: up to 60% when fully shown, fading as the
             // transition position goes to 1.
-            GetScreenManager().DarkenScreen((1.0f-TransitionPosition()) * 0.6f, 2);
+            GetScreenManager().DrawFade((1.0f-GetTransitionPosition()) * 0.6f, 2);
         }
 
         // Move up or down depending on the transition
-        float trans=(float)Math.Pow(TransitionPosition(), 2.0);
+        float trans=(float)Math.Pow(GetTransitionPosition(), 2.0);
         // The offset is trans * 18 pixels at most; at transition position 0.5, trans is 0.25,
         // giving 4.5 pixels.
         float value = 0.6f;
         // An exiting menu slides down, one covered by a new screen slides up, one being uncovered
         // comes from below, and one opening comes from above.
-        if (((GetScreenState() == GameState.TransitionOn) || (GetScreenState() == GameState.TransitionOff)) && IsExiting())
+        if (((GetCurrentState() == GameState.TransitionOn) || (GetCurrentState() == GameState.TransitionOff)) && GetIsExiting())
         {
             position.Y+=(trans*(30.0f*value));
         }
-        else if ((GetScreenState() == GameState.TransitionOff) && !IsExiting())
+        else if ((GetCurrentState() == GameState.TransitionOff) && !GetIsExiting())
         {
             position.Y -= (trans * (30.0f * value));
         }
-        else if ((GetScreenState() == GameState.TransitionOn) && IsCoveredByOtherScreen())
+        else if ((GetCurrentState() == GameState.TransitionOn) && IsCoveredByOtherScreen())
         {
             position.Y += (trans * (30.0f * value));
 
         }
-        else if ((GetScreenState() == GameState.TransitionOn))
+        else if ((GetCurrentState() == GameState.TransitionOn))
         {
             position.Y -= (trans * (30.0f * value));
         }
@@ -247,7 +247,7 @@ public abstract class MenuScreen : GameScreen
         {
             MenuEntry menuEntry = menuEntries[i];
 
-            bool isSelected = IsActive() && (i == SelectedIndex);
+            bool isSelected = IsActiveForInput() && (i == SelectedIndex);
 
             menuEntry.Draw(this, position, isSelected,deltaSeconds);
              

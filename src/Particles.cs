@@ -100,14 +100,14 @@ sealed class Particle
         body.CollisionCategories = Category.Cat6;
         body.Restitution = 0.7f; // Bounce back
         body.UserData = this; // Particle can be accessed this way
-        tileIndex = GameContext.ParticleInformation.GetTileByName("particle_Small").TileIndex;
+        tileIndex = GameContext.SurfaceMaterial.GetTileByName("particle_Small").TileIndex;
         data = new DrawRequest();
-        data.texture = GameContext.ParticleInformation.Texture;
+        data.texture = GameContext.SurfaceMaterial.Texture;
         data.pivot = new Vector2(.5f, .5f);
         data.isPivotRelative = true;
         data.tint = Color.White;
         data.scaleRatio = new Vector2(1f, 1f);
-        data.sourceRectangle = GameContext.ParticleInformation.Tiles[tileIndex].SourceRectangle;
+        data.sourceRectangle = GameContext.SurfaceMaterial.Tiles[tileIndex].SourceRectangle;
 
         Respawn(pos);
     }

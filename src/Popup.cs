@@ -127,7 +127,7 @@ sealed class Popup
             case PopupList.AudioCue.Run:
                 // Stage is read once here, so the text will not follow later changes of stage
                 // while this popup lives.
-                this.message = ("Run max. distance! " + GameContext.Stage);
+                this.message = ("Run max. distance! " + GameContext.GetIntSettingValue());
                 // Total life is about 1 s grow, then holdTime, then 1 s shrink: 3 s hold gives
                 // roughly 5 s.
                 this.holdTime = 3;

@@ -5,6 +5,7 @@ internal static class Program
 		// The using block disposes the game after Run returns.
 		using (MainGame game = new MainGame())
 		{
+			VirtualController.Attach(game);
 			game.Run();
 		}
 	}

@@ -15,11 +15,11 @@ public sealed class SaveStorage
     {
         // Opening waits synchronously for the asynchronous open, so the constructor blocks until
         // the container is ready.
-        IAsyncResult result = GameContext.StorageManager.StorageDevice.
-            BeginOpenContainer(GameContext.SaveGameTitle, null, null);
+        IAsyncResult result = GameContext.Instance.SaveDevice.
+            BeginOpenContainer(GameContext.ConfigFileName, null, null);
         result.AsyncWaitHandle.WaitOne();
         
-        _storageContainer = GameContext.StorageManager.StorageDevice.EndOpenContainer(result);
+        _storageContainer = GameContext.Instance.SaveDevice.EndOpenContainer(result);
         
         // The container opened is always the one named by the save game title; saveGameName is
         // only stored.

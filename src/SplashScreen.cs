@@ -70,7 +70,7 @@ sealed class SplashScreen : GameScreen
     
         SetTransitionOffTime(TimeSpan.FromSeconds(0.4));
         
-        SetIsPopup(true);
+        SetPopup(true);
 
         _playOffset = 0.0f;
         _streakOffset = 0.0f;
@@ -140,7 +140,7 @@ sealed class SplashScreen : GameScreen
                 {
                     _streakOffset = 0.0f;
 
-                    if (!IsExiting())
+                    if (!GetIsExiting())
                     {
                         // We've completed, change to title screen
                         transitionToGame();
@@ -271,36 +271,36 @@ sealed class SplashScreen : GameScreen
         // to 4 units) until it runs out.
         if (_playOffset >= 1.0f && _fadeTimeout > 0.3f)
         {
-            playLogoOffset = MathHelper2.RandomRange(10 * GameContext.PositionScale, 16 * GameContext.PositionScale);
+            playLogoOffset = MathHelper2.NextFloat(10 * GameContext.ResolutionScale, 16 * GameContext.ResolutionScale);
         }
         else if (_playOffset >= 1.0f && _fadeTimeout > 0.0f)
         {
-            playLogoOffset = MathHelper2.RandomRange(-2 * GameContext.PositionScale, 4 * GameContext.PositionScale);
+            playLogoOffset = MathHelper2.NextFloat(-2 * GameContext.ResolutionScale, 4 * GameContext.ResolutionScale);
         }
         
         // Calculate play logo position
-        Vector2 playLogoPosition = new Vector2((GameContext.ScreenDimensions.X - _splashLogo.Width * GameContext.SpriteScale) / 2.0f - 6*GameContext.PositionScale, (int)playLogoOffset + 576*GameContext.PositionScale + ((1.0f-explosionOffset) * 900*GameContext.PositionScale) );
+        Vector2 playLogoPosition = new Vector2((GameContext.ReferenceResolution.X - _splashLogo.Width * GameContext.ResolutionScale) / 2.0f - 6*GameContext.ResolutionScale, (int)playLogoOffset + 576*GameContext.ResolutionScale + ((1.0f-explosionOffset) * 900*GameContext.ResolutionScale) );
 
         // Draw play logo
         DrawingManager.DrawOnHudLayer(
-            new DrawRequest(_splashLogo, playLogoPosition, true, null, 0, new Vector2(GameContext.SpriteScale), Vector2.Zero, false, new Color(255, 255, 255) * _fadeOffset, false, false, null),
+            new DrawRequest(_splashLogo, playLogoPosition, true, null, 0, new Vector2(GameContext.ResolutionScale), Vector2.Zero, false, new Color(255, 255, 255) * _fadeOffset, false, false, null),
                             1, DrawingBlendingType.AlphaBlend);
 
         // Draw background streaks
         DrawingManager.DrawOnHudLayer(_streak, new Vector2(0,
-            (int)playLogoOffset + GetScreenManager().GetGraphicsDevice().Viewport.Height - _streak.Height * GameContext.SpriteScale),
+            (int)playLogoOffset + GetScreenManager().GetGraphicsDevice().Viewport.Height - _streak.Height * GameContext.ResolutionScale),
             null,
             new Color(255, 255, 255) * (Math.Max(Math.Min(_streakOffset,1.0f),0.0f)), 
-            0f, Vector2.Zero, GameContext.SpriteScale, SpriteEffects.None, 0.0f,1);
+            0f, Vector2.Zero, GameContext.ResolutionScale, SpriteEffects.None, 0.0f,1);
         
         // Calculate title position
-        Vector2 starPosition = new Vector2((GameContext.ScreenDimensions.X - _btwImage.Width * GameContext.SpriteScale) / 2.0f,
-                              (int)playLogoOffset + 418 * GameContext.PositionScale - ((1.0f - explosionOffset) * 1200 * GameContext.PositionScale));
+        Vector2 starPosition = new Vector2((GameContext.ReferenceResolution.X - _btwImage.Width * GameContext.ResolutionScale) / 2.0f,
+                              (int)playLogoOffset + 418 * GameContext.ResolutionScale - ((1.0f - explosionOffset) * 1200 * GameContext.ResolutionScale));
 
         // Draw title
         DrawingManager.DrawOnHudLayer(_btwImage, starPosition,null,
                               new Color(255, 255, 255) * _fadeOffset, 0.0f,
-                              Vector2.Zero , GameContext.SpriteScale, SpriteEffects.None, 0.0f,1);
+                              Vector2.Zero , GameContext.ResolutionScale, SpriteEffects.None, 0.0f,1);
     }
 
     /// <summary>

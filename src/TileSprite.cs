@@ -52,12 +52,12 @@ class TileSprite
         this.Layer = drawLayer;
         this.BlendingType = blendingType;
         ScrollSpeed = vectorSpeed;
-        this.TileIndex = GameContext.GameTiles.GetTileByName(tileName).TileIndex;
+        this.TileIndex = GameContext.SurfaceMaterial.GetTileByName(tileName).TileIndex;
 
         Request = new DrawRequest();
 
-        Request.texture = GameContext.GameTiles.Texture;
-        Request.sourceRectangle = GameContext.GameTiles.Tiles[TileIndex].SourceRectangle;
+        Request.texture = GameContext.SurfaceMaterial.Texture;
+        Request.sourceRectangle = GameContext.SurfaceMaterial.Tiles[TileIndex].SourceRectangle;
         Request.pivot = pivotPoint;
         Request.isPivotRelative = isPivotRelative;
         Request.tint = Color.White;
@@ -156,7 +156,7 @@ class TileSprite
     {
         // The source rectangle is read again every frame so that a tile whose rectangle changes in
         // the tileset is followed.
-        Request.sourceRectangle = GameContext.GameTiles.Tiles[TileIndex].SourceRectangle;
+        Request.sourceRectangle = GameContext.SurfaceMaterial.Tiles[TileIndex].SourceRectangle;
         
         // A nonzero Velocity takes priority and skips scrolling altogether, so a moving sprite
         // never wraps.

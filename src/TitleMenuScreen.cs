@@ -18,7 +18,7 @@ sealed class TitleMenuScreen : MenuScreen
         : base()
     {
         IsPopup = true;
-        SetIsPopup(true);
+        SetPopup(true);
         ControllingPlayer = -1;
     }
 
@@ -28,7 +28,7 @@ sealed class TitleMenuScreen : MenuScreen
     public TitleMenuScreen(PlayerIndex index) : base()
     {
         IsPopup = true;
-        SetIsPopup(true);
+        SetPopup(true);
         ControllingPlayer = (int)index;
     }
 
@@ -51,20 +51,20 @@ sealed class TitleMenuScreen : MenuScreen
 
         // Entries to the menu.
         MenuEntry exitOption = new MenuEntry(StringTable.ResolveString(488857662));
-        exitOption.AddSelected(OnExitEntrySelected);
+        exitOption.Selected += OnExitEntrySelected;
         GetEntries().Add(exitOption);
 
         // The controller entry appears only for the starting player, and only if a handler was
         // attached before the content loads.
-        if (ControllingPlayer >= 0 && ControllingPlayer == (int)GameContext.StartPlayer && controllerSelected != null)
+        if (ControllingPlayer >= 0 && ControllingPlayer == (int)GameContext.ActivePlayerIndex && controllerSelected != null)
         {
             MenuEntry controllerOption = new MenuEntry(StringTable.ResolveString(488857644));
-            controllerOption.AddSelected(OnControllerEntrySelected);
+            controllerOption.Selected += OnControllerEntrySelected;
             GetEntries().Add(controllerOption);
         }
 
         MenuEntry confirmOption = new MenuEntry(StringTable.ResolveString(488857692));
-        confirmOption.AddSelected(OnConfirmEntrySelected);
+        confirmOption.Selected += OnConfirmEntrySelected;
         GetEntries().Add(confirmOption);
 
         base.LoadContent();
@@ -100,9 +100,9 @@ sealed class TitleMenuScreen : MenuScreen
     protected void OnConfirmAccepted(object sender, PlayerIndexEventArgs e)
     {
         // Guards against accepting twice while this screen is already exiting.
-        if (!IsExiting())
+        if (!GetIsExiting())
         {
-            GameplayScreen2.IsRunning = false;
+            GameplayScreen2.IsPaused = false;
             GetScreenManager().AddScreen(new HudScreen());
             ExitScreen();
         }

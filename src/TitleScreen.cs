@@ -52,8 +52,8 @@ sealed class TitleScreen : GameScreen
     /// </summary>
     public TitleScreen()
     {
-        TransitionOnTime = TimeSpan.FromSeconds(1.0);
-        TransitionOffTime = TimeSpan.FromSeconds(1.0);
+        SetTransitionOnTime(TimeSpan.FromSeconds(1.0));
+        SetTransitionOffTime(TimeSpan.FromSeconds(1.0));
 
         // Seconds counted down after the profile loads before gameplay is started.
         anim_Alpha = 2f;
@@ -61,10 +61,10 @@ sealed class TitleScreen : GameScreen
         awaitingPlayer = true;
         isExiting = false;
         
-        stringPosition = new Vector2(GameContext.ScreenSize.X * 0.5f, GameContext.ScreenSize.Y * 0.5f);
-        effectBounds = new Rectangle(0, 0, GameContext.ScreenSize.X, GameContext.ScreenSize.Y);
+        stringPosition = new Vector2(GameContext.ReferenceResolution.X * 0.5f, GameContext.ReferenceResolution.Y * 0.5f);
+        effectBounds = new Rectangle(0, 0, GameContext.ReferenceResolution.X, GameContext.ReferenceResolution.Y);
 
-        IsPopup = true;
+        SetPopup(true);
     }
     #endregion
 
@@ -98,7 +98,7 @@ sealed class TitleScreen : GameScreen
     /// </summary>
     private void LoadingThread()
     {
-        ContentManager content = ScreenManager.Content;
+        ContentManager content = GetScreenManager().GetContent();
         image = content.Load<Texture2D>(@"Gui/BTWIntro");
         image_ = content.Load<Texture2D>(@"Gui/SignUpLogoAlpha");
 
@@ -123,7 +123,7 @@ sealed class TitleScreen : GameScreen
             
             // isExiting guards against queueing gameplay twice in the frames before ExitScreen
             // takes effect.
-            if (anim_Alpha < 0f && !IsExiting && !isExiting)
+            if (anim_Alpha < 0f && !GetIsExiting() && !isExiting)
             {
                 preExitScreen();
             }
@@ -215,12 +215,12 @@ sealed class TitleScreen : GameScreen
         
         if (awaitingPlayer)
         {
-            ScreenManager.SetBackgroundFade(1f, 1);
+            GetScreenManager().DrawFade(1f, 1);
             alpha = anim_Back;
         } else
         {
-            ScreenManager.SetBackgroundFade(1f - TransitionAlpha, 1);
-            alpha = MathHelper.Clamp(anim_Back * (1f - TransitionAlpha), 0f, 1f);
+            GetScreenManager().DrawFade(1f - TransitionAlpha(), 1);
+            alpha = MathHelper.Clamp(anim_Back * (1f - TransitionAlpha()), 0f, 1f);
         }
 
         Color col = new Color(1f, 1f, 1f) * alpha;
@@ -228,14 +228,14 @@ sealed class TitleScreen : GameScreen
         DrawingManager.DrawOnHudLayer(
             image, stringPosition, null, col,
             0f, new Vector2((float)image.Width * 0.5f, (float)image.Height * 0.5f),
-            GameContext.TextScale, SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+            GameContext.ResolutionScale, SpriteEffects.None, 0f, 1);
         if (!profileDataLoading && !isExiting)
         {
             if(GameContext.IsPlayingOnWindows || GameContext.IsPlayingOnXbox){
                 DrawingManager.DrawOnHudLayer(image_,
-                    new Vector2(GameContext.ScreenSize.X - (150 + image_.Width) * GameContext.TextScale, GameContext.ScreenSize.Y - (100 + image_.Height) * GameContext.TextScale), null,
-                    col, 0f, Vector2.Zero, GameContext.TextScale, SpriteEffects.None, 0f,
-                    OverlayHudLayer.Middle1);
+                    new Vector2(GameContext.ReferenceResolution.X - (150 + image_.Width) * GameContext.ResolutionScale, GameContext.ReferenceResolution.Y - (100 + image_.Height) * GameContext.ResolutionScale), null,
+                    col, 0f, Vector2.Zero, GameContext.ResolutionScale, SpriteEffects.None, 0f,
+                    1);
             }
         }
         
@@ -244,11 +244,11 @@ sealed class TitleScreen : GameScreen
             // appeared at least once.
             needsToWait = true;
             string text = "Signing In...";
-            DrawingManager.DrawOnHudLayer(ScreenManager.MenuFont, text,
-                new Vector2(GameContext.ScreenSize.X * 0.5f, GameContext.ScreenSize.Y - 300f * GameContext.TextScale),
-                new Color(1f, 1f, 1f) * (1f - TransitionAlpha) * 0.3f, 0f,
-                ScreenManager.MenuFont.MeasureString(text) * 0.5f, GameContext.TextScale * 0.6f,
-                SpriteEffects.None, 0f, OverlayHudLayer.Middle1);
+            DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), text,
+                new Vector2(GameContext.ReferenceResolution.X * 0.5f, GameContext.ReferenceResolution.Y - 300f * GameContext.ResolutionScale),
+                new Color(1f, 1f, 1f) * (1f - TransitionAlpha()) * 0.3f, 0f,
+                GetScreenManager().GetMainFont().MeasureString(text) * 0.5f, GameContext.ResolutionScale * 0.6f,
+                SpriteEffects.None, 0f, 1);
         }
     }
     #endregion
@@ -268,8 +268,8 @@ sealed class TitleScreen : GameScreen
             if (device != null)
             {
                 // Set activePlayer properly
-                GameContext.activePlayer = (PlayerIndex)newPlayer;
-                GameContext.Settings.LoadGame(ScreenManager.Content, device);
+                GameContext.ActivePlayerIndex = (PlayerIndex)newPlayer;
+                GameContext.Instance.LoadContent(GetScreenManager().GetContent(), device);
 
                 // Make sure we load preferences for later purposes!
                 AudioManager.LoadPreferences();
@@ -288,9 +288,9 @@ sealed class TitleScreen : GameScreen
     {
         // Gameplay and HUD are queued before this screen exits, so there is no frame with no
         // screen.
-        ScreenManager.AddScreen(new GameplayScreen2());
-        ScreenManager.AddOverlayScreen(new HudScreen());
-        GameplayScreen2.keepCachedMaskAlive = false;
+        GetScreenManager().AddScreen(new GameplayScreen2());
+        GetScreenManager().AddScreen(new HudScreen());
+        GameplayScreen2.IsPaused = false;
 
         _ = GameContext.MessageTimer;
 

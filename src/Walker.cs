@@ -12,6 +12,7 @@ using FarseerPhysics;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Joints;
 using FarseerPhysics.Factories;
+using BombThoseWheelers;
 
 /// <summary>
 /// A figure that walks across the screen, bounces at the edges and drops a bomb when its assigned
@@ -69,41 +70,41 @@ internal sealed class Walker
         movementSpeed = 3f;
         moveDirection = 1;
 
-        animatationTileIndex = GameContext.SpriteSheet.GetTileByName("MainCharIdle").TileIndex;
+        animatationTileIndex = GameContext.SurfaceMaterial.GetTileByName("MainCharIdle").TileIndex;
 
 
         drawingInfo = new DrawRequest();
-        drawingInfo.texture = GameContext.SpriteSheet.Texture;
+        drawingInfo.texture = GameContext.SurfaceMaterial.Texture;
         drawingInfo.pivot = new Vector2(0.5f);
         drawingInfo.isPivotRelative = true;
         drawingInfo.scaleRatio = new Vector2(1);
-        drawingInfo.sourceRectangle = GameContext.SpriteSheet.Tiles[animatationTileIndex].SourceRectangle;
+        drawingInfo.sourceRectangle = GameContext.SurfaceMaterial.Tiles[animatationTileIndex].SourceRectangle;
         drawingInfo.rotation = 0;
 
         drawingInfoBombs = new DrawRequest();
-        drawingInfoBombs.texture = GameContext.SpriteSheet.Texture;
+        drawingInfoBombs.texture = GameContext.SurfaceMaterial.Texture;
         drawingInfoBombs.pivot = new Vector2(0.5f);
         drawingInfoBombs.isPivotRelative = true;
         drawingInfoBombs.tint = Color.White;
         drawingInfoBombs.scaleRatio = new Vector2(1);
         // When there is no body, the bomb and arm drawing in Draw read movementDeterminerBody, so
         // Draw needs a body whenever bombs are held or the arm animation is running.
-        drawingInfoBombs.sourceRectangle = GameContext.SpriteSheet.GetTileByName(StringTable.ResolveString(488860673)).SourceRectangle;
+        drawingInfoBombs.sourceRectangle = GameContext.SurfaceMaterial.GetTileByName(StringTable.ResolveString(488860673)).SourceRectangle;
 
         drawingInfoArms = new DrawRequest();
-        drawingInfoArms.texture = GameContext.SpriteSheet.Texture;
+        drawingInfoArms.texture = GameContext.SurfaceMaterial.Texture;
         drawingInfoArms.pivot = new Vector2(0.5f);
         drawingInfoArms.isPivotRelative = true;
         drawingInfoArms.tint = Color.White;
         drawingInfoArms.scaleRatio = new Vector2(1);
-        drawingInfoArms.sourceRectangle = GameContext.SpriteSheet.GetTileByName("MainCharThrow").SourceRectangle;
+        drawingInfoArms.sourceRectangle = GameContext.SurfaceMaterial.GetTileByName("MainCharThrow").SourceRectangle;
 
         thrownBombTrailParsEmittors = new PersonalParticleEmittor[3];
         thrownBombTrailParsEmittors[0] = new PersonalParticleEmittor(15f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(6), Vector2.Zero, Vector2.Zero, false);
         thrownBombTrailParsEmittors[1] = new PersonalParticleEmittor(40f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(7), Vector2.Zero, Vector2.Zero, false);
         thrownBombTrailParsEmittors[2] = new PersonalParticleEmittor(15f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(8), Vector2.Zero, Vector2.Zero, false);
 
-        messageIconSourceRect = GameContext.SpriteSheet.GetTileByName("NiceProgressBar").SourceRectangle;
+        messageIconSourceRect = GameContext.SurfaceMaterial.GetTileByName("NiceProgressBar").SourceRectangle;
 
         Spawn(spawnHeight, spawnOnRight, withoutBody, startDelay, thrownThangerButton, controllingPlayer);
     }
@@ -141,7 +142,7 @@ internal sealed class Walker
         float spawnX = -100f;
         if (spawnOnRight)
         {
-            spawnX = GameContext.ScreenSize.X + 100f;
+            spawnX = GameContext.ReferenceResolution.X + 100f;
         }
         Vector2 spawnPosition = new Vector2(spawnX / 64f, spawnHeight / 64f);
         SetPosition(spawnPosition);
@@ -332,7 +333,7 @@ internal sealed class Walker
                 throwBreakWordsAlpha = Math.Max(0, throwBreakWordsAlpha - elapsedTime);
             }
             Vector2 writingPosition = new Vector2(0.4f);
-            DrawRequest drInfo = new DrawRequest(GameContext.SpriteSheet.Texture
+            DrawRequest drInfo = new DrawRequest(GameContext.SurfaceMaterial.Texture
                     , drawingInfo.position + new Vector2(10, 40), false, messageIconSourceRect
                     , 0, Vector2.One
                     , new Vector2(0, 0.5f), true

@@ -68,7 +68,7 @@ namespace BombThoseWheelers
         {
             SceneCamera = new Camera();
             SceneCamera.ViewPortPosition = new Point(0, 0);
-            SceneCamera.ViewPortSize = GameContext.ScreenSize;
+            SceneCamera.ViewPortSize = GameContext.ReferenceResolution;
             SceneCamera.ZoomTarget = new Vector2(1f);
             SceneCamera.ViewPortIndex = 0;
             SceneCamera.Enabled = true;
@@ -76,16 +76,16 @@ namespace BombThoseWheelers
             // and the game starts when it gets there.
             SceneCamera.Position = new Vector2(SceneCamera.ScreenCenter.X + 1400f, SceneCamera.ScreenCenter.Y);
             DrawingManager.Cameras[0] = SceneCamera;
-            GameLevel_Resize(null, new PlayerIndexEventArgs(GameContext.MainPlayer));
+            GameLevel_Resize(null, new PlayerIndexEventArgs(GameContext.ActivePlayerIndex));
             PlayerJoined = new int[] { -1, -1, -1, -1 };
-            PlayerJoined[(int)GameContext.MainPlayer] = 1;
+            PlayerJoined[(int)GameContext.ActivePlayerIndex] = 1;
             vehiclesToCreate = 1;
 
             playerVehiclesToCreate = new List<PlayerIndex>();
-            playerVehiclesToCreate.Add(GameContext.MainPlayer);
+            playerVehiclesToCreate.Add(GameContext.ActivePlayerIndex);
             playerBarAmount = 0;
-            TransitionOnTime = TimeSpan.FromSeconds(1.5);
-            TransitionOffTime = TimeSpan.FromSeconds(0);
+            SetTransitionOnTime(TimeSpan.FromSeconds(1.5));
+            SetTransitionOffTime(TimeSpan.FromSeconds(0));
             CameraShake = 0;
             fadingOut = false;
             SkipDraw = true;
@@ -99,11 +99,11 @@ namespace BombThoseWheelers
         public override void LoadContent()
         {
             // Without loaded assets, none of the content for this screen is built.
-            if (!Features.AssetsLoaded) return;
+            if (!Features.ContentLoaded) return;
 
-            if (!SceneManager.ActiveScene.Materials.Contains(GameContext.DefaultMaterial))
+            if (!SceneManager.ActiveScene.Materials.Contains(GameContext.SurfaceMaterial))
             {
-                SceneManager.ActiveScene.Materials.Add(GameContext.DefaultMaterial);
+                SceneManager.ActiveScene.Materials.Add(GameContext.SurfaceMaterial);
             }
 
             // The bloom post-process item is registered only once per scene and is found by the
@@ -135,7 +135,7 @@ namespace BombThoseWheelers
 
             gfxObjs = new List<TileSprite>();
             TileSprite background = new TileSprite(StringTable.ResolveString(488859517), SceneCamera.ScreenCenter, 8, DrawingBlendingType.MaskedColor);
-            background.SetScale(new Vector2(GameContext.ScreenSize.X, 1f));
+            background.SetScale(new Vector2(GameContext.ReferenceResolution.X, 1f));
             gfxObjs.Add(background);
             gfxObjs.Add(new SceneSprite(StringTable.ResolveString(488859488), new Vector2(660f, 300f), 2f));
             gfxObjs.Add(new SceneSprite(StringTable.ResolveString(488859542), new Vector2(225f, 335f), 2f));
@@ -143,36 +143,36 @@ namespace BombThoseWheelers
             gfxObjs.Add(new SceneSprite(StringTable.ResolveString(488859562), new Vector2(500f, 250f), 2f));
             gfxObjs.Add(new SceneSprite(StringTable.ResolveString(488859608), new Vector2(1030f, 150f), 4f));
             gfxObjs.Add(new SceneSprite(StringTable.ResolveString(488859599), new Vector2(795f, 400f), 4f));
-            gfxObjs.Add(new TileSprite(StringTable.ResolveString(488859646), new Vector2(760f, GameContext.ScreenSize.Y), new Vector2(0f, 1f), true, true, new Vector2(365.7f, 0f), 6, DrawingBlendingType.MaskedColor));
-            gfxObjs.Add(new TileSprite(StringTable.ResolveString(488859618), new Vector2(700f, GameContext.ScreenSize.Y), new Vector2(0f, 1f), true, true, new Vector2(400f, 0f), 6, DrawingBlendingType.MaskedColor));
+            gfxObjs.Add(new TileSprite(StringTable.ResolveString(488859646), new Vector2(760f, GameContext.ReferenceResolution.Y), new Vector2(0f, 1f), true, true, new Vector2(365.7f, 0f), 6, DrawingBlendingType.MaskedColor));
+            gfxObjs.Add(new TileSprite(StringTable.ResolveString(488859618), new Vector2(700f, GameContext.ReferenceResolution.Y), new Vector2(0f, 1f), true, true, new Vector2(400f, 0f), 6, DrawingBlendingType.MaskedColor));
             gfxObjs.Add(new TileSprite(StringTable.ResolveString(488859158), new Vector2(400f, 585f), false, 6, DrawingBlendingType.MaskedColor));
             gfxObjs.Add(new TileSprite(StringTable.ResolveString(488859142), new Vector2(900f, 585f), false, 6, DrawingBlendingType.MaskedColor));
-            gfxObjs.Add(new TileSprite(StringTable.ResolveString(488859190), new Vector2(GameContext.ScreenSize.X / 2f, GameContext.ScreenSize.Y - 52), 6, DrawingBlendingType.MaskedColor));
+            gfxObjs.Add(new TileSprite(StringTable.ResolveString(488859190), new Vector2(GameContext.ReferenceResolution.X / 2f, GameContext.ReferenceResolution.Y - 52), 6, DrawingBlendingType.MaskedColor));
             bannerSprite = new SceneSprite(StringTable.ResolveString(488859173), new Vector2(650f, 105f), 4f);
             gfxObjs.Add(bannerSprite);
             gfxObjs.Add(new TileSprite(StringTable.ResolveString(488859208), new Vector2(1180f, 628f), false, 4, DrawingBlendingType.MaskedColor));
             gfxObjs.Add(new SceneSprite(StringTable.ResolveString(488859261), new Vector2(107f, 229f), 4f));
 
-            playerIconBK = new DrawRequest(GameContext.DefaultMaterial.Texture, new Vector2(150, 100), true,
-                    new Rectangle?(GameContext.DefaultMaterial.GetTileByName(StringTable.ResolveString(488859244)).SourceRectangle),
+            playerIconBK = new DrawRequest(GameContext.SurfaceMaterial.Texture, new Vector2(150, 100), true,
+                    new Rectangle?(GameContext.SurfaceMaterial.GetTileByName(StringTable.ResolveString(488859244)).SourceRectangle),
                         0.0f, Vector2.One, new Vector2(0.5f), true, Color.White, false, false);
 
-            playerIcon = new DrawRequest(GameContext.DefaultMaterial.Texture, new Vector2(150, 100), true,
-                    new Rectangle?(GameContext.DefaultMaterial.GetTileByName(StringTable.ResolveString(488859285)).SourceRectangle),
+            playerIcon = new DrawRequest(GameContext.SurfaceMaterial.Texture, new Vector2(150, 100), true,
+                    new Rectangle?(GameContext.SurfaceMaterial.GetTileByName(StringTable.ResolveString(488859285)).SourceRectangle),
                     0.0f, Vector2.One, new Vector2(1),true, Color.White, false, false);
 
-            playerGlow = new DrawRequest(GameContext.DefaultMaterial.Texture, new Vector2(150, 100), true,
-                    new Rectangle?(GameContext.DefaultMaterial.GetTileByName(StringTable.ResolveString(488859313)).SourceRectangle),
+            playerGlow = new DrawRequest(GameContext.SurfaceMaterial.Texture, new Vector2(150, 100), true,
+                    new Rectangle?(GameContext.SurfaceMaterial.GetTileByName(StringTable.ResolveString(488859313)).SourceRectangle),
                     0.0f, Vector2.One, new Vector2(0.5f), true, Color.White, false, false);
 
             Audio = new PopupList();
 
-            Popup.LoadTextures(ScreenManager.Content);
-            Popup.Font = ScreenManager.MenuFont;
-            Walker.MessageFont = ScreenManager.FXFont;
-            LivesIndicator.CountFont = ScreenManager.MenuFont;
+            Popup.LoadTextures(GetScreenManager().GetContent());
+            Popup.Font = GetScreenManager().GetMainFont();
+            Walker.MessageFont = GetScreenManager().GetSecondaryFont();
+            LivesIndicator.CountFont = GetScreenManager().GetMainFont();
 
-            if (!GameContext.DisableAudio)
+            if (!GameContext.IsMuted)
             {
                 // Create our song thread
                 ThreadStart songThreadStart = new ThreadStart(BackgroundSetSong_Beginning);
@@ -235,19 +235,19 @@ namespace BombThoseWheelers
 
             if (GameContext.GameOver)
             {
-                if (input.IsNewButtonPress(Buttons.X, GameContext.MainPlayer))
+                if (input.IsNewButtonPress(Buttons.X, GameContext.ActivePlayerIndex))
                 {
-                    GameLevel_Resize(null, new PlayerIndexEventArgs(GameContext.MainPlayer));
+                    GameLevel_Resize(null, new PlayerIndexEventArgs(GameContext.ActivePlayerIndex));
                 }
-                else if (input.IsNewButtonPress(Buttons.A, GameContext.MainPlayer))
+                else if (input.IsNewButtonPress(Buttons.A, GameContext.ActivePlayerIndex))
                 {
                     ExitScreen();
-                    ScreenManager.AddScreen(new HudScreen());
-                    ScreenManager.AddScreen(new HighScoresScreen());
+                    GetScreenManager().AddScreen(new HudScreen());
+                    GetScreenManager().AddScreen(new HighScoresScreen());
                 }
-                else if (newHighScore && input.IsNewButtonPress(Buttons.Y, GameContext.MainPlayer))
+                else if (newHighScore && input.IsNewButtonPress(Buttons.Y, GameContext.ActivePlayerIndex))
                 {
-                    ScreenManager.PostScore(GameContext.MainPlayer, String.Format(StringTable.ResolveString(488859359), GameContext.GetScore().ToString()));
+                    GetScreenManager().ShowMessageComposer(GameContext.ActivePlayerIndex, String.Format(StringTable.ResolveString(488859359), GameContext.GetTargetCounterValue().ToString()));
                 }
             }
             else if (GameContext.GameStarted && livesIndicator.IsActive)
@@ -260,14 +260,14 @@ namespace BombThoseWheelers
                         {
                             TitleMenuScreen resumeScreen = new TitleMenuScreen((PlayerIndex)i);
                             resumeScreen.AddControllerSelected(new EventHandler<PlayerIndexEventArgs>(GameLevel_Resize));
-                            ScreenManager.AddScreen(resumeScreen);
+                            GetScreenManager().AddScreen(resumeScreen);
                         }
                     }
                     else if (input.IsNewButtonPress(Buttons.A, (PlayerIndex)i))
                     {
-                        if (GameContext.IsTrial)
+                        if (GameContext.IsTrialMode)
                         {
-                            ScreenManager.AddScreen(new MessageBoxScreen(StringTable.ResolveString(488858186), StringTable.ResolveString(488858943)));
+                            GetScreenManager().AddScreen(new MessageBoxScreen(StringTable.ResolveString(488858186), StringTable.ResolveString(488858943)));
                         }
                         else
                         {
@@ -304,7 +304,7 @@ namespace BombThoseWheelers
         /// </summary>
         public override void ExitScreen()
         {
-            GameplayScreen2.IsRunning = false;
+            GameplayScreen2.IsPaused = false;
             base.ExitScreen();
         }
 
@@ -316,9 +316,9 @@ namespace BombThoseWheelers
         /// </summary>
         void GameLevel_Resize(object sender, PlayerIndexEventArgs a)
         {
-            GameContext.SetScore(0);
-            GameContext.SetStage(0);
-            GameContext.SetWave(1f);
+            GameContext.SetTargetCounterValue(0);
+            GameContext.SetIntSettingValue(0);
+            GameContext.SetFloatSettingValue(1f);
             GameContext.PlayTime = 0;
             playerStartTime = 0;
             EndTimer = 0;
@@ -375,18 +375,18 @@ namespace BombThoseWheelers
             // Physics units are pixels divided by 64. The floor is 1.2 times the screen width,
             // centered, and 1.375 units (88 px) thick, so its top edge lies 88 px above the bottom
             // of the screen.
-            Vector2 pos = new Vector2((GameContext.ScreenSize.X / 2.0f) / 64f, (GameContext.ScreenSize.Y - 44) / 64f);
-            floor = BodyFactory.CreateRectangle(MainGame.PhysicsWorld, ((GameContext.ScreenSize.X * 1.2f) / 64f), 1.375f, 1, pos);
+            Vector2 pos = new Vector2((GameContext.ReferenceResolution.X / 2.0f) / 64f, (GameContext.ReferenceResolution.Y - 44) / 64f);
+            floor = BodyFactory.CreateRectangle(MainGame.PhysicsWorld, ((GameContext.ReferenceResolution.X * 1.2f) / 64f), 1.375f, 1, pos);
             floor.IsStatic = true;
             floor.Restitution = .3f;
             floor.Friction = 0.5f;
             wavePool = new ParticlePool2();
             livesIndicator = new LivesIndicator();
             walkers = new WalkerList();
-            walkers.SpawnWalker(100f, false, 0f, Buttons.Y, GameContext.MainPlayer);
-            walkers.SpawnWalker(200f, true, 1f, Buttons.X, GameContext.MainPlayer);
-            walkers.SpawnWalker(300f, false, 2f, Buttons.B, GameContext.MainPlayer);
-            walkers.SpawnWalker(400f, true, 3f, Buttons.A, GameContext.MainPlayer);
+            walkers.SpawnWalker(100f, false, 0f, Buttons.Y, GameContext.ActivePlayerIndex);
+            walkers.SpawnWalker(200f, true, 1f, Buttons.X, GameContext.ActivePlayerIndex);
+            walkers.SpawnWalker(300f, false, 2f, Buttons.B, GameContext.ActivePlayerIndex);
+            walkers.SpawnWalker(400f, true, 3f, Buttons.A, GameContext.ActivePlayerIndex);
 
             // Entry 0 is always the main player, who keeps every walker they were spawned with;
             // later joiners are handed walkers in the same order as in HandleInput.
@@ -416,12 +416,12 @@ namespace BombThoseWheelers
         private void StartNextWave()
         {
             highlightMultFlash = true;
-            multPrefix = GameContext.ScoreText;
-            GameContext.SetWave(GameContext.GetWave() + 1);
+            multPrefix = GameContext.GetAnimatedCounterText();
+            GameContext.SetFloatSettingValue(GameContext.GetFloatSettingValue() + 1);
             // The number of spawns in a wave grows with the wave number, for example wave 2 gives
             // 2 + 6 = 8 and wave 3 gives 11; turnOnLabelsTotalCount keeps the starting count so
             // the update can tell whether any spawn of this wave has happened yet.
-            turnOnLabelsState = 2 + (int)(3f * GameContext.GetWave());
+            turnOnLabelsState = 2 + (int)(3f * GameContext.GetFloatSettingValue());
             turnOnLabelsTotalCount = turnOnLabelsState;
             currentSetupTime = 4f;
         }
@@ -473,7 +473,7 @@ namespace BombThoseWheelers
                     {
                         // The shake offset is up to plus or minus 2 px times the remaining shake
                         // value, and it fades out as the value counts down in seconds.
-                        Vector2 cSh = new Vector2(MathHelper2.Random(-2f, 2f) * CameraShake, MathHelper2.Random(-2f, 2f) * CameraShake);
+                        Vector2 cSh = new Vector2(MathHelper2.NextFloat(-2f, 2f) * CameraShake, MathHelper2.NextFloat(-2f, 2f) * CameraShake);
                         CameraShake -= timeDelta;
                         SceneCamera.Position = SceneCamera.ScreenCenter + cSh;
                     }
@@ -534,7 +534,7 @@ namespace BombThoseWheelers
                         if (EndTimer == 0)
                         {
                             walkers[2].ShowMessage(StringTable.ResolveString(488858718), 3f);
-                            Audio.Spawn(PopupList.AudioCue.GameOver);
+                            Audio.Spawn(PopupList.AudioCue.Go);
                         }
 
                         if (EndTimer < 3)
@@ -546,11 +546,11 @@ namespace BombThoseWheelers
                             livesIndicator.Explode();
                             fadingOut = true;
                             fadeAmount = 0;
-                            ScoreList scores = GameContext.ScoreBoard.GetScores(true, 1);
+                            ScoreList scores = GameContext.Instance.BuildEntryList(true, 1);
                             // A new high score needs an empty board or a score above the top
                             // entry; with no entries at all, any score, even zero, counts as a
                             // high score.
-                            if (scores.Count == 0 || scores.Count > 0 && scores[0].Score < GameContext.GetScore())
+                            if (scores.Count == 0 || scores.Count > 0 && scores[0].Score < GameContext.GetTargetCounterValue())
                             {
                                 newHighScore = true;
                             }
@@ -571,7 +571,7 @@ namespace BombThoseWheelers
                             // The delay between spawns shrinks by 0.1 second per wave from 3
                             // seconds and bottoms out at 0.5 seconds, for example 2.5 seconds at
                             // wave 5 and 0.5 seconds from wave 25 on.
-                            currentSetupTime = Math.Max(0.5f, GAME_SETUP_TIME + 1 - (GameContext.GetWave() / 10.0f));
+                            currentSetupTime = Math.Max(0.5f, GAME_SETUP_TIME + 1 - (GameContext.GetFloatSettingValue() / 10.0f));
                             wavePool.Spawn();
                             turnOnLabelsState--;
                         }
@@ -591,14 +591,14 @@ namespace BombThoseWheelers
                         // the pool is empty and under three seconds of setup remain; clearing
                         // highlightMultFlash keeps it from repeating and switches the score label
                         // back to live text.
-                        if (GameContext.GetWave() > 0 &&
+                        if (GameContext.GetFloatSettingValue() > 0 &&
                             turnOnLabelsTotalCount == turnOnLabelsState &&
                             wavePool.ActiveCount == 0 &&
                             currentSetupTime < 3f)
                         {
                             if (turnOnLabel && highlightMultFlash)
                             {
-                                Audio.Spawn(PopupList.AudioCue.WaveStart);
+                                Audio.Spawn(PopupList.AudioCue.Run);
                                 highlightMultFlash = false;
                             }
                         }
@@ -608,7 +608,7 @@ namespace BombThoseWheelers
 
                     if (walkers.UpdateAll(timeDelta))
                     {
-                        ScreenManager.AddScreen(new TitleMenuScreen());
+                        GetScreenManager().AddScreen(new TitleMenuScreen());
                     }
                 }
 
@@ -622,7 +622,7 @@ namespace BombThoseWheelers
                     // for half a second before fading back out.
                     if (fadeAmount == 1f)
                     {
-                        GameContext.ScoreBoard.SaveScore(GameContext.MainPlayer, (long)GameContext.GetScore(), string.Empty, vehiclesToCreate, GameContext.GetWave(), GameContext.PlayTime);
+                        GameContext.Instance.AddEntryForPlayer(GameContext.ActivePlayerIndex, (long)GameContext.GetTargetCounterValue(), string.Empty, vehiclesToCreate, GameContext.GetLevel(), GameContext.PlayTime);
                         wavePool.Clear();
                         walkers.Clear();
                         fadingOut = false;
@@ -659,7 +659,7 @@ namespace BombThoseWheelers
                 backgroundSongCheckTime -= timeDelta;
                 // The music is checked every three seconds; errors from song changes are swallowed
                 // so that they never stop the game update.
-                if (backgroundSongCheckTime < 0 && !GameContext.DisableAudio)
+                if (backgroundSongCheckTime < 0 && !GameContext.IsMuted)
                 {
                     try
                     {
@@ -702,24 +702,24 @@ namespace BombThoseWheelers
             if (!GameContext.GameOver)
             {
                 string defaultLabel = StringTable.ResolveString(488858690);
-                DrawingManager.DrawOnLayer(new DrawRequest(ScreenManager.MenuFont, defaultLabel, new Vector2(130, 70), Vector2.Zero,
+                DrawingManager.DrawOnLayer(new DrawRequest(GetScreenManager().GetMainFont(), defaultLabel, new Vector2(130, 70), Vector2.Zero,
                     false, true, 0.0f, new Vector2(0.5f), Color.White), 6, DrawingBlendingType.MaskedColor);
 
-                DrawingManager.DrawOnLayer(new DrawRequest(ScreenManager.MenuFont, GameContext.HudValueText, new Vector2(200, 68), Vector2.Zero,
+                DrawingManager.DrawOnLayer(new DrawRequest(GetScreenManager().GetMainFont(), GameContext.IntSettingText, new Vector2(200, 68), Vector2.Zero,
                     false, true, 0.0f, new Vector2(0.55f), Color.White), 6, DrawingBlendingType.MaskedColor);
 
-                defaultLabel = GameContext.GetStatusText();
-                DrawingManager.DrawOnLayer(new DrawRequest(ScreenManager.MenuFont, defaultLabel, new Vector2(130, 100), Vector2.Zero,
+                defaultLabel = GameContext.FloatSettingText;
+                DrawingManager.DrawOnLayer(new DrawRequest(GetScreenManager().GetMainFont(), defaultLabel, new Vector2(130, 100), Vector2.Zero,
                     false, true, 0.0f, new Vector2(0.55f), Color.White), 6, DrawingBlendingType.MaskedColor);
 
                 defaultLabel = StringTable.ResolveString(488858750);
-                DrawingManager.DrawOnLayer(new DrawRequest(ScreenManager.MenuFont, defaultLabel, new Vector2(1120, 70), new Vector2(ScreenManager.MenuFont.MeasureString(defaultLabel).X * 0.5f, 0),
+                DrawingManager.DrawOnLayer(new DrawRequest(GetScreenManager().GetMainFont(), defaultLabel, new Vector2(1120, 70), new Vector2(GetScreenManager().GetMainFont().MeasureString(defaultLabel).X * 0.5f, 0),
                     false, true, 0.0f, new Vector2(0.5f), Color.White), 6, DrawingBlendingType.MaskedColor);
 
                 // During the wave intro the score label shows the text captured in StartNextWave,
                 // so it holds still until the wave-start cue clears highlightMultFlash.
-                defaultLabel = highlightMultFlash ? multPrefix : GameContext.ScoreText;
-                DrawingManager.DrawOnLayer(new DrawRequest(ScreenManager.MenuFont, defaultLabel, new Vector2(1120, 100), new Vector2(ScreenManager.MenuFont.MeasureString(defaultLabel).X * 0.5f, 0),
+                defaultLabel = highlightMultFlash ? multPrefix : GameContext.GetAnimatedCounterText();
+                DrawingManager.DrawOnLayer(new DrawRequest(GetScreenManager().GetMainFont(), defaultLabel, new Vector2(1120, 100), new Vector2(GetScreenManager().GetMainFont().MeasureString(defaultLabel).X * 0.5f, 0),
                     false, true, 0.0f, new Vector2(0.65f), Color.White), 6, DrawingBlendingType.MaskedColor);
 
                 //Draw Lights
@@ -777,68 +777,68 @@ namespace BombThoseWheelers
 
             if (GameContext.GameOver)
             {
-                Vector2 loc = new Vector2(GameContext.ScreenSize.X * 0.5f, 200);
+                Vector2 loc = new Vector2(GameContext.ReferenceResolution.X * 0.5f, 200);
                 string label = StringTable.ResolveString(488858731);
-                DrawingManager.DrawOnHudLayer(ScreenManager.FXFont, label, loc,
-                    Color.White * TimeArrayScale, 0f, ScreenManager.FXFont.MeasureString(label) * .5f,
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetSecondaryFont(), label, loc,
+                    Color.White * TransitionAlpha(), 0f, GetScreenManager().GetSecondaryFont().MeasureString(label) * .5f,
                     1f, SpriteEffects.None, 0f, 1);
 
-                loc = new Vector2(GameContext.ScreenSize.X * .4f, 330);
+                loc = new Vector2(GameContext.ReferenceResolution.X * .4f, 330);
                 label = StringTable.ResolveString(488858778);
-                DrawingManager.DrawOnHudLayer(ScreenManager.FXFont, label, loc,
-                    Color.White * TimeArrayScale, 0f, ScreenManager.FXFont.MeasureString(label) * .5f,
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetSecondaryFont(), label, loc,
+                    Color.White * TransitionAlpha(), 0f, GetScreenManager().GetSecondaryFont().MeasureString(label) * .5f,
                     .7f, SpriteEffects.None, 0f, 1);
 
-                loc = new Vector2(GameContext.ScreenSize.X * .4f, 380);
-                label = GameContext.ScoreText;
-                DrawingManager.DrawOnHudLayer(ScreenManager.MenuFont, label, loc,
-                    Color.White * TimeArrayScale, 0f, ScreenManager.MenuFont.MeasureString(label) * .5f,
+                loc = new Vector2(GameContext.ReferenceResolution.X * .4f, 380);
+                label = GameContext.GetAnimatedCounterText();
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), label, loc,
+                    Color.White * TransitionAlpha(), 0f, GetScreenManager().GetMainFont().MeasureString(label) * .5f,
                     1f, SpriteEffects.None, 0f, 1);
 
-                loc = new Vector2(GameContext.ScreenSize.X * .6f, 330);
+                loc = new Vector2(GameContext.ReferenceResolution.X * .6f, 330);
                 label = StringTable.ResolveString(488858774);
-                DrawingManager.DrawOnHudLayer(ScreenManager.FXFont, label, loc,
-                    Color.White * TimeArrayScale, 0f, ScreenManager.FXFont.MeasureString(label) * .5f,
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetSecondaryFont(), label, loc,
+                    Color.White * TransitionAlpha(), 0f, GetScreenManager().GetSecondaryFont().MeasureString(label) * .5f,
                     .7f, SpriteEffects.None, 0f, 1);
 
-                loc = new Vector2(GameContext.ScreenSize.X * .6f, 380);
-                label = GameContext.GetStatusText();
-                DrawingManager.DrawOnHudLayer(ScreenManager.MenuFont, label, loc,
-                    Color.White * TimeArrayScale, 0f, ScreenManager.MenuFont.MeasureString(label) * .5f,
+                loc = new Vector2(GameContext.ReferenceResolution.X * .6f, 380);
+                label = GameContext.FloatSettingText;
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), label, loc,
+                    Color.White * TransitionAlpha(), 0f, GetScreenManager().GetMainFont().MeasureString(label) * .5f,
                     1f, SpriteEffects.None, 0f, 1);
 
                 if (newHighScore)
                 {
-                    loc = new Vector2(GameContext.ScreenSize.X * 0.5f, GameContext.ScreenSize.Y - 200);
+                    loc = new Vector2(GameContext.ReferenceResolution.X * 0.5f, GameContext.ReferenceResolution.Y - 200);
                     label = StringTable.ResolveString(488858753);
-                    DrawingManager.DrawOnHudLayer(ScreenManager.FXFont, label, loc,
-                         Color.Yellow * TimeArrayScale, 0f, ScreenManager.FXFont.MeasureString(label) * .5f,
+                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetSecondaryFont(), label, loc,
+                         Color.Yellow * TransitionAlpha(), 0f, GetScreenManager().GetSecondaryFont().MeasureString(label) * .5f,
                         .9f, SpriteEffects.None, 0f, 1);
                 }
 
-                if (newHighScore && ScreenManager.IsHost(GameContext.MainPlayer))
+                if (newHighScore && GetScreenManager().CanPlayerCommunicate(GameContext.ActivePlayerIndex))
                 {
-                    loc = new Vector2(490, GameContext.ScreenSize.Y - 160);
-                    DrawingManager.DrawOnHudLayer(ScreenManager.Y, loc, null, Color.White * TimeArrayScale, 0, Vector2.Zero, .5f, SpriteEffects.None, 0f, 1);
+                    loc = new Vector2(490, GameContext.ReferenceResolution.Y - 160);
+                    DrawingManager.DrawOnHudLayer(GetScreenManager().HighlightTexture, loc, null, Color.White * TransitionAlpha(), 0, Vector2.Zero, .5f, SpriteEffects.None, 0f, 1);
                     label = StringTable.ResolveString(488858804);
-                    loc.X += ScreenManager.Y.Width * .5f + 10;
-                    DrawingManager.DrawOnHudLayer(ScreenManager.FXFont, label, loc,
-                        Color.White * TimeArrayScale, 0f, Vector2.Zero, .6f, SpriteEffects.None, 0f, 1);
+                    loc.X += GetScreenManager().HighlightTexture.Width * .5f + 10;
+                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetSecondaryFont(), label, loc,
+                        Color.White * TransitionAlpha(), 0f, Vector2.Zero, .6f, SpriteEffects.None, 0f, 1);
                 }
 
-                loc = new Vector2(150, GameContext.ScreenSize.Y - 160);
-                DrawingManager.DrawOnHudLayer(ScreenManager.A, loc, null, Color.White * TimeArrayScale, 0, Vector2.Zero, .5f, SpriteEffects.None, 0f, 1);
+                loc = new Vector2(150, GameContext.ReferenceResolution.Y - 160);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().AcceptButtonTexture, loc, null, Color.White * TransitionAlpha(), 0, Vector2.Zero, .5f, SpriteEffects.None, 0f, 1);
                 label = StringTable.ResolveString(488858844);
-                loc.X += ScreenManager.A.Width * .5f + 10;
-                DrawingManager.DrawOnHudLayer(ScreenManager.FXFont, label, loc,
-                    Color.White * TimeArrayScale, 0f, Vector2.Zero, .6f, SpriteEffects.None, 0f, 1);
+                loc.X += GetScreenManager().AcceptButtonTexture.Width * .5f + 10;
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetSecondaryFont(), label, loc,
+                    Color.White * TransitionAlpha(), 0f, Vector2.Zero, .6f, SpriteEffects.None, 0f, 1);
 
-                loc = new Vector2(900, GameContext.ScreenSize.Y - 160);
-                DrawingManager.DrawOnHudLayer(ScreenManager.X, loc, null, Color.White * TimeArrayScale, 0, Vector2.Zero, .5f, SpriteEffects.None, 0f, 1);
+                loc = new Vector2(900, GameContext.ReferenceResolution.Y - 160);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().CursorTexture, loc, null, Color.White * TransitionAlpha(), 0, Vector2.Zero, .5f, SpriteEffects.None, 0f, 1);
                 label = StringTable.ResolveString(488858828);
-                loc.X += ScreenManager.X.Width * .5f + 10;
-                DrawingManager.DrawOnHudLayer(ScreenManager.FXFont, label, loc,
-                    Color.White * TimeArrayScale, 0f, Vector2.Zero, .6f, SpriteEffects.None, 0f, 1);
+                loc.X += GetScreenManager().CursorTexture.Width * .5f + 10;
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetSecondaryFont(), label, loc,
+                    Color.White * TransitionAlpha(), 0f, Vector2.Zero, .6f, SpriteEffects.None, 0f, 1);
             }
 
             //Fade to black on game over
@@ -847,7 +847,7 @@ namespace BombThoseWheelers
                 // This full-screen rectangle uses the fade amount as its strength and grows
                 // stronger as the fade runs toward 1.
                 DrawingManager.DrawFilledRectangle(1, Vector2.Zero,
-                    new Vector2(GameContext.ScreenSize.X, GameContext.ScreenSize.Y), Color.White * fadeAmount, true, DrawingBlendingType.ColorDestinationSourceBlend);
+                    new Vector2(GameContext.ReferenceResolution.X, GameContext.ReferenceResolution.Y), Color.White * fadeAmount, true, DrawingBlendingType.ColorDestinationSourceBlend);
             }
 
             Audio.DrawAll(timeDelta);
@@ -861,7 +861,7 @@ namespace BombThoseWheelers
         private void BackgroundSetSong_Beginning()
         {
             songChanging = true;
-            currentSong = ScreenManager.Content.Load<Song>("Audio/Music/Simple-Minded");
+            currentSong = GetScreenManager().GetContent().Load<Song>("Audio/Music/Simple-Minded");
             MediaPlayer.Volume = GameContext.MusicVolume;
             MediaPlayer.Play(currentSong);
             songChanging = false;
@@ -870,20 +870,20 @@ namespace BombThoseWheelers
         private void BackgroundChangeSong()
         {
             songChanging = true;
-            int temp = MathHelper2.RandomInstance().Next(0, 4);
+            int temp = MathHelper2.GetRandom().Next(0, 4);
             switch (temp)
             {
                 case 0:
-                    currentSong = ScreenManager.Content.Load<Song>("Audio/Music/Connection-To-The-People");
+                    currentSong = GetScreenManager().GetContent().Load<Song>("Audio/Music/Connection-To-The-People");
                     break;
                 case 1:
-                    currentSong = ScreenManager.Content.Load<Song>("Audio/Music/Heroes-For-Hire");
+                    currentSong = GetScreenManager().GetContent().Load<Song>("Audio/Music/Heroes-For-Hire");
                     break;
                 case 2:
-                    currentSong = ScreenManager.Content.Load<Song>("Audio/Music/Humanoid");
+                    currentSong = GetScreenManager().GetContent().Load<Song>("Audio/Music/Humanoid");
                     break;
                 default:
-                    currentSong = ScreenManager.Content.Load<Song>("Audio/Music/Simple-Minded");
+                    currentSong = GetScreenManager().GetContent().Load<Song>("Audio/Music/Simple-Minded");
                     break;
             }
 
