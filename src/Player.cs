@@ -19,6 +19,8 @@ internal sealed partial class Player
 	private PersonalParticleEmittor emitter;
 	private Vector2 velocity;
 	private float speed = 10f;
+	/// <summary>What a bomber is worth before the wave multiplier.</summary>
+	private const int Points = 10;
 
 	public Player(Vector2 position, bool flipped)
 	{
@@ -77,7 +79,7 @@ internal sealed partial class Player
 
 	/// <summary>
 	/// Raised by the sensor fixture. The bomb can only touch the floor, the wheel and bombers, so
-	/// any first contact sets it off; only a bomber (a FlameBullet) scores, its points times the
+	/// any first contact sets it off; only a bomber (a FlameBullet) scores, Points times the
 	/// wave multiplier. The body is disabled at once, so the hit is handled once and the wheel
 	/// loses one bomb at most.
 	/// </summary>
@@ -91,15 +93,9 @@ internal sealed partial class Player
 		timer = 0.2f;
 		body.Enabled = false;
 
-		FlameBullet bomber = fixtureA.Body.UserData as FlameBullet;
-		if (bomber == null)
-			bomber = fixtureB.Body.UserData as FlameBullet;
-		if (bomber != null)
+		if (fixtureA.Body.UserData is FlameBullet || fixtureB.Body.UserData is FlameBullet)
 		{
-			// Smaller bombers (lower Variant) are worth more: 10 for the largest, 60 for the
-			// smallest.
-			int points = (6 - bomber.Variant) * 10;
-			GameContext.SetTargetCounterValue(GameContext.GetTargetCounterValue() + (int)(points * GameContext.GetFloatSettingValue()));
+			GameContext.SetTargetCounterValue(GameContext.GetTargetCounterValue() + (int)(Points * GameContext.GetFloatSettingValue()));
 		}
 		return true;
 	}
