@@ -1248,6 +1248,7 @@ public sealed class GameContext : GameComponent
                                 isJoiningSession = true;
                                 pendingNetworkOperation = NetworkSession.BeginJoin(availableNetworkSession, null, null);
                                 networkDelay = 0f;
+                                break;
                             }
                             // If no unknown host was found and there is something to share, this
                             // console hosts a session. With no entries it waits 15 seconds and

@@ -92,9 +92,8 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
             {
                 return false;
             }
-            // The "hs" prefix written by ToSaveString is not skipped here, so field 0 must be the
-            // timestamp ticks.
-            breeded = msg.Split(';');
+            // The "hs" prefix written by ToSaveString is skipped, so field 0 is the timestamp ticks.
+            breeded = (msg.StartsWith("hs;") ? msg.Substring(3) : msg).Split(';');
             // Only the first 8 fields are required; Bonus is optional.
             if (breeded.Length < 8)
             {
