@@ -103,6 +103,14 @@ sealed class TitleMenuScreen : MenuScreen
         if (!GetIsExiting())
         {
             GameplayScreen2.IsPaused = false;
+            // The game being left exits too, as it does after game over.
+            foreach (GameScreen screen in GetScreenManager().GetScreens())
+            {
+                if (screen is BombThoseWheelers.GameplayScreen)
+                {
+                    screen.ExitScreen();
+                }
+            }
             GetScreenManager().AddScreen(new HudScreen());
             ExitScreen();
         }
