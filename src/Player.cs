@@ -107,8 +107,8 @@ internal sealed partial class Player
 			// Keeps its sideways pace while gravity pulls it down, falling no faster than speed.
 			body.LinearVelocity = new Vector2(velocity.X, Math.Min(body.LinearVelocity.Y, speed));
 
-			// Lost if it falls below the 11.25 unit high world area without touching anything.
-			if (body.Position.Y > 11.25f)
+			// Lost if it falls below the world area without touching anything.
+			if (body.Position.Y > GameContext.Level2DBoundaries.Y)
 			{
 				Deactivate();
 			}

@@ -27,6 +27,8 @@ public sealed unsafe class VirtualController : GameComponent
 
     private readonly IntPtr sdl;
     private readonly IntPtr joystick;
+    private readonly delegate* unmanaged<IntPtr, int, byte, int> setButton;
+    private readonly delegate* unmanaged<void> updateControllers;
 
     /// <summary>Plugs the controller in; MonoGame sees it as the first game pad from its next SDL events.</summary>
     public static void Attach(Game game)
@@ -52,6 +54,8 @@ public sealed unsafe class VirtualController : GameComponent
             throw new InvalidOperationException("SDL_JoystickAttachVirtual failed");
         }
         joystick = ((delegate* unmanaged<int, IntPtr>)Function("SDL_JoystickOpen"))(index);
+        setButton = (delegate* unmanaged<IntPtr, int, byte, int>)Function("SDL_JoystickSetVirtualButton");
+        updateControllers = (delegate* unmanaged<void>)Function("SDL_GameControllerUpdate");
     }
 
     /// <summary>Sets the buttons from the keyboard and Pressed, and lets SDL take them in at once.</summary>
@@ -66,12 +70,11 @@ public sealed unsafe class VirtualController : GameComponent
                 down |= button;
             }
         }
-        delegate* unmanaged<IntPtr, int, byte, int> setButton = (delegate* unmanaged<IntPtr, int, byte, int>)Function("SDL_JoystickSetVirtualButton");
         for (int i = 0; i < sdlButtons.Length; i++)
         {
             setButton(joystick, i, (byte)((down & sdlButtons[i]) != 0 ? 1 : 0));
         }
-        ((delegate* unmanaged<void>)Function("SDL_GameControllerUpdate"))();
+        updateControllers();
     }
 
     private IntPtr Function(string name)

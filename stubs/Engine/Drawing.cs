@@ -128,6 +128,7 @@ namespace FloodedRenderEngine.Drawing
 
         // World layers (through a camera) are drawn first, then HUD layers; in each, the highest layer number
         // is drawn first, so layer 0 is in front.
+        private static readonly IComparer<int> highestFirst = Comparer<int>.Create((a, b) => b.CompareTo(a));
         private static SortedDictionary<int, List<QueuedDraw>> worldLayers;
         private static SortedDictionary<int, List<QueuedDraw>> hudLayers;
         private static SpriteBatch spriteBatch;
@@ -142,8 +143,8 @@ namespace FloodedRenderEngine.Drawing
 
         public static void Intialize()
         {
-            worldLayers = new SortedDictionary<int, List<QueuedDraw>>();
-            hudLayers = new SortedDictionary<int, List<QueuedDraw>>();
+            worldLayers = new SortedDictionary<int, List<QueuedDraw>>(highestFirst);
+            hudLayers = new SortedDictionary<int, List<QueuedDraw>>(highestFirst);
         }
 
         // The three switches turn on engine features (post-processing and the like) that this stand-in lacks.
@@ -236,11 +237,9 @@ namespace FloodedRenderEngine.Drawing
             BlendState current = null;
             foreach (SortedDictionary<int, List<QueuedDraw>> layers in new[] { worldLayers, hudLayers })
             {
-                List<int> order = new List<int>(layers.Keys);
-                order.Reverse();
-                foreach (int layer in order)
+                foreach (List<QueuedDraw> layer in layers.Values)
                 {
-                    foreach (QueuedDraw queued in layers[layer])
+                    foreach (QueuedDraw queued in layer)
                     {
                         BlendState blend = ToBlendState(queued.Blending);
                         if (blend != current)
@@ -252,7 +251,7 @@ namespace FloodedRenderEngine.Drawing
                         }
                         Draw(queued.Request);
                     }
-                    layers[layer].Clear();
+                    layer.Clear();
                 }
             }
             if (current != null)
