@@ -10,6 +10,8 @@ string src = Path.Combine(content, "..", "src");
 Func<int, string> token = id => { int n = id ^ 488858395; string s = ""; do { s = "0123456789abcdefghijklmnopqrstuvwxyz"[n % 36] + s; n /= 36; } while (n > 0); return "s" + s; };
 
 // String table: shared 3-byte key, then one narrow entry per id at offset id ^ 488858395.
+// The two entries that the code uses as a format end in the format item their callers need.
+var formatItems = new Dictionary<int, string> { [488860122] = "0", [488859359] = " {0}" };
 var ids = Directory.EnumerateFiles(src, "*.cs", SearchOption.AllDirectories)
     .Where(f => !f.Contains($"{Path.DirectorySeparatorChar}obj{Path.DirectorySeparatorChar}"))
     .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"ResolveString\((\d+)\)").Select(m => int.Parse(m.Groups[1].Value)))
@@ -22,7 +24,7 @@ tw.Write(key);
 for (int i = 0; i < ids.Count; i++)
 {
     int offset = ids[i] ^ 488858395;
-    byte[] text = Encoding.ASCII.GetBytes(token(ids[i]));
+    byte[] text = Encoding.ASCII.GetBytes(token(ids[i]) + formatItems.GetValueOrDefault(ids[i], ""));
     int end = i + 1 < ids.Count ? ids[i + 1] ^ 488858395 : int.MaxValue;
     if (offset < table.Length || offset + 4 + text.Length > end)
         throw new Exception($"entry {ids[i]} does not fit");

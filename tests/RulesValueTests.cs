@@ -18,6 +18,7 @@ public class RulesValueTests
         {
             GameContext.SetFloatSettingValue(value);
             Assert.Equal(expected, GameContext.GetFloatSettingValue());
+            Assert.EndsWith(expected.ToString("0"), GameContext.FloatSettingText);
         }
         finally
         {
