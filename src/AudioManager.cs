@@ -190,6 +190,13 @@ public sealed partial class AudioManager : GameComponent
 		{
 			if (disposing)
 			{
+				// Cues still playing are stopped and released before their banks and engine.
+				foreach (CueInstance state in playingSFX)
+				{
+					state.Cue.Stop(AudioStopOptions.Immediate);
+					state.Cue.Dispose();
+				}
+				playingSFX.Clear();
 				foreach (SoundBank bank in sounds.Values)
 				{
 					bank.Dispose();

@@ -210,8 +210,8 @@ public sealed class GameContext : GameComponent
             HasSettingsFile = true;
             try
             {
-                Stream stream = storage.OpenFile(name, FileMode.Open);
-                XmlReader xmlReader = XmlReader.Create(stream);
+                using Stream stream = storage.OpenFile(name, FileMode.Open);
+                using XmlReader xmlReader = XmlReader.Create(stream);
                 // Elements are read in the fixed order SaveSettingsFileWithOptions writes them.
                 // Volumes are stored as whole percents, so 0.5 is written as 50 and read back as
                 // 0.5.
@@ -1386,6 +1386,9 @@ public sealed class GameContext : GameComponent
                                     else
                                     {
                                         packetWriter.Flush();
+                                        // The type byte and partial entry are dropped, so they are not
+                                        // sent ahead of the next packet.
+                                        packetWriter.BaseStream.SetLength(0);
                                     }
                                 }
                                 keyValuePair.Value.RemoveAt(keyValuePair.Value.Count - 1);
@@ -1400,8 +1403,12 @@ public sealed class GameContext : GameComponent
             }
             catch (Exception)
             {
-                // After a failure in a running session, networking is switched off; see the 1E+30
-                // wait above.
+                // After a failure in a running session, it is disposed and networking is switched
+                // off; see the 1E+30 wait above.
+                if (networkSession != null)
+                {
+                    networkSession.Dispose();
+                }
                 networkSession = null;
                 networkDelay = 1E+30f;
             }

@@ -191,7 +191,7 @@ public abstract class GameScreen
 			else
 			{
 				currentState = GameState.Active;
-				isActive = false;
+				isActive = true;
 			}
 		}
 	}

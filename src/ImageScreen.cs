@@ -60,12 +60,12 @@ sealed class ImageScreen : GameScreen
         }
         else if (input.IsNewButtonPress(Buttons.A, GameContext.ActivePlayerIndex))
         {
-            // The screen starts exiting before the accepted handlers run. They always get
-            // PlayerIndex.One, whichever player pressed.
+            // The screen starts exiting before the accepted handlers run. They get the starting
+            // player, the only one read here.
             ExitScreen();
             if (accepted != null)
             {
-                accepted(this, new PlayerIndexEventArgs(PlayerIndex.One));
+                accepted(this, new PlayerIndexEventArgs(GameContext.ActivePlayerIndex));
             }
         }
         base.HandleInput(input);

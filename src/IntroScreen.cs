@@ -125,6 +125,7 @@ internal sealed class IntroScreen : GameScreen
 
     public override void UnloadContent()
     {
+        MainGame.PhysicsWorld.RemoveBody(ground);
         base.UnloadContent();
     }
 

@@ -130,9 +130,8 @@ sealed class Particle
         body.Enabled = true;
         // Clears velocity left from its previous life before the new one is set.
         body.ResetDynamics();
-        // Seeded from position, so two sparks emitted at the same X get the same velocity; e.g. X
-        // 3.5 gives seed 350.
-        Random rand = new Random((int)(pos.X * 100));
+        // The shared generator, so sparks emitted at the same position scatter.
+        Random rand = MathHelper2.GetRandom();
         // X velocity ranges -5 to 4 and Y -10 to -6, so sparks always fly upward.
         body.LinearVelocity = new Vector2(rand.Next(0, 10) - 5, rand.Next(0, 5) - 10);
         // Two seconds at full brightness, then a half-second fade at 2 alpha per second.

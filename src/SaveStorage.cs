@@ -50,7 +50,7 @@ public sealed class SaveStorage
     {
         // Copies line by line as text, so line endings may be normalized and binary content may
         // not survive the copy.
-        System.IO.Stream sourceStream = _storageContainer.OpenFile(sourcePath, System.IO.FileMode.Open);
+        using System.IO.Stream sourceStream = _storageContainer.OpenFile(sourcePath, System.IO.FileMode.Open);
         System.IO.Stream destinationStream = _storageContainer.CreateFile(destinationPath);
         using (System.IO.StreamWriter writerDestination = new System.IO.StreamWriter(destinationStream))
         {

@@ -51,7 +51,7 @@ public sealed class MessageBoxScreen : GameScreen
     EventHandler<PlayerIndexEventArgs> Accepted;
     EventHandler<PlayerIndexEventArgs> Cancelled;
 
-    static float adjustableMessageScale = 0.6f;
+    float adjustableMessageScale = 0.6f;
     static float adjustableTitleScale = 0.9f;
 
     public MessageBoxScreen( string messageTitle, string message)
@@ -254,10 +254,9 @@ public sealed class MessageBoxScreen : GameScreen
 
             if (GetScreenManager().GetMainFont().MeasureString(this.message).Y * adjustableMessageScale > 270)
             {
-                // adjustableMessageScale is static, so a shrink made here carries over to every
-                // later message box. Example: a message 600 high at scale 0.6 would draw 360, over
-                // the 270 limit, so the scale becomes 270 / 600 = 0.45 and it draws exactly 270
-                // high.
+                // adjustableMessageScale belongs to this box, so a shrink made here stays with this
+                // message. Example: a message 600 high at scale 0.6 would draw 360, over the 270
+                // limit, so the scale becomes 270 / 600 = 0.45 and it draws exactly 270 high.
                 adjustableMessageScale = 270 / GetScreenManager().GetMainFont().MeasureString(this.message).Y;
             }
 
@@ -563,6 +562,7 @@ public sealed class Features : DrawableGameComponent
     /// </summary>
     protected override void UnloadContent()
     {
+        SignedInGamer.SignedOut -= UserHasSignedOut;
         // Unloading the content manager first releases the shared assets; the fields are then
         // nulled so nothing draws with released textures.
         content.Unload();
@@ -599,7 +599,7 @@ public sealed class Features : DrawableGameComponent
         // Read the keyboard and gamepad.
         float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
         totalTime += dt;
-        GameContext.IsSignedInOnline = gameTime.IsRunningSlowly;
+        GameContext.IsSignedInOnline = GameContext.IsPlayerSignedInToLive(GameContext.ActivePlayerIndex);
         input.Update(dt);
         if (gameplayScreen != null && gameplayScreen.IsLoaded)
         {

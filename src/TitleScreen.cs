@@ -152,6 +152,7 @@ sealed class TitleScreen : GameScreen
             catch
             {
                 profileDataLoading = false;
+                newPlayer = -1;
             }
         }
 
@@ -166,7 +167,7 @@ sealed class TitleScreen : GameScreen
     public override void HandleInput(InputState input)
     {
         // Input is taken only until a player has been chosen.
-        if (awaitingPlayer && newPlayer < 1)
+        if (awaitingPlayer && newPlayer < 0)
         {
             pressedPlayer = -1;
             PlayerIndex player = PlayerIndex.One;

@@ -58,6 +58,7 @@ public sealed class JobTests
 
         game.WaitFor<HudScreen>();
         Assert.IsType<HudScreen>(game.Top);
+        Assert.True(GameContext.IsSignedInOnline);
         GameplayScreen2 background = GameDriver.Field<GameplayScreen2>(game.Screens, "gameplayScreen");
         Assert.True(background != null && background.IsLoaded && !GameplayScreen2.IsPaused);
     }

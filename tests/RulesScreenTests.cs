@@ -77,6 +77,7 @@ public class RulesScreenTests
         game.Screens.AddScreen(screen);
         Assert.Equal(new[] { "TransitionOn 0.5 input", "Active 1 input", "Active 1" },
             new[] { Step(screen, false), Step(screen, false), Step(screen, false, true) });
+        Assert.True(screen.GetIsActive());
         Assert.Equal(new[] { "TransitionOff 0.5", "Hidden 0", "TransitionOn 0.5 input", "Active 1 input" },
             new[] { Step(screen, true), Step(screen, true), Step(screen, false), Step(screen, false) });
 

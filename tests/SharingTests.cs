@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -82,6 +83,33 @@ public class SharingTests
             Assert.Equal(new[] { "Hana", "Gus*" }, Shared(host));
             // The board lists this console's own (locked) games only.
             Assert.Equal(new[] { "Hana", "Hugo" }, host.Context.BuildEntryList(true, 10).Select(e => e.PlayerName));
+        }
+    }
+
+    /// <summary>A console that finds two sessions of unknown hosts joins the first one only.</summary>
+    [Fact]
+    public void Job12_TwoUnknownHosts_TheGuestJoinsOne()
+    {
+        Guide.ShowSignIn(1, false);
+        using (ContextScope first = new ContextScope())
+        using (ContextScope second = new ContextScope())
+        using (ContextScope guest = new ContextScope())
+        {
+            // The second console has met the first one's host, so it hosts a session of its own.
+            GameDriver.Field<Dictionary<string, bool>>(second.Context, "knownHosts").Add(Gamer.SignedInGamers[0].Gamertag, true);
+            // Each context: its entry rebuilt, the one-second wait, the search, then the session.
+            foreach (ContextScope console in new[] { first, second, guest })
+            {
+                console.Context.AddEntryInternal(true, "Ann", 500, "", 5, 0, 60f);
+                console.Frame();
+                console.Frame(1);
+                console.Frame();
+                console.Frame();
+            }
+            first.Frame();
+            second.Frame();
+            int Queues(ContextScope host) => GameDriver.Field<Dictionary<NetworkGamer, List<ScoreEntry>>>(host.Context, "pendingUploads").Count;
+            Assert.Equal(new[] { 1, 0 }, new[] { Queues(first), Queues(second) });
         }
     }
 }

@@ -178,6 +178,7 @@ namespace BombThoseWheelers
                 ThreadStart songThreadStart = new ThreadStart(BackgroundSetSong_Beginning);
                 // The first song is loaded on a separate thread so that loading it does not block
                 // LoadContent.
+                songChanging = true;
                 new Thread(songThreadStart).Start();
             }
             base.LoadContent();
@@ -671,6 +672,15 @@ namespace BombThoseWheelers
                     backgroundSongCheckTime = totalCheckTime;
                 }
             }
+            else
+            {
+                // While paused or covered the rumble levels are kept but the pads are stilled; the
+                // loop above sends the levels again on resume.
+                for (int v = 0; v < 4; v++)
+                {
+                    GamePad.SetVibration((PlayerIndex)v, 0f, 0f);
+                }
+            }
 
             base.Update(timeDelta, otherScreenHasFocus, coveredByOtherScreen);
         }
@@ -894,12 +904,13 @@ namespace BombThoseWheelers
 
         private void ChangeBackgroundSong()
         {
-            // songChanging is set by the loader thread, so only one new song load is started while
-            // playback is stopped.
+            // songChanging is set before the loader thread starts and cleared by it, so only one new
+            // song load is started while playback is stopped.
             if (MediaPlayer.State != MediaState.Playing && !songChanging)
             {
                 // Create our song thread
                 ThreadStart songThreadStart = new ThreadStart(BackgroundChangeSong);
+                songChanging = true;
                 new Thread(songThreadStart).Start();
             }
         }

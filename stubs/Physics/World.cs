@@ -29,6 +29,12 @@ namespace FarseerPhysics.Dynamics
             bodies.Add(body);
         }
 
+        public void RemoveBody(Body body)
+        {
+            bodies.Remove(body);
+            EndContacts(body);
+        }
+
         /// <summary>Removes every body.</summary>
         public void Clear()
         {
