@@ -125,10 +125,6 @@ public sealed class MenuEntry
 		DrawingManager.DrawOnHudLayer(font, text, position, color, 0, origin,
 			0.5f * scale, SpriteEffects.None, 0, 1);
 
-		// Recomputed from the accumulated time for the side arrow.
-		pulsate = (float)Math.Sin(this.TIME * 6) + 1;
-		scale = 1 + pulsate * 0.05f * selectionFade;
-
 		if (isSelected == true)
 		{
 			// The arrow sits 170 reference units left of the entry, scaled to the current

@@ -171,9 +171,8 @@ sealed class TitleScreen : GameScreen
         {
             pressedPlayer = -1;
             PlayerIndex player = PlayerIndex.One;
-            // The && binds only to the Enter test, so newPlayer < 0 restricts just that key.
             if (input.IsNewButtonPress(Buttons.A, out player) ||
-                input.IsNewButtonPress(Buttons.Start, out player) || input.IsNewKeyPress(Keys.A, out player) || input.IsNewKeyPress(Keys.Enter, out player) && newPlayer < 0)
+                input.IsNewButtonPress(Buttons.Start, out player) || input.IsNewKeyPress(Keys.A, out player) || input.IsNewKeyPress(Keys.Enter, out player))
             {
                 pressedPlayer = (int)player;
 
