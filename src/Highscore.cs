@@ -79,9 +79,9 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
     }
     public string ToSaveString()
     {
-        // Semicolon separated fields; a name or tag that contains ';' shifts every later field
-        // when the text is parsed back.
-        return string.Format("hs;{0};{1};{2};{3};{4};{5};{6};{7};{8}", Timestamp.Ticks, PlayerName, Score, Tag, Stage, Deaths, Duration, IsCompleted, Bonus);
+        // Semicolon separated fields; a ';' in the name or tag is written as ',' so that no later
+        // field shifts when the text is parsed back.
+        return string.Format("hs;{0};{1};{2};{3};{4};{5};{6};{7};{8}", Timestamp.Ticks, PlayerName.Replace(';', ','), Score, Tag.Replace(';', ','), Stage, Deaths, Duration, IsCompleted, Bonus);
     }
     public bool TryParse(string msg)
     {

@@ -47,6 +47,9 @@ namespace BombThoseWheelers
         float totalCheckTime = 3.0f;
         Song currentSong;
         bool songChanging = false;
+        // Set by UnloadContent under songLock, so a loader thread that finishes later does not play.
+        readonly object songLock = new object();
+        bool songStopped = false;
 
         DrawRequest playerIconBK;
         DrawRequest playerIcon;
@@ -201,7 +204,11 @@ namespace BombThoseWheelers
             SceneManager.ParticleEffectManager.UnregisterParticleSystem(9);
             SceneManager.ParticleEffectManager.UnregisterParticleSystem(10);
 
-            MediaPlayer.Stop();
+            lock (songLock)
+            {
+                songStopped = true;
+                MediaPlayer.Stop();
+            }
 
             MainGame.PhysicsWorld.Clear();
             Popup.UnloadTextures();
@@ -873,7 +880,13 @@ namespace BombThoseWheelers
             songChanging = true;
             currentSong = GetScreenManager().GetContent().Load<Song>("Audio/Music/Simple-Minded");
             MediaPlayer.Volume = GameContext.MusicVolume;
-            MediaPlayer.Play(currentSong);
+            lock (songLock)
+            {
+                if (!songStopped)
+                {
+                    MediaPlayer.Play(currentSong);
+                }
+            }
             songChanging = false;
         }
 
@@ -898,7 +911,13 @@ namespace BombThoseWheelers
             }
 
             MediaPlayer.Volume = GameContext.MusicVolume;
-            MediaPlayer.Play(currentSong);
+            lock (songLock)
+            {
+                if (!songStopped)
+                {
+                    MediaPlayer.Play(currentSong);
+                }
+            }
             songChanging = false;
         }
 
