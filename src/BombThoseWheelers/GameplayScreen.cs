@@ -880,13 +880,7 @@ namespace BombThoseWheelers
             songChanging = true;
             currentSong = GetScreenManager().GetContent().Load<Song>("Audio/Music/Simple-Minded");
             MediaPlayer.Volume = GameContext.MusicVolume;
-            lock (songLock)
-            {
-                if (!songStopped)
-                {
-                    MediaPlayer.Play(currentSong);
-                }
-            }
+            PlayUnlessStopped();
             songChanging = false;
         }
 
@@ -911,6 +905,12 @@ namespace BombThoseWheelers
             }
 
             MediaPlayer.Volume = GameContext.MusicVolume;
+            PlayUnlessStopped();
+            songChanging = false;
+        }
+
+        private void PlayUnlessStopped()
+        {
             lock (songLock)
             {
                 if (!songStopped)
@@ -918,7 +918,6 @@ namespace BombThoseWheelers
                     MediaPlayer.Play(currentSong);
                 }
             }
-            songChanging = false;
         }
 
         private void ChangeBackgroundSong()
