@@ -18,7 +18,7 @@ internal sealed partial class Player
 	private bool isExploding;
 	private PersonalParticleEmittor emitter;
 	private Vector2 velocity;
-	private float speed = 10f;
+	private float maxFallSpeed = 10f;
 	/// <summary>What a bomber is worth before the wave multiplier.</summary>
 	private const int Points = 10;
 
@@ -105,7 +105,7 @@ internal sealed partial class Player
 		if (isActive)
 		{
 			// Keeps its sideways pace while gravity pulls it down, falling no faster than speed.
-			body.LinearVelocity = new Vector2(velocity.X, Math.Min(body.LinearVelocity.Y, speed));
+			body.LinearVelocity = new Vector2(velocity.X, Math.Min(body.LinearVelocity.Y, maxFallSpeed));
 
 			// Lost if it falls below the world area without touching anything.
 			if (body.Position.Y > GameContext.Level2DBoundaries.Y)

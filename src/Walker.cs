@@ -22,55 +22,55 @@ internal sealed class Walker
 {
     public bool IsActive;
 
-    private Body movementDeterminerBody;
+    private Body body;
     private float movementSpeed;
     private float moveDirection;
-    private ParticleHub particleHub;
+    private ParticleHub bombs;
     private float nextBombDropTimer;
     private int bombHoldCount;
     private float moveStartDelay;
-    private int animatationTileIndex;
+    private int idleTileIndex;
     private DrawRequest drawingInfo;
     private bool bombDropping;
-    private float bombDropHalfAnimationAddress;
+    private float armSwing;
     private DrawRequest drawingInfoBombs;
     private DrawRequest drawingInfoArms;
     private Rectangle messageIconSourceRect;
-    private Buttons thrownThangerButton;
+    private Buttons dropButton;
     public PlayerIndex ControllingPlayer;
-    private PersonalParticleEmittor[] thrownBombTrailParsEmittors;
-    private float throwBreakWordsTimerF;
-    private string throwBreakWordsContentString;
-    private float throwBreakWordsAlpha;
+    private PersonalParticleEmittor[] trailEmitters;
+    private float messageTimer;
+    private string messageText;
+    private float messageAlpha;
     public static SpriteFont MessageFont = null;
     /// <summary>
     /// Position used when there is no physics body, in physics units.
     /// </summary>
-    private Vector2 spawnPositionInC;
-    public Walker(ParticleHub particleHub, float spawnHeight, bool spawnOnRight
-        , bool withoutBody, float startDelay, Buttons thrownThangerButton
+    private Vector2 positionWithoutBody;
+    public Walker(ParticleHub bombs, float spawnHeight, bool spawnOnRight
+        , bool withoutBody, float startDelay, Buttons dropButton
         , PlayerIndex controllingPlayer)
     {
-        this.particleHub = particleHub;
+        this.bombs = bombs;
         if (!withoutBody)
         {
-            movementDeterminerBody = BodyFactory.CreateRectangle(MainGame.PhysicsWorld, 1.59375f, 0.734375f, 1, Vector2.Zero);
-            movementDeterminerBody.BodyType = BodyType.Dynamic;
-            movementDeterminerBody.Restitution = 0.3f;
-            movementDeterminerBody.Friction = 0.1f;
-            movementDeterminerBody.FixedRotation = true;
-            movementDeterminerBody.IgnoreGravity = true;
+            body = BodyFactory.CreateRectangle(MainGame.PhysicsWorld, 1.59375f, 0.734375f, 1, Vector2.Zero);
+            body.BodyType = BodyType.Dynamic;
+            body.Restitution = 0.3f;
+            body.Friction = 0.1f;
+            body.FixedRotation = true;
+            body.IgnoreGravity = true;
 
             // The body collides with nothing; it only carries the movement and the position.
-            movementDeterminerBody.CollidesWith = Category.None;
-            movementDeterminerBody.CollisionCategories = Category.Cat3;
-            movementDeterminerBody.UserData = this;
+            body.CollidesWith = Category.None;
+            body.CollisionCategories = Category.Cat3;
+            body.UserData = this;
         }
 
         movementSpeed = 3f;
         moveDirection = 1;
 
-        animatationTileIndex = GameContext.SurfaceMaterial.GetTileByName("MainCharIdle").TileIndex;
+        idleTileIndex = GameContext.SurfaceMaterial.GetTileByName("MainCharIdle").TileIndex;
 
 
         drawingInfo = new DrawRequest();
@@ -78,7 +78,7 @@ internal sealed class Walker
         drawingInfo.pivot = new Vector2(0.5f);
         drawingInfo.isPivotRelative = true;
         drawingInfo.scaleRatio = new Vector2(1);
-        drawingInfo.sourceRectangle = GameContext.SurfaceMaterial.Tiles[animatationTileIndex].SourceRectangle;
+        drawingInfo.sourceRectangle = GameContext.SurfaceMaterial.Tiles[idleTileIndex].SourceRectangle;
         drawingInfo.rotation = 0;
 
         drawingInfoBombs = new DrawRequest();
@@ -87,7 +87,7 @@ internal sealed class Walker
         drawingInfoBombs.isPivotRelative = true;
         drawingInfoBombs.tint = Color.White;
         drawingInfoBombs.scaleRatio = new Vector2(1);
-        // When there is no body, the bomb and arm drawing in Draw read movementDeterminerBody, so
+        // When there is no body, the bomb and arm drawing in Draw read body, so
         // Draw needs a body whenever bombs are held or the arm animation is running.
         drawingInfoBombs.sourceRectangle = GameContext.SurfaceMaterial.GetTileByName(StringTable.ResolveString(488860673)).SourceRectangle;
 
@@ -99,31 +99,31 @@ internal sealed class Walker
         drawingInfoArms.scaleRatio = new Vector2(1);
         drawingInfoArms.sourceRectangle = GameContext.SurfaceMaterial.GetTileByName("MainCharThrow").SourceRectangle;
 
-        thrownBombTrailParsEmittors = new PersonalParticleEmittor[3];
-        thrownBombTrailParsEmittors[0] = new PersonalParticleEmittor(15f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(6), Vector2.Zero, Vector2.Zero, false);
-        thrownBombTrailParsEmittors[1] = new PersonalParticleEmittor(40f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(7), Vector2.Zero, Vector2.Zero, false);
-        thrownBombTrailParsEmittors[2] = new PersonalParticleEmittor(15f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(8), Vector2.Zero, Vector2.Zero, false);
+        trailEmitters = new PersonalParticleEmittor[3];
+        trailEmitters[0] = new PersonalParticleEmittor(15f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(6), Vector2.Zero, Vector2.Zero, false);
+        trailEmitters[1] = new PersonalParticleEmittor(40f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(7), Vector2.Zero, Vector2.Zero, false);
+        trailEmitters[2] = new PersonalParticleEmittor(15f, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(8), Vector2.Zero, Vector2.Zero, false);
 
         messageIconSourceRect = GameContext.SurfaceMaterial.GetTileByName("NiceProgressBar").SourceRectangle;
 
-        Spawn(spawnHeight, spawnOnRight, withoutBody, startDelay, thrownThangerButton, controllingPlayer);
+        Spawn(spawnHeight, spawnOnRight, withoutBody, startDelay, dropButton, controllingPlayer);
     }
     public Vector2 GetPosition()
     {
-        if (movementDeterminerBody != null)
+        if (body != null)
         {
-            return movementDeterminerBody.Position;
+            return body.Position;
         }
-        return spawnPositionInC;
+        return positionWithoutBody;
     }
     public void SetPosition(Vector2 value)
     {
-        if (movementDeterminerBody != null)
+        if (body != null)
         {
-            movementDeterminerBody.Position = value;
+            body.Position = value;
             return;
         }
-        spawnPositionInC = value;
+        positionWithoutBody = value;
     }
     public Color GetTint()
     {
@@ -131,10 +131,10 @@ internal sealed class Walker
     }
 
     public void Spawn(float spawnHeight, bool spawnOnRight
-        , bool withoutBody, float startDelay, Buttons thrownThangerButton
+        , bool withoutBody, float startDelay, Buttons dropButton
         , PlayerIndex controllingPlayer)
     {
-        this.thrownThangerButton = thrownThangerButton;
+        this.dropButton = dropButton;
         ControllingPlayer = controllingPlayer;
         moveStartDelay = startDelay;
         IsActive = true;
@@ -148,9 +148,9 @@ internal sealed class Walker
         SetPosition(spawnPosition);
         if (!withoutBody)
         {
-            movementDeterminerBody.Rotation = 0;
-            movementDeterminerBody.Enabled = true;
-            movementDeterminerBody.ResetDynamics();
+            body.Rotation = 0;
+            body.Enabled = true;
+            body.ResetDynamics();
             // bombHoldCount is at least 1; the amount added depends on GameContext.RandomInt.
             bombHoldCount = 1 + GameContext.RandomInt() / 5;
         }
@@ -159,24 +159,24 @@ internal sealed class Walker
             bombHoldCount = 0;
         }
 
-        throwBreakWordsTimerF = 0;
-        throwBreakWordsContentString = string.Empty;
-        throwBreakWordsAlpha = 0;
+        messageTimer = 0;
+        messageText = string.Empty;
+        messageAlpha = 0;
 
         // Tint follows the face-button colour; any other button keeps the previous tint.
-        if (this.thrownThangerButton == Buttons.A)
+        if (this.dropButton == Buttons.A)
         {
             drawingInfo.tint = Color.Green;
         }
-        else if (this.thrownThangerButton == Buttons.B)
+        else if (this.dropButton == Buttons.B)
         {
             drawingInfo.tint = Color.Red;
         }
-        else if (this.thrownThangerButton == Buttons.X)
+        else if (this.dropButton == Buttons.X)
         {
             drawingInfo.tint = new Color(1, 112, 225);
         }
-        else if (this.thrownThangerButton == Buttons.Y)
+        else if (this.dropButton == Buttons.Y)
         {
             drawingInfo.tint = Color.Yellow;
         }
@@ -185,27 +185,27 @@ internal sealed class Walker
 
     public void ShowMessage(string content, float timer)
     {
-        throwBreakWordsTimerF = timer;
-        throwBreakWordsContentString = content;
+        messageTimer = timer;
+        messageText = content;
     }
 
     /// <summary>
     /// Updates the walker; returns true when its gamepad is not connected
     /// </summary>
-    public bool Update3(float elapsedTime)
+    public bool Update(float elapsedTime)
     {
-        if (movementDeterminerBody != null)
+        if (body != null)
         {
             // A held button repeats a drop at most every 0.5 seconds, while bombs remain.
-            if (GamePad.GetState(ControllingPlayer).IsButtonDown(thrownThangerButton) && nextBombDropTimer < 0 && bombHoldCount > 0)
+            if (GamePad.GetState(ControllingPlayer).IsButtonDown(dropButton) && nextBombDropTimer < 0 && bombHoldCount > 0)
             {
                 // No drops while the walker is off screen and heading further out, past either
                 // edge.
-                if (!(movementDeterminerBody.Position.X < -0.15625f && moveDirection < 0))
+                if (!(body.Position.X < -0.15625f && moveDirection < 0))
                 {
-                    if (!(movementDeterminerBody.Position.X> 20.15625f && moveDirection > 0))
+                    if (!(body.Position.X> 20.15625f && moveDirection > 0))
                     {
-                        particleHub.Emit(movementDeterminerBody.Position + new Vector2(0, 0.1875f), moveDirection > 0);
+                        bombs.Emit(body.Position + new Vector2(0, 0.1875f), moveDirection > 0);
                         nextBombDropTimer = 0.5f;
                         bombHoldCount--;
                         bombDropping = true;
@@ -218,19 +218,19 @@ internal sealed class Walker
             if (bombDropping)
             {
                 // The arm swings out over a quarter second, then swings back at the same rate.
-                bombDropHalfAnimationAddress = Math.Min(1, bombDropHalfAnimationAddress + elapsedTime * 4);
-                if (bombDropHalfAnimationAddress == 1)
+                armSwing = Math.Min(1, armSwing + elapsedTime * 4);
+                if (armSwing == 1)
                 {
                     bombDropping = false;
                 }
             }
             else
             {
-                bombDropHalfAnimationAddress = Math.Max(0, bombDropHalfAnimationAddress - elapsedTime * 4);
+                armSwing = Math.Max(0, armSwing - elapsedTime * 4);
             }
             if (moveStartDelay < 0)
             {
-                movementDeterminerBody.LinearVelocity = new Vector2(movementSpeed * moveDirection, 0);
+                body.LinearVelocity = new Vector2(movementSpeed * moveDirection, 0);
             }
             else
             {
@@ -238,7 +238,7 @@ internal sealed class Walker
             }
             // Turning happens 100 pixels beyond each edge (1.5625 units); the screen width is
             // assumed to be about 20 units.
-            if ((movementDeterminerBody.Position.X < -1.5625f && moveDirection < 0) || (movementDeterminerBody.Position.X > 21.5625f && moveDirection > 0))
+            if ((body.Position.X < -1.5625f && moveDirection < 0) || (body.Position.X > 21.5625f && moveDirection > 0))
             {
                 moveDirection = -moveDirection;
                 bombHoldCount = 1 + GameContext.RandomInt() / 10;
@@ -250,19 +250,19 @@ internal sealed class Walker
             // Without a body the walker always faces left, so the trail sits on its right.
             moveDirection = -1;
         }
-        int fres = 0;
-        while (fres < thrownBombTrailParsEmittors.Length )
+        int i = 0;
+        while (i < trailEmitters.Length )
         {
             if (moveDirection > 0)
             {
-                thrownBombTrailParsEmittors[fres].Position = GetPosition() * 64 + new Vector2(-50, 4);
+                trailEmitters[i].Position = GetPosition() * 64 + new Vector2(-50, 4);
             }
             else
             {
-                thrownBombTrailParsEmittors[fres].Position = GetPosition() * 64 + new Vector2(50, 4);
+                trailEmitters[i].Position = GetPosition() * 64 + new Vector2(50, 4);
             }
-            thrownBombTrailParsEmittors[fres].Update(elapsedTime);
-            fres++;
+            trailEmitters[i].Update(elapsedTime);
+            i++;
         }
         // Reports true while its controller is disconnected; the caller decides what to do about
         // it.
@@ -286,20 +286,20 @@ internal sealed class Walker
 
         DrawingManager.DrawOnLayer(drawingInfo, 5, DrawingBlendingType.AlphaBlend);
 
-        if (bombDropHalfAnimationAddress > 0)
+        if (armSwing > 0)
         {
             if (flipHorizontal)
             {
-                drawingInfoArms.position = movementDeterminerBody.Position * 64 + new Vector2(-6.5f, 16);
+                drawingInfoArms.position = body.Position * 64 + new Vector2(-6.5f, 16);
                 drawingInfoArms.pivot = new Vector2(1, 0.5f);
                 // The arm rotates up to a quarter turn, in the direction the walker faces.
-                drawingInfoArms.rotation = bombDropHalfAnimationAddress * -MathHelper.Pi * 0.5f;
+                drawingInfoArms.rotation = armSwing * -MathHelper.Pi * 0.5f;
             }
             else
             {
-                drawingInfoArms.position = movementDeterminerBody.Position * 64 + new Vector2(6.5f, 16);
+                drawingInfoArms.position = body.Position * 64 + new Vector2(6.5f, 16);
                 drawingInfoArms.pivot = new Vector2(0, 0.5f);
-                drawingInfoArms.rotation = bombDropHalfAnimationAddress * MathHelper.Pi * 0.5f;
+                drawingInfoArms.rotation = armSwing * MathHelper.Pi * 0.5f;
             }
             DrawingManager.DrawOnLayer(drawingInfoArms, 5, DrawingBlendingType.AlphaBlend);
         }
@@ -307,45 +307,45 @@ internal sealed class Walker
         {
             if (flipHorizontal)
             {
-                drawingInfoBombs.position = movementDeterminerBody.Position * 64 + new Vector2(-25 + i * 13, -30);
+                drawingInfoBombs.position = body.Position * 64 + new Vector2(-25 + i * 13, -30);
             }
             else
             {
-                drawingInfoBombs.position = movementDeterminerBody.Position * 64 + new Vector2((25 - i * 13), -30);
+                drawingInfoBombs.position = body.Position * 64 + new Vector2((25 - i * 13), -30);
             }
             drawingInfoBombs.rotation = 0;
 
             DrawingManager.DrawOnLayer(drawingInfoBombs, 5, DrawingBlendingType.AlphaBlend);
         }
 
-        if (throwBreakWordsTimerF > 0)
+        if (messageTimer > 0)
         {
-            throwBreakWordsTimerF -= elapsedTime;
+            messageTimer -= elapsedTime;
 
             // The message fades in while more than 1 second remains, then fades out during the
             // last second.
-            if (throwBreakWordsTimerF > 1)
+            if (messageTimer > 1)
             {
-                throwBreakWordsAlpha = Math.Min(1, throwBreakWordsAlpha + elapsedTime);
+                messageAlpha = Math.Min(1, messageAlpha + elapsedTime);
             }
             else
             {
-                throwBreakWordsAlpha = Math.Max(0, throwBreakWordsAlpha - elapsedTime);
+                messageAlpha = Math.Max(0, messageAlpha - elapsedTime);
             }
-            Vector2 writingPosition = new Vector2(0.4f);
+            Vector2 messageScale = new Vector2(0.4f);
             DrawRequest drInfo = new DrawRequest(GameContext.SurfaceMaterial.Texture
                     , drawingInfo.position + new Vector2(10, 40), false, messageIconSourceRect
                     , 0, Vector2.One
                     , new Vector2(0, 0.5f), true
-                    , Color.White * throwBreakWordsAlpha, false
+                    , Color.White * messageAlpha, false
                     , false, null);
             DrawingManager.DrawOnLayer(drInfo, 3, DrawingBlendingType.AlphaBlend);
             drInfo = new DrawRequest(MessageFont
-                    , throwBreakWordsContentString
+                    , messageText
                     , drawingInfo.position + new Vector2(70, 38)
-                    , new Vector2(0, MessageFont.MeasureString(throwBreakWordsContentString).Y * 0.5f)
+                    , new Vector2(0, MessageFont.MeasureString(messageText).Y * 0.5f)
                     , false, false, 0
-                    , writingPosition, Color.White * throwBreakWordsAlpha);
+                    , messageScale, Color.White * messageAlpha);
             DrawingManager.DrawOnLayer(drInfo, 3, DrawingBlendingType.AlphaBlend);
         }
     }
@@ -354,6 +354,6 @@ internal sealed class Walker
     {
         IsActive = false;
         // Throws if the walker was spawned without a body.
-        movementDeterminerBody.Enabled = false;
+        body.Enabled = false;
     }
 }

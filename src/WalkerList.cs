@@ -15,37 +15,37 @@ using System.Collections.Generic;
 /// </summary>
 internal sealed class WalkerList : List<Walker>
 {
-    private ParticleHub particleHub;
+    private ParticleHub bombs;
 
     public WalkerList()
     {
-        particleHub = new ParticleHub();
+        bombs = new ParticleHub();
     }
 
     public void SpawnWalker(float spawnHeight, bool spawnOnRight
-        , float startDelay, Buttons tooruButton, PlayerIndex controllingPlayer)
+        , float startDelay, Buttons dropButton, PlayerIndex controllingPlayer)
     {
-        SpawnWalkerDetailed(spawnHeight, spawnOnRight, false, startDelay, tooruButton, controllingPlayer);
+        SpawnWalkerDetailed(spawnHeight, spawnOnRight, false, startDelay, dropButton, controllingPlayer);
     }
 
     public void SpawnWalkerDetailed(float spawnHeight, bool spawnOnRight
         , bool withoutBody, float startDelay,
-        Buttons tooruButton, PlayerIndex controllingPlayer)
+        Buttons dropButton, PlayerIndex controllingPlayer)
     {
-        Walker currPlayer;
+        Walker walker;
         for(int i = 0; i < Count; i++)
         {
-            currPlayer = this[i];
+            walker = this[i];
             // Respawning reuses the existing body, so a walker created without a body stays
             // bodiless even when a body is asked for.
-            if (!currPlayer.IsActive)
+            if (!walker.IsActive)
             {
-                currPlayer.Spawn(spawnHeight, spawnOnRight, withoutBody, startDelay, tooruButton, controllingPlayer);
+                walker.Spawn(spawnHeight, spawnOnRight, withoutBody, startDelay, dropButton, controllingPlayer);
                 return;
             }
         }
 
-        Add(new Walker(particleHub, spawnHeight, spawnOnRight, withoutBody, startDelay, tooruButton, controllingPlayer));
+        Add(new Walker(bombs, spawnHeight, spawnOnRight, withoutBody, startDelay, dropButton, controllingPlayer));
     }
 
     /// <summary>
@@ -53,15 +53,15 @@ internal sealed class WalkerList : List<Walker>
     /// </summary>
     public bool UpdateAll(float elapsedTime)
     {
-        particleHub.Update(elapsedTime);
+        bombs.Update(elapsedTime);
         bool anyDisconnected = false;
-        Walker currPlayer;
+        Walker walker;
         // Every active walker is updated even after a disconnect is found, so none of them skips a
         // frame.
         for (int i = 0; i < Count; i++)
         {
-            currPlayer = this[i];
-            if (currPlayer.IsActive && currPlayer.Update3(elapsedTime))
+            walker = this[i];
+            if (walker.IsActive && walker.Update(elapsedTime))
             {
                 anyDisconnected = true;
             }
@@ -71,14 +71,14 @@ internal sealed class WalkerList : List<Walker>
 
     public void DrawAll(float elapsedTime)
     {
-        particleHub.Draw(elapsedTime);
-        Walker currPlayer;
+        bombs.Draw(elapsedTime);
+        Walker walker;
         for (int i = 0; i < Count; i++)
         {
-            currPlayer = this[i];
-            if (currPlayer.IsActive)
+            walker = this[i];
+            if (walker.IsActive)
             {
-                currPlayer.Draw(elapsedTime);
+                walker.Draw(elapsedTime);
             }
         }
     }

@@ -102,7 +102,7 @@ public sealed class JobTests
         Walker walker = walkers[0];
         Assert.True(game.Until(() => walker.GetPosition().X > 4f && walker.GetPosition().X < 16f, 600), "walker not on screen");
         game.Press(Buttons.Y, 1);
-        Player bomb = GameDriver.Field<ParticleHub>(walkers, "particleHub").Single();
+        Player bomb = GameDriver.Field<ParticleHub>(walkers, "bombs").Single();
         for (int i = 0; i < 120 && GameContext.GetTargetCounterValue() == 0; i++)
         {
             // Keep the bomber under the falling bomb.
