@@ -15,7 +15,7 @@ sealed class FlameBullet
     public bool IsActive;
     private bool impact;
     private bool dead;
-    private bool hit;
+    private bool hitIndicator;
 
     /// <summary>
     /// One collider per size variant, indexed by Variant; only the current one is ever enabled.
@@ -24,7 +24,7 @@ sealed class FlameBullet
     public int Variant;
 
     private DrawRequest drawReq;
-    private DrawRequest drawReqOff;
+    private DrawRequest drawReqPropeller;
 
     float propellerRotation;
     /// <summary>
@@ -56,13 +56,13 @@ sealed class FlameBullet
     /// Creates a new bullet.
     /// </summary>
     /// <param name="aParticlePool">Pool that receives the impact sparks.</param>
-    /// <param name="aStart">Run without physics bodies?</param>
-    public FlameBullet(ParticlePool aParticlePool, Boolean aStart)
+    /// <param name="aWithoutBody">Run without physics bodies?</param>
+    public FlameBullet(ParticlePool aParticlePool, Boolean aWithoutBody)
     {
         this.particlePool = aParticlePool;
 
         // we'll be using fixed size colliders for now
-        if (!aStart)
+        if (!aWithoutBody)
         {
             // Widths rise by 0.15625 per variant (0.65625 up to 1.4375), with a fixed height of
             // 0.5.
@@ -103,13 +103,13 @@ sealed class FlameBullet
         this.drawReq.scaleRatio = new Vector2(1.0f);
         this.drawReq.sourceRectangle = GameContext.SurfaceMaterial.Tiles[this.currentTile].SourceRectangle;
 
-        this.drawReqOff = new DrawRequest();
-        this.drawReqOff.texture = GameContext.SurfaceMaterial.Texture;
-        this.drawReqOff.pivot = new Vector2(0.5f);
-        this.drawReqOff.isPivotRelative = true;
-        this.drawReqOff.tint = Color.White;
-        this.drawReqOff.scaleRatio = new Vector2(1.0f);
-        this.drawReqOff.sourceRectangle = GameContext.SurfaceMaterial.GetTileByName("propeller-spin").SourceRectangle;
+        this.drawReqPropeller = new DrawRequest();
+        this.drawReqPropeller.texture = GameContext.SurfaceMaterial.Texture;
+        this.drawReqPropeller.pivot = new Vector2(0.5f);
+        this.drawReqPropeller.isPivotRelative = true;
+        this.drawReqPropeller.tint = Color.White;
+        this.drawReqPropeller.scaleRatio = new Vector2(1.0f);
+        this.drawReqPropeller.sourceRectangle = GameContext.SurfaceMaterial.GetTileByName("propeller-spin").SourceRectangle;
 
         this.px = new ParticleEffect();
         SceneManager.ActiveScene.GetTemplateItem("ParticleEffect-bomb-explosion").CopyValuesTo(this.px);
@@ -118,7 +118,7 @@ sealed class FlameBullet
         this.px.Stop();
 
         // off we go
-        this.Reset(aStart);
+        this.Reset(aWithoutBody);
     }
 
     public Vector2 GetPosition()
@@ -156,8 +156,8 @@ sealed class FlameBullet
     /// <summary>
     /// Resets the bullet.
     /// </summary>
-    /// <param name="aStart">Run without physics bodies?</param>
-    public void Reset(Boolean aStart)
+    /// <param name="aWithoutBody">Run without physics bodies?</param>
+    public void Reset(Boolean aWithoutBody)
     {
         // get one of our models
         this.Variant = Math.Max(0, 5 - (GameContext.GetLevel() / 5));
@@ -165,14 +165,13 @@ sealed class FlameBullet
         this.IsActive = true;
         this.impact = false;
         this.dead = false;
-        this.hit = false;
+        this.hitIndicator = false;
 
         // Fixed spawn point in physics units; at 64 px per unit that is roughly (1302, 600)
         // pixels.
-        Vector2 m = new Vector2(20.34375f, 9.375f);
-        this.SetPosition(m);
+        this.SetPosition(new Vector2(20.34375f, 9.375f));
 
-        if (!aStart)
+        if (!aWithoutBody)
         {
             this.currentBody.Rotation = 0;
             this.currentBody.Enabled = true;
@@ -187,7 +186,7 @@ sealed class FlameBullet
     bool handleBodyCollision(Fixture f1, Fixture f2, Contact c)
     {
         // already hit something
-        if (this.impact || this.hit)
+        if (this.impact || this.hitIndicator)
             return true;
 
         if (f1.Body.UserData is Player || f2.Body.UserData is Player)
@@ -209,7 +208,7 @@ sealed class FlameBullet
         else if (f1.Body.UserData is LivesIndicator || f2.Body.UserData is LivesIndicator)
         {
             // hit the indicator
-            this.hit = true;
+            this.hitIndicator = true;
         }
 
         return true;
@@ -219,7 +218,7 @@ sealed class FlameBullet
     /// Updates the bullet.
     /// </summary>
     /// <param name="aSeconds">Elapsed time.</param>
-    public void Update2(float aSeconds)
+    public void Update(float aSeconds)
     {
         // do our die
         if (this.dead)
@@ -255,7 +254,7 @@ sealed class FlameBullet
         }
         else
         {
-            if (this.hit)
+            if (this.hitIndicator)
             {
                 // A hit on the indicator disables the body for a frame, after which the bullet
                 // moves by hand through it.
@@ -279,7 +278,7 @@ sealed class FlameBullet
     /// Draws the bullet.
     /// </summary>
     /// <param name="aSeconds">Elapsed time.</param>
-    public void Draw2(float aSeconds)
+    public void Draw(float aSeconds)
     {
         if (this.dead)
         {
@@ -288,7 +287,7 @@ sealed class FlameBullet
         }
 
         // bomb itself
-        this.drawReq.position = (Vector2)(this.GetPosition() * 64.0f);
+        this.drawReq.position = this.GetPosition() * 64.0f;
         
         if (this.currentBody != null)
             this.drawReq.rotation = this.currentBody.Rotation;
@@ -297,14 +296,14 @@ sealed class FlameBullet
         DrawingManager.DrawOnLayer(this.drawReq, 5, DrawingBlendingType.AlphaBlend);
         
         // propeller
-        this.drawReqOff.position = (Vector2)(this.GetPosition() * 64.0f + 
-            new Vector2(-(15.0f + (5 * this.Variant)), 10.0f));
-        this.drawReqOff.rotation = this.propellerRotation;
-        DrawingManager.DrawOnLayer(this.drawReqOff, 5, DrawingBlendingType.AlphaBlend);
+        this.drawReqPropeller.position = this.GetPosition() * 64.0f + 
+            new Vector2(-(15.0f + (5 * this.Variant)), 10.0f);
+        this.drawReqPropeller.rotation = this.propellerRotation;
+        DrawingManager.DrawOnLayer(this.drawReqPropeller, 5, DrawingBlendingType.AlphaBlend);
 
-        this.drawReqOff.position = (Vector2)(this.GetPosition() * 64.0f + 
-            new Vector2(15.0f + (5 * this.Variant), 10.0f));
-        DrawingManager.DrawOnLayer(this.drawReqOff, 5, DrawingBlendingType.AlphaBlend);
+        this.drawReqPropeller.position = this.GetPosition() * 64.0f + 
+            new Vector2(15.0f + (5 * this.Variant), 10.0f);
+        DrawingManager.DrawOnLayer(this.drawReqPropeller, 5, DrawingBlendingType.AlphaBlend);
     }
 
     /// <summary>
@@ -314,7 +313,7 @@ sealed class FlameBullet
     {
         // boom
         this.dead = true;
-        // Needs a body; only the physics path reaches this through Update2.
+        // Needs a body; only the physics path reaches this through Update.
         this.currentBody.Enabled = false;
     }
 }

@@ -31,7 +31,7 @@ internal sealed class IntroScreen : GameScreen
     }
 
     private const float PixelsPerMeter = 64f;
-    private const DrawingBlendingType LayerBlending = (DrawingBlendingType)2;
+    private const DrawingBlendingType LayerBlending = DrawingBlendingType.MaskedColor;
 
     /// <summary>
     /// Horizontal pixel offsets from the camera for walkers 0 to 3; PlaceWalkers reads exactly this
@@ -44,7 +44,7 @@ internal sealed class IntroScreen : GameScreen
     private FadeState fadeState;
     private float fadeAlpha;
     private Body ground;
-    private ParticlePool2 particles;
+    private ParticlePool2 pursuers;
     private WalkerList walkers;
     private List<TileSprite> layers;
     private Camera camera;
@@ -69,8 +69,8 @@ internal sealed class IntroScreen : GameScreen
 
     private Vector2 CameraPosition
     {
-        get { return ((SceneItem)camera).Position; }
-        set { ((SceneItem)camera).Position = value; }
+        get { return camera.Position; }
+        set { camera.Position = value; }
     }
 
     public override void LoadContent()
@@ -89,7 +89,7 @@ internal sealed class IntroScreen : GameScreen
         ground.Restitution = 0.3f;
         ground.Friction = 0.5f;
 
-        particles = new ParticlePool2();
+        pursuers = new ParticlePool2();
 
         walkers = new WalkerList();
         walkers.SpawnWalkerDetailed(100f, true, true, 0f, Buttons.Y, GameContext.ActivePlayerIndex);
@@ -158,9 +158,9 @@ internal sealed class IntroScreen : GameScreen
             UpdatePhase(elapsed);
             UpdateFade(elapsed);
 
-            particles.UpdateParticles(elapsed);
+            pursuers.UpdateParticles(elapsed);
             walkers.UpdateAll(elapsed);
-            ((SceneItem)camera).Update(elapsed);
+            camera.Update(elapsed);
             foreach (TileSprite layer in layers)
             {
                 layer.Update(elapsed);
@@ -215,7 +215,7 @@ internal sealed class IntroScreen : GameScreen
                 Vector2 speed = layers[8].ScrollSpeed;
                 // Reads pursuer 7, so LinePursuers must have spawned at least 8. Once it passes
                 // the camera, speed drops by 100 px/s each second down to 100.
-                if (particles[7].GetPosition().X * PixelsPerMeter > CameraPosition.X)
+                if (pursuers[7].GetPosition().X * PixelsPerMeter > CameraPosition.X)
                 {
                     if (speed.X > 100f)
                     {
@@ -314,41 +314,41 @@ internal sealed class IntroScreen : GameScreen
         // Fifteen pursuers; the chase reads index 7.
         for (int i = 0; i < 15; i++)
         {
-            particles.Spawn(true);
+            pursuers.Spawn(true);
         }
 
         float spacing = 0f;
-        for (int i = 0; i < particles.Count; i++)
+        for (int i = 0; i < pursuers.Count; i++)
         {
             // Pursuers start 3000 px behind the camera and are spaced 150 px; with 15, the last is
             // 900 px behind.
-            particles[i].SetPosition(new Vector2((CameraPosition.X - 3000f + spacing) / PixelsPerMeter, particles[i].GetPosition().Y));
+            pursuers[i].SetPosition(new Vector2((CameraPosition.X - 3000f + spacing) / PixelsPerMeter, pursuers[i].GetPosition().Y));
             spacing += 150f;
             // -1.5625 m/s is -100 px/s at 64 px per meter.
-            particles[i].SetVelocity(new Vector2(-1.5625f, 0f));
+            pursuers[i].SetVelocity(new Vector2(-1.5625f, 0f));
 
             // Splits pursuers into sixths by index. With 15, 13-14 get 0, 11-12 get 1, 8-10 get 2,
             // 6-7 get 3 and 3-5 get 4; 0-2 keep their spawned value.
-            double sixth = particles.Count / 6d;
+            double sixth = pursuers.Count / 6d;
             if (i > sixth * 5d)
             {
-                particles[i].Variant = 0;
+                pursuers[i].Variant = 0;
             }
             else if (i > sixth * 4d)
             {
-                particles[i].Variant = 1;
+                pursuers[i].Variant = 1;
             }
             else if (i > sixth * 3d)
             {
-                particles[i].Variant = 2;
+                pursuers[i].Variant = 2;
             }
             else if (i > sixth * 2d)
             {
-                particles[i].Variant = 3;
+                pursuers[i].Variant = 3;
             }
             else if (i > sixth)
             {
-                particles[i].Variant = 4;
+                pursuers[i].Variant = 4;
             }
         }
     }
@@ -386,7 +386,7 @@ internal sealed class IntroScreen : GameScreen
             {
                 layer.Draw(elapsed);
             }
-            particles.DrawParticles(elapsed);
+            pursuers.DrawParticles(elapsed);
             walkers.DrawAll(elapsed);
         }
         if (fadeAlpha != 0f)

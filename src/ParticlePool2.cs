@@ -53,7 +53,7 @@ sealed class ParticlePool2 : List<FlameBullet>
         {
             if (bullet.IsActive)
             {
-                bullet.Update2(deltaSeconds);
+                bullet.Update(deltaSeconds);
                 activeBullets++;
             }
         }
@@ -77,7 +77,7 @@ sealed class ParticlePool2 : List<FlameBullet>
         {
             if (bullet.IsActive)
             {
-                bullet.Draw2(deltaSeconds);
+                bullet.Draw(deltaSeconds);
             }
         }
 

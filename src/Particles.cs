@@ -86,7 +86,7 @@ sealed class Particle
     float timer;
     float alpha;
     int tileIndex;
-    DrawRequest data;
+    DrawRequest drawRequest;
    
     #endregion
 
@@ -101,13 +101,13 @@ sealed class Particle
         body.Restitution = 0.7f; // Bounce back
         body.UserData = this; // Particle can be accessed this way
         tileIndex = GameContext.SurfaceMaterial.GetTileByName("particle_Small").TileIndex;
-        data = new DrawRequest();
-        data.texture = GameContext.SurfaceMaterial.Texture;
-        data.pivot = new Vector2(.5f, .5f);
-        data.isPivotRelative = true;
-        data.tint = Color.White;
-        data.scaleRatio = new Vector2(1f, 1f);
-        data.sourceRectangle = GameContext.SurfaceMaterial.Tiles[tileIndex].SourceRectangle;
+        drawRequest = new DrawRequest();
+        drawRequest.texture = GameContext.SurfaceMaterial.Texture;
+        drawRequest.pivot = new Vector2(.5f, .5f);
+        drawRequest.isPivotRelative = true;
+        drawRequest.tint = Color.White;
+        drawRequest.scaleRatio = new Vector2(1f, 1f);
+        drawRequest.sourceRectangle = GameContext.SurfaceMaterial.Tiles[tileIndex].SourceRectangle;
 
         Respawn(pos);
     }
@@ -156,8 +156,8 @@ sealed class Particle
             }
         }
         // Killed when leaving the 20 by 11.25 world area or after fading out.
-        if (body.Position.X < 0 || body.Position.X > 20f ||
-            body.Position.Y < 0 || body.Position.Y > 11.25f || isDying)
+        if (body.Position.X < 0 || body.Position.X > GameContext.Level2DBoundaries.X ||
+            body.Position.Y < 0 || body.Position.Y > GameContext.Level2DBoundaries.Y || isDying)
         {
             Deactivate();
         }
@@ -172,11 +172,11 @@ sealed class Particle
     public void Draw(float elapsedTime)
     {
         // 64 pixels per physics unit; the 20 by 11.25 bounds give a 1280 by 720 area.
-        data.position = body.Position * 64;
-        data.rotation = body.Rotation;
-        data.tint = Color.White * alpha;
+        drawRequest.position = body.Position * 64;
+        drawRequest.rotation = body.Rotation;
+        drawRequest.tint = Color.White * alpha;
 
-        DrawingManager.DrawOnLayer(data, 5, DrawingBlendingType.Additive);
+        DrawingManager.DrawOnLayer(drawRequest, 5, DrawingBlendingType.Additive);
     }
     #endregion
 
