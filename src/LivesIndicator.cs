@@ -21,8 +21,8 @@ internal sealed class LivesIndicator
     /// At or below this many bombs the warning sprite is drawn; reaching exactly this count plays
     /// the cue once and shakes the stack without end.
     /// </summary>
-    private const int PUZZLE_WIN_BEEPING_TRESHOLD = 3;
-    private const float PUZZLE_WIN_ANIMATION_DELAY = 4f;
+    private const int LOW_BOMBS_WARNING_THRESHOLD = 3;
+    private const float END_COUNTDOWN_SECONDS = 4f;
 
     public static SpriteFont CountFont = null;
 
@@ -35,10 +35,10 @@ internal sealed class LivesIndicator
     private float bombResetTimer = 6f;
 
     /// <summary>
-    /// Reused as the last whole second shown in the end countdown; -1 makes the first second always
+    /// The last whole second shown in the end countdown; -1 makes the first second always
     /// play its sound.
     /// </summary>
-    private int oldBombCount = -1;
+    private int shownCountdownSecond = -1;
 
     /// <summary>
     /// Body of wheel
@@ -68,8 +68,8 @@ internal sealed class LivesIndicator
     private Rectangle drawBombSourceRect;
 
     private TileSprite balloonSprite;
-    private TileSprite puzzleWinSprite;
-    private TileSprite floorNumberIndicatorSprite;
+    private TileSprite gameOverSprite;
+    private TileSprite warningSprite;
 
     private float objIndicatorShakeTimer;
 
@@ -84,7 +84,7 @@ internal sealed class LivesIndicator
         body.UserData =  this;
         // The wheel body and the stopper share one handler, so a single contact touching both can
         // take two bombs.
-        body.OnCollision += stopper_OnCollision;
+        body.OnCollision += HandleCollision;
 
         stopper = BodyFactory.CreateRectangle(MainGame.PhysicsWorld, 0.78125f, 0.78125f, 1, Vector2.Zero);
         stopper.BodyType = BodyType.Static;
@@ -93,7 +93,7 @@ internal sealed class LivesIndicator
         stopper.IsStatic = true;
         stopper.CollisionCategories = Category.Cat5;
         stopper.UserData = this;
-        stopper.OnCollision += stopper_OnCollision;
+        stopper.OnCollision += HandleCollision;
 
         indexTileWheel = GameContext.SurfaceMaterial.GetTileByName("Wheel").TileIndex;
 
@@ -133,7 +133,7 @@ internal sealed class LivesIndicator
         // Must not exceed the length of bombDrawing.
         bombCount = 12;
         objIndicatorShakeTimer = 0;
-        oldBombCount = -1;
+        shownCountdownSecond = -1;
 
         // The wheel sits 113 pixels above the bottom of the screen, divided by 64 to get physics
         // units.
@@ -155,8 +155,8 @@ internal sealed class LivesIndicator
 
         balloonSprite.SetPosition(new Vector2(body.Position.X * 64 + 28, GameContext.ReferenceResolution.Y - 274));
 
-        puzzleWinSprite = new TileSprite(StringTable.ResolveString(488861132), new Vector2(194, 525), false, 2, DrawingBlendingType.AlphaBlend);
-        floorNumberIndicatorSprite = new TileSprite(StringTable.ResolveString(488861174), new Vector2(194, 525), false, 2, DrawingBlendingType.AlphaBlend);
+        gameOverSprite = new TileSprite(StringTable.ResolveString(488861132), new Vector2(194, 525), false, 2, DrawingBlendingType.AlphaBlend);
+        warningSprite = new TileSprite(StringTable.ResolveString(488861174), new Vector2(194, 525), false, 2, DrawingBlendingType.AlphaBlend);
     }
 
     /// <summary>
@@ -166,7 +166,7 @@ internal sealed class LivesIndicator
     /// <param name="fixtureB"></param>
     /// <param name="contact"></param>
     /// <returns></returns>
-    private bool stopper_OnCollision(Fixture fixtureA, Fixture fixtureB, FarseerPhysics.Dynamics.Contacts.Contact contact)
+    private bool HandleCollision(Fixture fixtureA, Fixture fixtureB, FarseerPhysics.Dynamics.Contacts.Contact contact)
     {
         // Once the count runs out, later contacts are still accepted but no longer change
         // anything.
@@ -186,14 +186,14 @@ internal sealed class LivesIndicator
             }
             else 
             {
-                if (bombCount == PUZZLE_WIN_BEEPING_TRESHOLD)
+                if (bombCount == LOW_BOMBS_WARNING_THRESHOLD)
                 {
                     GameplayScreen.Audio.Spawn(PopupList.AudioCue.Ready);
                     // With float.MaxValue the shake never runs out, so the stack keeps shaking
                     // until ResetState.
                     objIndicatorShakeTimer = float.MaxValue;
                 }
-                else if (bombCount > PUZZLE_WIN_BEEPING_TRESHOLD)
+                else if (bombCount > LOW_BOMBS_WARNING_THRESHOLD)
                 {
                     objIndicatorShakeTimer = 0.2f;
                 }
@@ -303,29 +303,29 @@ internal sealed class LivesIndicator
         {
             // The X and Y shake offsets are swapped here; this only changes the direction of the
             // jitter.
-            puzzleWinSprite.SetPosition(new Vector2(194 + shakeOffset.Y, 525 + shakeOffset.X));
-            puzzleWinSprite.Draw(elapsedTime);
+            gameOverSprite.SetPosition(new Vector2(194 + shakeOffset.Y, 525 + shakeOffset.X));
+            gameOverSprite.Draw(elapsedTime);
 
             if (GameplayScreen.EndTimer > 0)
             {
                 // Counts whole seconds since the end timer began, against a 4 second delay. For
                 // example, EndTimer 2.5 gives (int)1.5 = 1.
-                int waitTimeAsInt = (int)(PUZZLE_WIN_ANIMATION_DELAY - GameplayScreen.EndTimer);
-                if (waitTimeAsInt != oldBombCount)
+                int waitTimeAsInt = (int)(END_COUNTDOWN_SECONDS - GameplayScreen.EndTimer);
+                if (waitTimeAsInt != shownCountdownSecond)
                 {
-                    oldBombCount = waitTimeAsInt;
+                    shownCountdownSecond = waitTimeAsInt;
                     AudioManager.Play(SoundCategory.SFX, "FloorNum");
                 }
-                string floorNumString = oldBombCount.ToString();
-                DrawingManager.DrawOnLayer(new DrawRequest(CountFont, floorNumString
-                    , new Vector2(194 + shakeOffset.Y, 533 + shakeOffset.X), CountFont.MeasureString(floorNumString) * 0.5f
+                string countdownText = shownCountdownSecond.ToString();
+                DrawingManager.DrawOnLayer(new DrawRequest(CountFont, countdownText
+                    , new Vector2(194 + shakeOffset.Y, 533 + shakeOffset.X), CountFont.MeasureString(countdownText) * 0.5f
                     , false, false, 0, new Vector2(0.7f), Color.Black), 2, DrawingBlendingType.AlphaBlend);
             }
         }
-        else if (bombCount <= PUZZLE_WIN_BEEPING_TRESHOLD)
+        else if (bombCount <= LOW_BOMBS_WARNING_THRESHOLD)
         {
-            floorNumberIndicatorSprite.SetPosition(new Vector2(194 + shakeOffset.Y, 525 + shakeOffset.X));
-            floorNumberIndicatorSprite.Draw(elapsedTime);
+            warningSprite.SetPosition(new Vector2(194 + shakeOffset.Y, 525 + shakeOffset.X));
+            warningSprite.Draw(elapsedTime);
         }
     }
 
@@ -339,15 +339,15 @@ internal sealed class LivesIndicator
 
         // Particle systems 9 and 10 are both spawned at the wheel's pixel position with no
         // velocity.
-        ParticleSystem psaa = FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(9);
+        ParticleSystem particleSystem = FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(9);
         for (int i = 0; i < 150; i++)
         {
-            psaa.AddParticle(new Vector3(drawInfoWheel.position, 0), Vector3.Zero);
+            particleSystem.AddParticle(new Vector3(drawInfoWheel.position, 0), Vector3.Zero);
         }
-        psaa = FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(10);
+        particleSystem = FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(10);
         for (int i = 0; i < 30; i++)
         {
-            psaa.AddParticle(new Vector3(drawInfoWheel.position, 0), Vector3.Zero);
+            particleSystem.AddParticle(new Vector3(drawInfoWheel.position, 0), Vector3.Zero);
         }
 
         AudioManager.Play(SoundCategory.SFX, "Game_BigBoom");
