@@ -188,7 +188,7 @@ internal sealed class LivesIndicator
             {
                 if (bombCount == LOW_BOMBS_WARNING_THRESHOLD)
                 {
-                    GameplayScreen.Audio.Spawn(PopupList.AudioCue.Ready);
+                    GameplayScreen.Popups.Spawn(PopupList.AudioCue.Ready);
                     // With float.MaxValue the shake never runs out, so the stack keeps shaking
                     // until ResetState.
                     objIndicatorShakeTimer = float.MaxValue;

@@ -91,7 +91,7 @@ public sealed class JobTests
         using GameDriver game = GameDriver.Start();
         GameplayScreen play = StartPlaying(game);
         Assert.Equal(0, GameContext.GetTargetCounterValue());
-        ParticlePool2 bombers = GameDriver.Field<ParticlePool2>(play, "wavePool");
+        ParticlePool2 bombers = GameDriver.Field<ParticlePool2>(play, "bombers");
         WalkerList walkers = GameDriver.Field<WalkerList>(play, "walkers");
         LivesIndicator wheel = GameDriver.Field<LivesIndicator>(play, "livesIndicator");
 
@@ -118,7 +118,7 @@ public sealed class JobTests
         {
             FlameBullet next = null;
             // Once a wave is under way its setup time is cut short, and the new bomber is put near the wheel.
-            Assert.True(game.Until(() => GameDriver.Field<int>(play, "turnOnLabelsState") > 0, 400), "no wave");
+            Assert.True(game.Until(() => GameDriver.Field<int>(play, "spawnsLeft") > 0, 400), "no wave");
             GameDriver.Set(play, "currentSetupTime", 0f);
             Assert.True(game.Until(() => (next = bombers.FirstOrDefault(b => b.IsActive && b.GetPosition().X > 15f)) != null, 60), "no bomber");
             next.SetPosition(new Vector2(5f, next.GetPosition().Y));
@@ -179,7 +179,7 @@ public sealed class JobTests
         game.Press(Buttons.A);
         game.WaitFor<MessageBoxScreen>();
         Assert.Equal(-1, GameplayScreen.PlayerJoined[1]);
-        Assert.Equal(1, GameDriver.Field<int>(play, "vehiclesToCreate"));
+        Assert.Equal(1, GameDriver.Field<int>(play, "joinedPlayerCount"));
     }
 
     [Fact]

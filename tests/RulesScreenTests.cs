@@ -136,7 +136,7 @@ public class RulesScreenTests
     {
         using GameDriver game = Started();
         Popup.LoadTextures(game.Screens.GetContent());
-        GameplayScreen.Audio = new PopupList();
+        GameplayScreen.Popups = new PopupList();
         World world = MainGame.PhysicsWorld;
         LivesIndicator wheel = new LivesIndicator();
         int BombsLeft() => GameDriver.Field<int>(wheel, "bombCount");
@@ -160,7 +160,7 @@ public class RulesScreenTests
             new Player(above, false);
             Fall();
             Assert.Equal(left, BombsLeft());
-            Assert.Equal(left <= 3 ? 1 : 0, GameplayScreen.Audio.Count);
+            Assert.Equal(left <= 3 ? 1 : 0, GameplayScreen.Popups.Count);
         }
         new Player(above, false);
         Fall();

@@ -27,19 +27,19 @@ namespace BombThoseWheelers
         const float GAME_SETUP_TIME = 2f;
         public static Vector2[] RumbleLevels = new Vector2[] { Vector2.Zero, Vector2.Zero, Vector2.Zero, Vector2.Zero };
         float currentSetupTime = GAME_SETUP_TIME;
-        ParticlePool2 wavePool;
+        ParticlePool2 bombers;
         LivesIndicator livesIndicator;
         WalkerList walkers;
         bool fadingOut;
         float fadeAmount;
         float fadeHoldTime;
         SceneSprite bannerSprite;
-        List<PlayerIndex> playerVehiclesToCreate = new List<PlayerIndex>();
+        List<PlayerIndex> joinedPlayers = new List<PlayerIndex>();
         public static int[] PlayerJoined = new int[] { -1, -1, -1, -1 };
-        int vehiclesToCreate;
+        int joinedPlayerCount;
         float playerStartTime;
         List<TileSprite> gfxObjs;
-        public static PopupList Audio;
+        public static PopupList Popups;
         public static bool SkipDraw;
         bool newHighScore;
 
@@ -55,11 +55,11 @@ namespace BombThoseWheelers
         DrawRequest playerIcon;
         DrawRequest playerGlow;
         float playerBarAmount = 0;
-        int turnOnLabelsState = 0;
-        int turnOnLabelsTotalCount = 0;
+        int spawnsLeft = 0;
+        int waveSpawnCount = 0;
 
-        string multPrefix;
-        bool highlightMultFlash = false;
+        string waveStartScoreText;
+        bool waveStarting = false;
         public static float EndTimer = 0f;
         #endregion
 
@@ -79,13 +79,13 @@ namespace BombThoseWheelers
             // and the game starts when it gets there.
             SceneCamera.Position = new Vector2(SceneCamera.ScreenCenter.X + 1400f, SceneCamera.ScreenCenter.Y);
             DrawingManager.Cameras[0] = SceneCamera;
-            GameLevel_Resize(null, new PlayerIndexEventArgs(GameContext.ActivePlayerIndex));
+            RestartGame(null, new PlayerIndexEventArgs(GameContext.ActivePlayerIndex));
             PlayerJoined = new int[] { -1, -1, -1, -1 };
             PlayerJoined[(int)GameContext.ActivePlayerIndex] = 1;
-            vehiclesToCreate = 1;
+            joinedPlayerCount = 1;
 
-            playerVehiclesToCreate = new List<PlayerIndex>();
-            playerVehiclesToCreate.Add(GameContext.ActivePlayerIndex);
+            joinedPlayers = new List<PlayerIndex>();
+            joinedPlayers.Add(GameContext.ActivePlayerIndex);
             playerBarAmount = 0;
             SetTransitionOnTime(TimeSpan.FromSeconds(1.5));
             SetTransitionOffTime(TimeSpan.FromSeconds(0));
@@ -168,7 +168,7 @@ namespace BombThoseWheelers
                     new Rectangle?(GameContext.SurfaceMaterial.GetTileByName(StringTable.ResolveString(488859313)).SourceRectangle),
                     0.0f, Vector2.One, new Vector2(0.5f), true, Color.White, false, false);
 
-            Audio = new PopupList();
+            Popups = new PopupList();
 
             Popup.LoadTextures(GetScreenManager().GetContent());
             Popup.Font = GetScreenManager().GetMainFont();
@@ -177,12 +177,10 @@ namespace BombThoseWheelers
 
             if (!GameContext.IsMuted)
             {
-                // Create our song thread
-                ThreadStart songThreadStart = new ThreadStart(BackgroundSetSong_Beginning);
                 // The first song is loaded on a separate thread so that loading it does not block
                 // LoadContent.
                 songChanging = true;
-                new Thread(songThreadStart).Start();
+                new Thread(BackgroundSetSong_Beginning).Start();
             }
             base.LoadContent();
         }
@@ -245,7 +243,7 @@ namespace BombThoseWheelers
             {
                 if (input.IsNewButtonPress(Buttons.X, GameContext.ActivePlayerIndex))
                 {
-                    GameLevel_Resize(null, new PlayerIndexEventArgs(GameContext.ActivePlayerIndex));
+                    RestartGame(null, new PlayerIndexEventArgs(GameContext.ActivePlayerIndex));
                 }
                 else if (input.IsNewButtonPress(Buttons.A, GameContext.ActivePlayerIndex))
                 {
@@ -267,7 +265,7 @@ namespace BombThoseWheelers
                         if (input.IsNewButtonPress(Buttons.Start, (PlayerIndex)i))
                         {
                             TitleMenuScreen resumeScreen = new TitleMenuScreen((PlayerIndex)i);
-                            resumeScreen.AddControllerSelected(new EventHandler<PlayerIndexEventArgs>(GameLevel_Resize));
+                            resumeScreen.AddControllerSelected(new EventHandler<PlayerIndexEventArgs>(RestartGame));
                             GetScreenManager().AddScreen(resumeScreen);
                         }
                     }
@@ -280,25 +278,25 @@ namespace BombThoseWheelers
                         else
                         {
                             //Players desired to play
-                            if (vehiclesToCreate == 1)
+                            if (joinedPlayerCount == 1)
                             {
                                 walkers[1].ControllingPlayer = (PlayerIndex)i;
                                 walkers[2].ControllingPlayer = (PlayerIndex)i;
                             }
-                            else if (vehiclesToCreate == 2)
+                            else if (joinedPlayerCount == 2)
                             {
                                 walkers[1].ControllingPlayer = (PlayerIndex)i;
                             }
-                            else if (vehiclesToCreate == 3)
+                            else if (joinedPlayerCount == 3)
                             {
                                 walkers[0].ControllingPlayer = (PlayerIndex)i;
                             }
 
                             PlayerJoined[i] = 1;
-                            playerVehiclesToCreate.Add((PlayerIndex)i);
-                            // vehiclesToCreate counts the joined players and is also saved with
+                            joinedPlayers.Add((PlayerIndex)i);
+                            // joinedPlayerCount counts the joined players and is also saved with
                             // the score.
-                            vehiclesToCreate++;
+                            joinedPlayerCount++;
                         }
                     }
                 }
@@ -322,7 +320,7 @@ namespace BombThoseWheelers
         /// otherwise GameStarted stays false, and Update then scrolls the scene in and starts the
         /// game when the scroll ends.
         /// </summary>
-        void GameLevel_Resize(object sender, PlayerIndexEventArgs a)
+        void RestartGame(object sender, PlayerIndexEventArgs e)
         {
             GameContext.SetTargetCounterValue(0);
             GameContext.SetIntSettingValue(0);
@@ -330,7 +328,7 @@ namespace BombThoseWheelers
             GameContext.PlayTime = 0;
             playerStartTime = 0;
             EndTimer = 0;
-            highlightMultFlash = false;
+            waveStarting = false;
             GameContext.GameOver = false;
             newHighScore = false;
 
@@ -350,7 +348,7 @@ namespace BombThoseWheelers
 
                 GameContext.GameStarted = true;
                 // Clearing the world drops the old floor and bodies; CreateFloor then rebuilds the
-                // floor together with a fresh wave pool, lives indicator and walkers.
+                // floor together with fresh bombers, lives indicator and walkers.
                 MainGame.PhysicsWorld.Clear();
                 CreateFloor();
 
@@ -371,11 +369,11 @@ namespace BombThoseWheelers
             }
 
             CameraShake = 0;
-            // With turnOnLabelsState at 1, the first wave is a single spawn after a six second
+            // With spawnsLeft at 1, the first wave is a single spawn after a six second
             // delay that covers the intro messages.
             currentSetupTime = 6f;
-            turnOnLabelsState = 1;
-            turnOnLabelsTotalCount = turnOnLabelsState;
+            spawnsLeft = 1;
+            waveSpawnCount = spawnsLeft;
         }
 
         private void CreateFloor()
@@ -388,7 +386,7 @@ namespace BombThoseWheelers
             floor.IsStatic = true;
             floor.Restitution = .3f;
             floor.Friction = 0.5f;
-            wavePool = new ParticlePool2();
+            bombers = new ParticlePool2();
             livesIndicator = new LivesIndicator();
             walkers = new WalkerList();
             walkers.SpawnWalker(100f, false, 0f, Buttons.Y, GameContext.ActivePlayerIndex);
@@ -398,22 +396,22 @@ namespace BombThoseWheelers
 
             // Entry 0 is always the main player, who keeps every walker they were spawned with;
             // later joiners are handed walkers in the same order as in HandleInput.
-            if (playerVehiclesToCreate.Count > 1)
+            if (joinedPlayers.Count > 1)
             {
-                for (int i = 1; i < playerVehiclesToCreate.Count; i++)
+                for (int i = 1; i < joinedPlayers.Count; i++)
                 {
                     if (i == 1)
                     {
-                        walkers[1].ControllingPlayer = playerVehiclesToCreate[i];
-                        walkers[2].ControllingPlayer = playerVehiclesToCreate[i];
+                        walkers[1].ControllingPlayer = joinedPlayers[i];
+                        walkers[2].ControllingPlayer = joinedPlayers[i];
                     }
                     else if (i == 2)
                     {
-                        walkers[1].ControllingPlayer = playerVehiclesToCreate[i];
+                        walkers[1].ControllingPlayer = joinedPlayers[i];
                     }
                     else if (i == 3)
                     {
-                        walkers[0].ControllingPlayer = playerVehiclesToCreate[i];
+                        walkers[0].ControllingPlayer = joinedPlayers[i];
                     }
                 }
             }
@@ -423,14 +421,14 @@ namespace BombThoseWheelers
         #region Update and Draw
         private void StartNextWave()
         {
-            highlightMultFlash = true;
-            multPrefix = GameContext.GetAnimatedCounterText();
+            waveStarting = true;
+            waveStartScoreText = GameContext.GetAnimatedCounterText();
             GameContext.SetFloatSettingValue(GameContext.GetFloatSettingValue() + 1);
             // The number of spawns in a wave grows with the wave number, for example wave 2 gives
-            // 2 + 6 = 8 and wave 3 gives 11; turnOnLabelsTotalCount keeps the starting count so
+            // 2 + 6 = 8 and wave 3 gives 11; waveSpawnCount keeps the starting count so
             // the update can tell whether any spawn of this wave has happened yet.
-            turnOnLabelsState = 2 + (int)(3f * GameContext.GetFloatSettingValue());
-            turnOnLabelsTotalCount = turnOnLabelsState;
+            spawnsLeft = 2 + (int)(3f * GameContext.GetFloatSettingValue());
+            waveSpawnCount = spawnsLeft;
             currentSetupTime = 4f;
         }
 
@@ -481,9 +479,9 @@ namespace BombThoseWheelers
                     {
                         // The shake offset is up to plus or minus 2 px times the remaining shake
                         // value, and it fades out as the value counts down in seconds.
-                        Vector2 cSh = new Vector2(MathHelper2.NextFloat(-2f, 2f) * CameraShake, MathHelper2.NextFloat(-2f, 2f) * CameraShake);
+                        Vector2 shake = new Vector2(MathHelper2.NextFloat(-2f, 2f) * CameraShake, MathHelper2.NextFloat(-2f, 2f) * CameraShake);
                         CameraShake -= timeDelta;
-                        SceneCamera.Position = SceneCamera.ScreenCenter + cSh;
+                        SceneCamera.Position = SceneCamera.ScreenCenter + shake;
                     }
                     else
                     {
@@ -495,11 +493,11 @@ namespace BombThoseWheelers
                     // The scroll speed is taken from tile strip 8. It slows by 110 px/s every
                     // second but never below 5 px/s, so the camera always reaches the center;
                     // strip 7 moves at 91% of that speed to give a parallax effect.
-                    Vector2 wPVelocity = gfxObjs[8].ScrollSpeed;
-                    wPVelocity.X = Math.Max(5f, wPVelocity.X - timeDelta * 110.0f);
-                    SceneCamera.Position -= wPVelocity * timeDelta;
-                    gfxObjs[7].ScrollSpeed = wPVelocity * 0.91f;
-                    gfxObjs[8].ScrollSpeed = wPVelocity;
+                    Vector2 scrollSpeed = gfxObjs[8].ScrollSpeed;
+                    scrollSpeed.X = Math.Max(5f, scrollSpeed.X - timeDelta * 110.0f);
+                    SceneCamera.Position -= scrollSpeed * timeDelta;
+                    gfxObjs[7].ScrollSpeed = scrollSpeed * 0.91f;
+                    gfxObjs[8].ScrollSpeed = scrollSpeed;
                     if (SceneCamera.Position.X <= SceneCamera.ScreenCenter.X)
                     {
                         SceneCamera.Position = SceneCamera.ScreenCenter;
@@ -513,7 +511,7 @@ namespace BombThoseWheelers
                     }
                 }
 
-                if (vehiclesToCreate > 1)
+                if (joinedPlayerCount > 1)
                 {
                     playerBarAmount = Math.Min(1f, playerBarAmount + timeDelta);
                 }
@@ -537,12 +535,12 @@ namespace BombThoseWheelers
                 {
                     if (!livesIndicator.IsActive)
                     {
-                        // EndTimer is reset to 0 only by GameLevel_Resize, so the game-over
+                        // EndTimer is reset to 0 only by RestartGame, so the game-over
                         // message and cue play on the first frame after the lives run out.
                         if (EndTimer == 0)
                         {
                             walkers[2].ShowMessage(StringTable.ResolveString(488858718), 3f);
-                            Audio.Spawn(PopupList.AudioCue.Go);
+                            Popups.Spawn(PopupList.AudioCue.Go);
                         }
 
                         if (EndTimer < 3)
@@ -568,20 +566,20 @@ namespace BombThoseWheelers
                     else
                     {
                         // A new wave begins only when every spawn of the current wave has been
-                        // used up and no wave particles are still alive.
-                        if (turnOnLabelsState == 0 && wavePool.ActiveCount == 0)
+                        // used up and no bombers are still active.
+                        if (spawnsLeft == 0 && bombers.ActiveCount == 0)
                         {
                             StartNextWave();
                         }
 
-                        if (currentSetupTime < 0 && turnOnLabelsState > 0)
+                        if (currentSetupTime < 0 && spawnsLeft > 0)
                         {
                             // The delay between spawns shrinks by 0.1 second per wave from 3
                             // seconds and bottoms out at 0.5 seconds, for example 2.5 seconds at
                             // wave 5 and 0.5 seconds from wave 25 on.
                             currentSetupTime = Math.Max(0.5f, GAME_SETUP_TIME + 1 - (GameContext.GetFloatSettingValue() / 10.0f));
-                            wavePool.Spawn();
-                            turnOnLabelsState--;
+                            bombers.Spawn();
+                            spawnsLeft--;
                         }
 
                         // This is sampled before currentSetupTime is decreased, so the wave-start
@@ -597,22 +595,22 @@ namespace BombThoseWheelers
 
                         // The wave-start cue plays only before the first spawn of the wave, once
                         // the pool is empty and under three seconds of setup remain; clearing
-                        // highlightMultFlash keeps it from repeating and switches the score label
+                        // waveStarting keeps it from repeating and switches the score label
                         // back to live text.
                         if (GameContext.GetFloatSettingValue() > 0 &&
-                            turnOnLabelsTotalCount == turnOnLabelsState &&
-                            wavePool.ActiveCount == 0 &&
+                            waveSpawnCount == spawnsLeft &&
+                            bombers.ActiveCount == 0 &&
                             currentSetupTime < 3f)
                         {
-                            if (turnOnLabel && highlightMultFlash)
+                            if (turnOnLabel && waveStarting)
                             {
-                                Audio.Spawn(PopupList.AudioCue.Run);
-                                highlightMultFlash = false;
+                                Popups.Spawn(PopupList.AudioCue.Run);
+                                waveStarting = false;
                             }
                         }
                     }
 
-                    wavePool.UpdateParticles(timeDelta);
+                    bombers.UpdateParticles(timeDelta);
 
                     if (walkers.UpdateAll(timeDelta))
                     {
@@ -630,8 +628,8 @@ namespace BombThoseWheelers
                     // for half a second before fading back out.
                     if (fadeAmount == 1f)
                     {
-                        GameContext.Instance.AddEntryForPlayer(GameContext.ActivePlayerIndex, (long)GameContext.GetTargetCounterValue(), string.Empty, vehiclesToCreate, GameContext.GetLevel(), GameContext.PlayTime);
-                        wavePool.Clear();
+                        GameContext.Instance.AddEntryForPlayer(GameContext.ActivePlayerIndex, GameContext.GetTargetCounterValue(), string.Empty, joinedPlayerCount, GameContext.GetLevel(), GameContext.PlayTime);
+                        bombers.Clear();
                         walkers.Clear();
                         fadingOut = false;
                         fadeHoldTime = 0.5f;
@@ -662,7 +660,7 @@ namespace BombThoseWheelers
                 {
                     sprite.Update(timeDelta);
                 }
-                Audio.UpdateAll(timeDelta);
+                Popups.UpdateAll(timeDelta);
 
                 backgroundSongCheckTime -= timeDelta;
                 // The music is checked every three seconds; errors from song changes are swallowed
@@ -711,7 +709,7 @@ namespace BombThoseWheelers
 
             if (GameContext.GameStarted)
             {
-                wavePool.DrawParticles(timeDelta);
+                bombers.DrawParticles(timeDelta);
                 walkers.DrawAll(timeDelta);
             }
             livesIndicator.Draw(timeDelta);
@@ -734,8 +732,8 @@ namespace BombThoseWheelers
                     false, true, 0.0f, new Vector2(0.5f), Color.White), 6, DrawingBlendingType.MaskedColor);
 
                 // During the wave intro the score label shows the text captured in StartNextWave,
-                // so it holds still until the wave-start cue clears highlightMultFlash.
-                defaultLabel = highlightMultFlash ? multPrefix : GameContext.GetAnimatedCounterText();
+                // so it holds still until the wave-start cue clears waveStarting.
+                defaultLabel = waveStarting ? waveStartScoreText : GameContext.GetAnimatedCounterText();
                 DrawingManager.DrawOnLayer(new DrawRequest(GetScreenManager().GetMainFont(), defaultLabel, new Vector2(1120, 100), new Vector2(GetScreenManager().GetMainFont().MeasureString(defaultLabel).X * 0.5f, 0),
                     false, true, 0.0f, new Vector2(0.65f), Color.White), 6, DrawingBlendingType.MaskedColor);
 
@@ -765,19 +763,17 @@ namespace BombThoseWheelers
                         if (PlayerJoined[i] == 1)
                         {
                             playerIcon.tint = Color.YellowGreen * playerBarAmount;
-                            int pp = 0;
+                            int glowIndex = 0;
                             for (int p = 0; p < 4; p++)
                             {
                                 if ((int)walkers[p].ControllingPlayer == i)
                                 {
-                                    Vector2 temp = new Vector2(-1, 0);
-                                    Matrix rot = Matrix.CreateRotationZ(r * (float)Math.PI * 0.5f + (pp * 0.3f) + 0.3f);
-                                    Vector2 tempTemp = Vector2.Transform(temp, rot);
-                                    Vector2 final = new Vector2(tempTemp.X * 45, tempTemp.Y * 45);
-                                    playerGlow.position = playerIcon.position + final;
+                                    Matrix rot = Matrix.CreateRotationZ(r * (float)Math.PI * 0.5f + (glowIndex * 0.3f) + 0.3f);
+                                    Vector2 direction = Vector2.Transform(new Vector2(-1, 0), rot);
+                                    playerGlow.position = playerIcon.position + direction * 45;
                                     playerGlow.tint = walkers[p].GetTint() * playerBarAmount;
                                     DrawingManager.DrawOnLayer(playerGlow, 6, DrawingBlendingType.MaskedColor);
-                                    pp++;
+                                    glowIndex++;
                                 }
                             }
                         }
@@ -867,7 +863,7 @@ namespace BombThoseWheelers
                     new Vector2(GameContext.ReferenceResolution.X, GameContext.ReferenceResolution.Y), Color.White * fadeAmount, true, DrawingBlendingType.ColorDestinationSourceBlend);
             }
 
-            Audio.DrawAll(timeDelta);
+            Popups.DrawAll(timeDelta);
 
             // Drawing switches to camera 4 before the base draw runs.
             DrawingManager.ActiveDrawingCamera = 4;
@@ -887,8 +883,7 @@ namespace BombThoseWheelers
         private void BackgroundChangeSong()
         {
             songChanging = true;
-            int temp = MathHelper2.GetRandom().Next(0, 4);
-            switch (temp)
+            switch (MathHelper2.GetRandom().Next(0, 4))
             {
                 case 0:
                     currentSong = GetScreenManager().GetContent().Load<Song>("Audio/Music/Connection-To-The-People");
@@ -927,9 +922,8 @@ namespace BombThoseWheelers
             if (MediaPlayer.State != MediaState.Playing && !songChanging)
             {
                 // Create our song thread
-                ThreadStart songThreadStart = new ThreadStart(BackgroundChangeSong);
                 songChanging = true;
-                new Thread(songThreadStart).Start();
+                new Thread(BackgroundChangeSong).Start();
             }
         }
         #endregion
