@@ -31,8 +31,8 @@ public sealed class GameContext : GameComponent
     public static string IntSettingText = StringTable.ResolveString(488859887);
     public static float FloatSettingOffset = 0f;
 
-    private static float floatSettingValue = 1f;
-    public static string FloatSettingText = StringTable.ResolveString(488861501);
+    private static float waveMultiplier = 1f;
+    public static string WaveMultiplierText = StringTable.ResolveString(488861501);
 
     public StorageDevice SaveDevice;
     public string DataFolder;
@@ -50,7 +50,7 @@ public sealed class GameContext : GameComponent
     public static bool IsSaveEnabled = true;
     private bool hasFileEntries;
     private bool hasNetworkEntries;
-    public static string ConfigFileName = StringTable.ResolveString(488861481);
+    public static string SaveTitle = StringTable.ResolveString(488861481);
     public static int TargetLimit = 1001;
     public static int LoadedLimit = 1001;
     public static float MusicVolume = 0.5f;
@@ -80,7 +80,7 @@ public sealed class GameContext : GameComponent
     private Dictionary<NetworkGamer, List<ScoreEntry>> pendingUploads = new Dictionary<NetworkGamer, List<ScoreEntry>>();
     private Dictionary<string, bool> knownHosts = new Dictionary<string, bool>();
 
-    public static bool AllowFileWrites = true;
+    public static bool ScoreFilesToRead = true;
     private Dictionary<string, List<ScoreEntry>>[] entriesByPlayer = new Dictionary<string, List<ScoreEntry>>[1];
     private List<ScoreEntry>[] sortedEntries = new List<ScoreEntry>[1];
 
@@ -125,20 +125,20 @@ public sealed class GameContext : GameComponent
         }
     }
 
-    public static float GetFloatSettingValue()
+    public static float GetWaveMultiplier()
     {
-        return floatSettingValue;
+        return waveMultiplier;
     }
 
-    public static void SetFloatSettingValue(float value)
+    public static void SetWaveMultiplier(float value)
     {
-        if (value != floatSettingValue)
+        if (value != waveMultiplier)
         {
             // Rounding goes through decimal with to-even midpoints, so 0.25 becomes 0.2 and 0.26
             // becomes 0.3. The comparison above is against the stored rounded value.
-            floatSettingValue = (float)decimal.Round((decimal)value, 1);
+            waveMultiplier = (float)decimal.Round((decimal)value, 1);
 
-            FloatSettingText = StringTable.ResolveString(488860067) + floatSettingValue.ToString(StringTable.ResolveString(488860122));
+            WaveMultiplierText = StringTable.ResolveString(488860067) + waveMultiplier.ToString(StringTable.ResolveString(488860122));
         }
     }
 
@@ -162,7 +162,7 @@ public sealed class GameContext : GameComponent
 
     public static int GetLevel()
     {
-        return (int)GetFloatSettingValue();
+        return (int)GetWaveMultiplier();
     }
 
     public static int RandomInt()
@@ -493,7 +493,7 @@ public sealed class GameContext : GameComponent
         {
             PlayerName = playerName,
             Tag = tag,
-            Bonus = listIndex,
+            ListIndex = listIndex,
             Stage = stage,
             Deaths = deaths,
             Duration = TimeSpan.FromSeconds((double)seconds).Ticks,
@@ -514,17 +514,17 @@ public sealed class GameContext : GameComponent
 
     public static string GetGamertagForPlayer(PlayerIndex playerIndex)
     {
-        string str = StringTable.ResolveString(488859715);
+        string gamertag = StringTable.ResolveString(488859715);
         foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
         {
             if (signedInGamer.PlayerIndex != playerIndex)
             {
                 continue;
             }
-            str = signedInGamer.Gamertag;
+            gamertag = signedInGamer.Gamertag;
             break;
         }
-        return str;
+        return gamertag;
     }
 
     public static bool IsPlayerSignedIn(PlayerIndex playerIndex)
@@ -706,16 +706,16 @@ public sealed class GameContext : GameComponent
     public int CopyEntriesForPlayer(ScoreEntry[] entries, PlayerIndex playerIndex)
     {
         int listIndex = 0;
-        string str = GameContext.GetGamertagForPlayer(playerIndex);
+        string gamertag = GameContext.GetGamertagForPlayer(playerIndex);
         List<ScoreEntry> list;
-        if (!entriesByPlayer[listIndex].TryGetValue(str, out list))
+        if (!entriesByPlayer[listIndex].TryGetValue(gamertag, out list))
         {
             list = new List<ScoreEntry>();
         }
-        int num = Math.Min(entries.Length, list.Count);
+        int count = Math.Min(entries.Length, list.Count);
         for (int i = 0; i != entries.Length; i++)
         {
-            if (i >= num)
+            if (i >= count)
             {
                 entries[i] = null;
             }
@@ -724,7 +724,7 @@ public sealed class GameContext : GameComponent
                 entries[i] = list[i];
             }
         }
-        return num;
+        return count;
     }
 
     public delegate bool ComponentPredicate<T>(T item);
@@ -776,12 +776,12 @@ public sealed class GameContext : GameComponent
         EntriesDirty = false;
         hasFileEntries = false;
         hasNetworkEntries = false;
-        AllowFileWrites = true;
+        ScoreFilesToRead = true;
         IsLoadingComplete = false;
         SaveDevice = device;
         if (device == null)
         {
-            AllowFileWrites = false;
+            ScoreFilesToRead = false;
         }
         else
         {
@@ -947,9 +947,9 @@ public sealed class GameContext : GameComponent
         }
 
 
-        // Storage work runs while anything is pending. AllowFileWrites here means the saved score
+        // Storage work runs while anything is pending. ScoreFilesToRead here means the saved score
         // files have not yet been read since LoadContent.
-        if (AllowFileWrites || EntriesDirty || settingsSavePending || settingsLoadPending)
+        if (ScoreFilesToRead || EntriesDirty || settingsSavePending || settingsLoadPending)
         {
             // If there is no device, or it is disconnected, entries are still rebuilt in memory so
             // new scores show up. All pending file work is then dropped and not retried.
@@ -959,7 +959,7 @@ public sealed class GameContext : GameComponent
                 {
                     RebuildSortedEntries();
                 }
-                AllowFileWrites = false;
+                ScoreFilesToRead = false;
                 settingsLoadPending = false;
                 EntriesDirty = false;
                 settingsSavePending = false;
@@ -970,7 +970,7 @@ public sealed class GameContext : GameComponent
                 {
                     RebuildSortedEntries();
                 }
-                AllowFileWrites = false;
+                ScoreFilesToRead = false;
                 settingsLoadPending = false;
                 EntriesDirty = false;
                 settingsSavePending = false;
@@ -1000,14 +1000,14 @@ public sealed class GameContext : GameComponent
                                     settingsSavePending = false;
                                 }
                             }
-                            if (AllowFileWrites || EntriesDirty)
+                            if (ScoreFilesToRead || EntriesDirty)
                             {
                                 if (SaveFolder != null)
                                 {
                                     // The saved files are read once per LoadContent. Clearing
-                                    // AllowFileWrites afterwards keeps later passes from merging
+                                    // ScoreFilesToRead afterwards keeps later passes from merging
                                     // the same entries again.
-                                    if (AllowFileWrites)
+                                    if (ScoreFilesToRead)
                                     {
                                         string path = string.Empty;
                                         for (int index = 0; index < 1; index++)
@@ -1059,7 +1059,7 @@ public sealed class GameContext : GameComponent
                                             }
                                         }
                                         LoadLockedEntries(storage);
-                                        AllowFileWrites = false;
+                                        ScoreFilesToRead = false;
                                         hasFileEntries = true;
                                     }
                                     // The rebuild runs on every pass through here, even when
@@ -1266,8 +1266,7 @@ public sealed class GameContext : GameComponent
                             {
                                 if (hasEntries)
                                 {
-                                    NetworkSessionType networkSessionType1 = NetworkSessionType.PlayerMatch;
-                                    pendingNetworkOperation = NetworkSession.BeginCreate(networkSessionType1, 1, 31, 0, sessionProperties, null, null);
+                                    pendingNetworkOperation = NetworkSession.BeginCreate(NetworkSessionType.PlayerMatch, 1, 31, 0, sessionProperties, null, null);
                                     isCreatingSession = true;
                                     networkDelay = 0f;
                                 }
@@ -1322,19 +1321,19 @@ public sealed class GameContext : GameComponent
                                 case 1:
                                     {
                                         ScoreEntry entry = new ScoreEntry();
-                                        // Bonus is used as an array index, so a value outside
+                                        // ListIndex is used as an array index, so a value outside
                                         // entriesByPlayer is dropped along with entries that fail
                                         // to read or have no name. Received entries are not marked
                                         // locked, so the rebuild may drop them in favour of local
                                         // ones.
-                                        if (entry.ReadFrom(packetReader) && entry.Bonus >= 0 && entry.Bonus < entriesByPlayer.Length && entry.PlayerName != null)
+                                        if (entry.ReadFrom(packetReader) && entry.ListIndex >= 0 && entry.ListIndex < entriesByPlayer.Length && entry.PlayerName != null)
                                         {
                                             hasNetworkEntries = true;
-                                            if (!entriesByPlayer[entry.Bonus].ContainsKey(entry.PlayerName))
+                                            if (!entriesByPlayer[entry.ListIndex].ContainsKey(entry.PlayerName))
                                             {
-                                                entriesByPlayer[entry.Bonus].Add(entry.PlayerName, new List<ScoreEntry>());
+                                                entriesByPlayer[entry.ListIndex].Add(entry.PlayerName, new List<ScoreEntry>());
                                             }
-                                            entriesByPlayer[entry.Bonus][entry.PlayerName].Add(entry);
+                                            entriesByPlayer[entry.ListIndex][entry.PlayerName].Add(entry);
                                         }
                                         break;
                                     }

@@ -16,7 +16,7 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
     public int Stage;
     public int Deaths;
     public long Duration;
-    public int Bonus;
+    public int ListIndex;
     public string Notes;
     public string Label;
     public bool IsLocked;
@@ -81,37 +81,37 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
     {
         // Semicolon separated fields; a ';' in the name or tag is written as ',' so that no later
         // field shifts when the text is parsed back.
-        return string.Format("hs;{0};{1};{2};{3};{4};{5};{6};{7};{8}", Timestamp.Ticks, PlayerName.Replace(';', ','), Score, Tag.Replace(';', ','), Stage, Deaths, Duration, IsCompleted, Bonus);
+        return string.Format("hs;{0};{1};{2};{3};{4};{5};{6};{7};{8}", Timestamp.Ticks, PlayerName.Replace(';', ','), Score, Tag.Replace(';', ','), Stage, Deaths, Duration, IsCompleted, ListIndex);
     }
-    public bool TryParse(string msg)
+    public bool TryParse(string line)
     {
-        string[] breeded;
+        string[] fields;
         try
         {
-            if (msg == null)
+            if (line == null)
             {
                 return false;
             }
             // The "hs" prefix written by ToSaveString is skipped, so field 0 is the timestamp ticks.
-            breeded = (msg.StartsWith("hs;") ? msg.Substring(3) : msg).Split(';');
-            // Only the first 8 fields are required; Bonus is optional.
-            if (breeded.Length < 8)
+            fields = (line.StartsWith("hs;") ? line.Substring(3) : line).Split(';');
+            // Only the first 8 fields are required; ListIndex is optional.
+            if (fields.Length < 8)
             {
                 return false;
             }
             // Any parse failure is caught and returns false, which can leave the earlier fields
             // already changed.
-            Timestamp = new DateTime(long.Parse(breeded[0]));
-            PlayerName = breeded[1];
-            Score = long.Parse(breeded[2]);
-            Tag = breeded[3];
-            Stage = int.Parse(breeded[4]);
-            Deaths = int.Parse(breeded[5]);
-            Duration = long.Parse(breeded[6]);
-            IsCompleted = bool.Parse(breeded[7]);
-            if (breeded.Length > 8)
+            Timestamp = new DateTime(long.Parse(fields[0]));
+            PlayerName = fields[1];
+            Score = long.Parse(fields[2]);
+            Tag = fields[3];
+            Stage = int.Parse(fields[4]);
+            Deaths = int.Parse(fields[5]);
+            Duration = long.Parse(fields[6]);
+            IsCompleted = bool.Parse(fields[7]);
+            if (fields.Length > 8)
             {
-                Bonus = int.Parse(breeded[8]);
+                ListIndex = int.Parse(fields[8]);
             }
         }
         catch (Exception)
@@ -120,7 +120,7 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
         }
         return true;
     }
-    public bool WriteTo(PacketWriter mstring)
+    public bool WriteTo(PacketWriter writer)
     {
         try
         {
@@ -134,15 +134,15 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
                 Tag = Tag.Substring(0, 32);
             }
             // The field order must match ReadFrom exactly.
-            mstring.Write(Timestamp.Ticks);
-            mstring.Write(PlayerName);
-            mstring.Write(Score);
-            mstring.Write(Tag);
-            mstring.Write(Stage);
-            mstring.Write(Deaths);
-            mstring.Write(Duration);
-            mstring.Write(IsCompleted);
-            mstring.Write(Bonus);
+            writer.Write(Timestamp.Ticks);
+            writer.Write(PlayerName);
+            writer.Write(Score);
+            writer.Write(Tag);
+            writer.Write(Stage);
+            writer.Write(Deaths);
+            writer.Write(Duration);
+            writer.Write(IsCompleted);
+            writer.Write(ListIndex);
         }
         catch (Exception)
         {
@@ -162,10 +162,11 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
             Deaths = reader.ReadInt32();
             Duration = reader.ReadInt64();
             IsCompleted = reader.ReadBoolean();
-            // Bonus is optional on the wire; when it is missing, Bonus keeps its previous value.
+            // ListIndex is optional on the wire; when it is missing, ListIndex keeps its previous
+            // value.
             try
             {
-                Bonus = reader.ReadInt32();
+                ListIndex = reader.ReadInt32();
             }
             catch { }
         }
@@ -194,10 +195,10 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
             return -1;
         }
 
-        int sdf = other.PlayerName.CompareTo(PlayerName);
-        if (sdf != 0)
+        int nameOrder = other.PlayerName.CompareTo(PlayerName);
+        if (nameOrder != 0)
         {
-            return sdf;
+            return nameOrder;
         }
 
         if (other.Timestamp > Timestamp)

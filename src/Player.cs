@@ -95,7 +95,7 @@ internal sealed partial class Player
 
 		if (fixtureA.Body.UserData is FlameBullet || fixtureB.Body.UserData is FlameBullet)
 		{
-			GameContext.SetTargetCounterValue(GameContext.GetTargetCounterValue() + (int)(Points * GameContext.GetFloatSettingValue()));
+			GameContext.SetTargetCounterValue(GameContext.GetTargetCounterValue() + (int)(Points * GameContext.GetWaveMultiplier()));
 		}
 		return true;
 	}

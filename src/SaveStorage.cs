@@ -16,7 +16,7 @@ public sealed class SaveStorage
         // Opening waits synchronously for the asynchronous open, so the constructor blocks until
         // the container is ready.
         IAsyncResult result = GameContext.Instance.SaveDevice.
-            BeginOpenContainer(GameContext.ConfigFileName, null, null);
+            BeginOpenContainer(GameContext.SaveTitle, null, null);
         result.AsyncWaitHandle.WaitOne();
         
         _storageContainer = GameContext.Instance.SaveDevice.EndOpenContainer(result);

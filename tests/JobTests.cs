@@ -53,7 +53,7 @@ public sealed class JobTests
         Assert.True(game.Until(() => GameContext.Instance.SaveDevice != null, 60), "no storage device chosen");
         Assert.True(GameContext.Instance.SaveDevice.IsConnected);
         Assert.Equal(PlayerIndex.One, GameContext.ActivePlayerIndex);
-        string settings = Path.Combine(game.SaveDir, GameContext.ConfigFileName, StringTable.ResolveString(488860112));
+        string settings = Path.Combine(game.SaveDir, GameContext.SaveTitle, StringTable.ResolveString(488860112));
         Assert.True(game.Until(() => File.Exists(settings), 60), "settings not written to the storage folder");
 
         game.WaitFor<HudScreen>();

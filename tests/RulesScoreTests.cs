@@ -19,7 +19,7 @@ public class RulesScoreTests
         ScoreEntry saved = new ScoreEntry
         {
             Timestamp = new DateTime(2011, 5, 6, 7, 8, 9), PlayerName = "Ann", Score = 4321, Tag = "tag",
-            Stage = 3, Deaths = 2, Duration = TimeSpan.FromSeconds(90.5).Ticks, IsCompleted = true, Bonus = 0
+            Stage = 3, Deaths = 2, Duration = TimeSpan.FromSeconds(90.5).Ticks, IsCompleted = true, ListIndex = 0
         };
         ScoreEntry read = new ScoreEntry();
 
@@ -36,10 +36,10 @@ public class RulesScoreTests
     [InlineData(null, false, 3)]
     public void ScoreEntry_TryParse_NeedsEightFieldsAndTakesBonusWhenGiven(string line, bool accepted, int bonus)
     {
-        ScoreEntry entry = new ScoreEntry { Bonus = 3 };
+        ScoreEntry entry = new ScoreEntry { ListIndex = 3 };
 
         Assert.Equal(accepted, entry.TryParse(line));
-        Assert.Equal(bonus, entry.Bonus);
+        Assert.Equal(bonus, entry.ListIndex);
         if (accepted)
         {
             Assert.Equal(new object[] { 10L, "Ann", 300L, "t", 4, 2, 99L }, new object[] { entry.Timestamp.Ticks, entry.PlayerName, entry.Score, entry.Tag, entry.Stage, entry.Deaths, entry.Duration });
@@ -52,7 +52,7 @@ public class RulesScoreTests
     {
         ScoreEntry sent = Entry(77, new string('n', 40));
         sent.Tag = new string('t', 33);
-        sent.Bonus = 4;
+        sent.ListIndex = 4;
         PacketWriter writer = new PacketWriter();
         PacketReader reader = new PacketReader();
 

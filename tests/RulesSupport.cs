@@ -38,7 +38,7 @@ sealed class ContextScope : IDisposable
         Context.Dispose();
         GameContext.Instance = previous;
         GameContext.EntriesDirty = false;
-        GameContext.AllowFileWrites = true;
+        GameContext.ScoreFilesToRead = true;
         GameContext.MusicVolume = 0.5f;
         GameContext.EffectsVolume = 1f;
         // Signed out without the SignedOut event, which would reach the handlers of earlier games.
@@ -63,10 +63,10 @@ sealed class SaveDirScope : IDisposable
         return StorageDevice.EndShowSelector(StorageDevice.BeginShowSelector(null, null));
     }
 
-    /// <summary>A file in the game's container (named by ConfigFileName).</summary>
+    /// <summary>A file in the game's container (named by SaveTitle).</summary>
     public string FileInContainer(int nameId)
     {
-        return Path.Combine(Root, GameContext.ConfigFileName, StringTable.ResolveString(nameId));
+        return Path.Combine(Root, GameContext.SaveTitle, StringTable.ResolveString(nameId));
     }
 
     public void Dispose()

@@ -12,17 +12,17 @@ public class RulesValueTests
     [InlineData(0.25f, 0.2f)]   // midpoints go to the even digit
     [InlineData(2.35f, 2.4f)]
     [InlineData(3.04f, 3f)]
-    public void SetFloatSettingValue_RoundsToOneDecimal(float value, float expected)
+    public void SetWaveMultiplier_RoundsToOneDecimal(float value, float expected)
     {
         try
         {
-            GameContext.SetFloatSettingValue(value);
-            Assert.Equal(expected, GameContext.GetFloatSettingValue());
-            Assert.EndsWith(expected.ToString("0"), GameContext.FloatSettingText);
+            GameContext.SetWaveMultiplier(value);
+            Assert.Equal(expected, GameContext.GetWaveMultiplier());
+            Assert.EndsWith(expected.ToString("0"), GameContext.WaveMultiplierText);
         }
         finally
         {
-            GameContext.SetFloatSettingValue(1f);
+            GameContext.SetWaveMultiplier(1f);
         }
     }
 

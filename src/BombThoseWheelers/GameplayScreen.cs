@@ -324,7 +324,7 @@ namespace BombThoseWheelers
         {
             GameContext.SetTargetCounterValue(0);
             GameContext.SetIntSettingValue(0);
-            GameContext.SetFloatSettingValue(1f);
+            GameContext.SetWaveMultiplier(1f);
             GameContext.PlayTime = 0;
             playerStartTime = 0;
             EndTimer = 0;
@@ -423,11 +423,11 @@ namespace BombThoseWheelers
         {
             waveStarting = true;
             waveStartScoreText = GameContext.GetAnimatedCounterText();
-            GameContext.SetFloatSettingValue(GameContext.GetFloatSettingValue() + 1);
+            GameContext.SetWaveMultiplier(GameContext.GetWaveMultiplier() + 1);
             // The number of spawns in a wave grows with the wave number, for example wave 2 gives
             // 2 + 6 = 8 and wave 3 gives 11; waveSpawnCount keeps the starting count so
             // the update can tell whether any spawn of this wave has happened yet.
-            spawnsLeft = 2 + (int)(3f * GameContext.GetFloatSettingValue());
+            spawnsLeft = 2 + (int)(3f * GameContext.GetWaveMultiplier());
             waveSpawnCount = spawnsLeft;
             currentSetupTime = 4f;
         }
@@ -577,7 +577,7 @@ namespace BombThoseWheelers
                             // The delay between spawns shrinks by 0.1 second per wave from 3
                             // seconds and bottoms out at 0.5 seconds, for example 2.5 seconds at
                             // wave 5 and 0.5 seconds from wave 25 on.
-                            currentSetupTime = Math.Max(0.5f, GAME_SETUP_TIME + 1 - (GameContext.GetFloatSettingValue() / 10.0f));
+                            currentSetupTime = Math.Max(0.5f, GAME_SETUP_TIME + 1 - (GameContext.GetWaveMultiplier() / 10.0f));
                             bombers.Spawn();
                             spawnsLeft--;
                         }
@@ -597,7 +597,7 @@ namespace BombThoseWheelers
                         // the pool is empty and under three seconds of setup remain; clearing
                         // waveStarting keeps it from repeating and switches the score label
                         // back to live text.
-                        if (GameContext.GetFloatSettingValue() > 0 &&
+                        if (GameContext.GetWaveMultiplier() > 0 &&
                             waveSpawnCount == spawnsLeft &&
                             bombers.ActiveCount == 0 &&
                             currentSetupTime < 3f)
@@ -723,7 +723,7 @@ namespace BombThoseWheelers
                 DrawingManager.DrawOnLayer(new DrawRequest(GetScreenManager().GetMainFont(), GameContext.IntSettingText, new Vector2(200, 68), Vector2.Zero,
                     false, true, 0.0f, new Vector2(0.55f), Color.White), 6, DrawingBlendingType.MaskedColor);
 
-                defaultLabel = GameContext.FloatSettingText;
+                defaultLabel = GameContext.WaveMultiplierText;
                 DrawingManager.DrawOnLayer(new DrawRequest(GetScreenManager().GetMainFont(), defaultLabel, new Vector2(130, 100), Vector2.Zero,
                     false, true, 0.0f, new Vector2(0.55f), Color.White), 6, DrawingBlendingType.MaskedColor);
 
@@ -815,7 +815,7 @@ namespace BombThoseWheelers
                     .7f, SpriteEffects.None, 0f, 1);
 
                 loc = new Vector2(GameContext.ReferenceResolution.X * .6f, 380);
-                label = GameContext.FloatSettingText;
+                label = GameContext.WaveMultiplierText;
                 DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), label, loc,
                     Color.White * TransitionAlpha(), 0f, GetScreenManager().GetMainFont().MeasureString(label) * .5f,
                     1f, SpriteEffects.None, 0f, 1);
