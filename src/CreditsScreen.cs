@@ -92,10 +92,9 @@ sealed class CreditsScreen : GameScreen
         // posY is static, so the scroll position carries over between visits to the credits
         // instead of starting again at the bottom.
         posY -= elapsedTime * (100f * GameContext.ResolutionScale);
-        int ln = credits.Count;
         // Wraps once the last line has scrolled off the top; with 14 lines and time scale 1, posY
         // wraps below -560.
-        if (posY < -(ln * (40f * GameContext.ResolutionScale)))
+        if (posY < -(credits.Count * (40f * GameContext.ResolutionScale)))
         {
             posY = GameContext.ReferenceResolution.Y;
         }
@@ -126,20 +125,20 @@ sealed class CreditsScreen : GameScreen
 
             // Lines fade over a 40-unit band: fully clear between 260 and 820 (height-scaled),
             // transparent at 220 and 860.
-            float precise = 260f * GameContext.HeightScale;
-            float max = 820f * GameContext.HeightScale;
-            float location = 40f * GameContext.HeightScale;
+            float fadeTop = 260f * GameContext.HeightScale;
+            float fadeBottom = 820f * GameContext.HeightScale;
+            float fadeBand = 40f * GameContext.HeightScale;
 
             float alpha;
-            if (position.Y < precise)
+            if (position.Y < fadeTop)
             {
-                float which = position.Y - (precise - location);
-                alpha = (float)Math.Max(0, which / location);
+                float distance = position.Y - (fadeTop - fadeBand);
+                alpha = Math.Max(0, distance / fadeBand);
             }
-            else if (position.Y > max)
+            else if (position.Y > fadeBottom)
             {
-                float which = max + location - position.Y;
-                alpha = (float)Math.Max(0, which / location);
+                float distance = fadeBottom + fadeBand - position.Y;
+                alpha = Math.Max(0, distance / fadeBand);
             }
             else
             {

@@ -15,7 +15,7 @@ using FloodedRenderEngine.SceneItems;
 internal sealed class GameplayScreen2 : GameScreen
 {
 	#region Fields
-	List<TileSprite> birds;
+	List<TileSprite> sprites;
 	#endregion
 
 	#region Constructor
@@ -31,14 +31,14 @@ internal sealed class GameplayScreen2 : GameScreen
 
 		// Camera 0 covers the whole reference resolution at zoom 1 and is centred on the screen.
 		// It replaces whatever was in slot 0.
-		Camera c = new Camera();
-		c.ViewPortPosition = new Point(0, 0);
-		c.ViewPortSize = GameContext.ReferenceResolution;
-		c.ZoomTarget = new Vector2(1.0f);
-		c.ViewPortIndex = 0;
-		c.Enabled = true;
-		c.Position = c.ScreenCenter;
-		DrawingManager.Cameras[0] = c;
+		Camera camera = new Camera();
+		camera.ViewPortPosition = new Point(0, 0);
+		camera.ViewPortSize = GameContext.ReferenceResolution;
+		camera.ZoomTarget = new Vector2(1.0f);
+		camera.ViewPortIndex = 0;
+		camera.Enabled = true;
+		camera.Position = camera.ScreenCenter;
+		DrawingManager.Cameras[0] = camera;
 	}
 	
 	#endregion
@@ -49,22 +49,22 @@ internal sealed class GameplayScreen2 : GameScreen
 	public override void LoadContent()
 	{
 		// Draw order follows this list: background, then birds, then the blackout strip.
-		birds = new List<TileSprite>();
+		sprites = new List<TileSprite>();
 
 		// backgrounds
 		TileSprite bg = new TileSprite (Asset.BG_Menu, 
 		  new Vector2 (GameContext.ReferenceResolution.X, GameContext.ReferenceResolution.Y) * 0.5f, 9, DrawingBlendingType.AlphaBlend);
 		// X scale equals the reference width, so the background spans the screen.
 		bg.SetScale (new Vector2 (GameContext.ReferenceResolution.X, 1));
-		birds.Add (bg);
+		sprites.Add (bg);
 		// birds
-		birds.Add(new SceneSprite (Asset.BG_Birds, new Vector2(660, 300), 4.0f, 9));
-		birds.Add(new SceneSprite (Asset.BG_Birds, new Vector2(225, 600), 4.0f, 9));
-		birds.Add(new SceneSprite (Asset.BG_Birds, new Vector2(1025, 450), 4.0f, 9));
-		birds.Add(new SceneSprite (Asset.BG_Birds, new Vector2(150, 250), 4.0f, 9));
+		sprites.Add(new SceneSprite (Asset.BG_Birds, new Vector2(660, 300), 4.0f, 9));
+		sprites.Add(new SceneSprite (Asset.BG_Birds, new Vector2(225, 600), 4.0f, 9));
+		sprites.Add(new SceneSprite (Asset.BG_Birds, new Vector2(1025, 450), 4.0f, 9));
+		sprites.Add(new SceneSprite (Asset.BG_Birds, new Vector2(150, 250), 4.0f, 9));
 
-		birds.Add(new SceneSprite (Asset.BG_Birds, new Vector2(900, 150), 8.0f, 9));
-		birds.Add(new SceneSprite (Asset.BG_Birds, new Vector2(400, 670), 8.0f, 9));
+		sprites.Add(new SceneSprite (Asset.BG_Birds, new Vector2(900, 150), 8.0f, 9));
+		sprites.Add(new SceneSprite (Asset.BG_Birds, new Vector2(400, 670), 8.0f, 9));
 
 
 		// Pivot (0, 1) anchors the strip at the bottom-left corner. It sits on layer 6 and is
@@ -73,7 +73,7 @@ internal sealed class GameplayScreen2 : GameScreen
 		                                      new Vector2 (0, GameContext.ReferenceResolution.Y), new Vector2(0, 1), true, true, new Vector2(0, 0),
 		                                      6, DrawingBlendingType.AlphaBlend);
 		blackout.SetTint (Color.Black);
-		birds.Add(blackout);
+		sprites.Add(blackout);
 
 		base.LoadContent();
 	}
@@ -100,9 +100,9 @@ internal sealed class GameplayScreen2 : GameScreen
 			return;
 		}
 
-		foreach (TileSprite _bird in birds)
+		foreach (TileSprite sprite in sprites)
 		{
-			_bird.Update (deltaTime);
+			sprite.Update (deltaTime);
 		}
 
 		base.Update(deltaTime, otherScreenHasFocus, coveredByOtherScreen);
@@ -121,9 +121,9 @@ internal sealed class GameplayScreen2 : GameScreen
 		// Background drawing uses camera 0, and the active camera is then set to 4 for the drawing
 		// that follows.
 		DrawingManager.ActiveDrawingCamera = 0;
-		foreach (TileSprite _bird in birds)
+		foreach (TileSprite sprite in sprites)
 		{
-			_bird.Draw (deltaTime);
+			sprite.Draw (deltaTime);
 		}
 		DrawingManager.ActiveDrawingCamera = 4;            
 		base.Draw(deltaTime);

@@ -15,10 +15,10 @@ sealed class HighScoresScreen : GameScreen
     #region Properties
 
     /// <summary>All score lists shown on the screen</summary>
-    private List<ScoreList> achievements;
+    private List<ScoreList> scoreLists;
     private Texture2D image;
     private Texture2D arrow;
-    private long playerRanking = -1;
+    private long playerScore = -1;
 
     #endregion
 
@@ -31,9 +31,9 @@ sealed class HighScoresScreen : GameScreen
         : base()
     {
         // The first list is the regular board; input, ranking and hint checks all index it as
-        // achievements[0].
-        achievements = new List<ScoreList>();
-        playerRanking = -1;
+        // scoreLists[0].
+        scoreLists = new List<ScoreList>();
+        playerScore = -1;
 
         SetTransitionOnTime(TimeSpan.FromSeconds(0.5));
         SetTransitionOffTime(TimeSpan.FromSeconds(0.5));
@@ -62,7 +62,7 @@ sealed class HighScoresScreen : GameScreen
         arrow = GetScreenManager().GetContent().Load<Texture2D>(@"Gui/tutorialArrow");
 
         // Cleared first so a reload does not stack a second copy of every list.
-        achievements.Clear();
+        scoreLists.Clear();
 
         //Load the regular Leaderboards
         ScoreList leaders = GameContext.Instance.BuildEntryList(true, 10);
@@ -90,33 +90,33 @@ sealed class HighScoresScreen : GameScreen
                 leaders.Add(temporary);
             }
         }
-        achievements.Add(leaders);
+        scoreLists.Add(leaders);
 
         #region Additional Leaderboards
 
-        achievements.AddRange(LeaderboardSource.GetScoreLists());
+        scoreLists.AddRange(LeaderboardSource.GetScoreLists());
 
         #endregion
 
         // Stays -1 when the signed-in gamertag is not in the top ten; any value not above zero
-        // hides the delete option.
-        playerRanking = -1;
+        // hides the share option.
+        playerScore = -1;
         // Assumes the active player is signed in; an empty slot there would fail on the Gamertag
         // read.
         string gamertag = Gamer.SignedInGamers[GameContext.ActivePlayerIndex].Gamertag;
-        for (int i = 0; i < achievements[0].Count; i++)
+        for (int i = 0; i < scoreLists[0].Count; i++)
         {
-            if (achievements[0][i].PlayerName == gamertag)
+            if (scoreLists[0][i].PlayerName == gamertag)
             {
                 // Holds the player's score, not a list position, and is shown as-is in the
                 // confirmation text.
-                playerRanking = achievements[0][i].Score;
+                playerScore = scoreLists[0][i].Score;
                 break;
             }
         }
     }
 
-    private void DisplayData()
+    private void FinishLoading()
     {
         base.LoadContent();
     }
@@ -128,7 +128,7 @@ sealed class HighScoresScreen : GameScreen
     private void LoadingThread()
     {
         LoadEntries();
-        DisplayData();
+        FinishLoading();
     }
 
     #endregion
@@ -136,7 +136,7 @@ sealed class HighScoresScreen : GameScreen
     #region Handle Input
 
     /// <summary>
-    /// Leave the screen, or ask to delete the player's ranking.
+    /// Leave the screen, or share the player's score.
     /// </summary>
     public override void HandleInput(InputState input)
     {
@@ -149,14 +149,14 @@ sealed class HighScoresScreen : GameScreen
             return;
         }
 
-        // The delete prompt needs a status flag for the player, a positive ranking and a non-zero
+        // The share prompt needs a player who may communicate, a positive score and a non-zero
         // top score; Draw repeats the same test so the Y hint matches what input accepts.
-        if (GetScreenManager().CanPlayerCommunicate(GameContext.ActivePlayerIndex) && playerRanking > 0 && 
-            achievements.Count > 0 && achievements[0].Count > 0 && achievements[0][0].Score > 0)
+        if (GetScreenManager().CanPlayerCommunicate(GameContext.ActivePlayerIndex) && playerScore > 0 && 
+            scoreLists.Count > 0 && scoreLists[0].Count > 0 && scoreLists[0][0].Score > 0)
         {
             if (input.IsNewButtonPress(Buttons.Y, GameContext.ActivePlayerIndex))
             {
-                GetScreenManager().ShowMessageComposer(GameContext.ActivePlayerIndex, string.Format(StringTable.ResolveString(488859359), playerRanking.ToString()));
+                GetScreenManager().ShowMessageComposer(GameContext.ActivePlayerIndex, string.Format(StringTable.ResolveString(488859359), playerScore.ToString()));
             }
         }
     }
@@ -187,47 +187,47 @@ sealed class HighScoresScreen : GameScreen
         // Squaring the transition alpha makes the slide ease; at alpha 0.5 the lists sit 5 pixels
         // up rather than 10.
         float alpha = (float)Math.Pow(TransitionAlpha(), 2d);
-        float bonusY = -alpha * 20f;
+        float slideY = -alpha * 20f;
 
         float baseScale = 0.45f;
         float realScale = baseScale * GameContext.ResolutionScale;
         float incrementX = 650f;
 
-        for (int j = 0; j < achievements.Count; j++)
+        for (int j = 0; j < scoreLists.Count; j++)
         {
-            Color cr = Color.Red;
-            float afA = TransitionAlpha();
+            Color captionColor = Color.Red;
+            float captionAlpha = TransitionAlpha();
             
-            Vector2 namePosition = new Vector2(100f + incrementX * j, 80f + bonusY);
+            Vector2 namePosition = new Vector2(100f + incrementX * j, 80f + slideY);
 
             // Lists that are not dirty get the overlay icon before the caption, and the caption
             // shifts right by the icon's scaled width plus 5.
-            if (!achievements[j].IsDirty())
+            if (!scoreLists[j].IsDirty())
             {
                 DrawingManager.DrawOnHudLayer(
-                    image, namePosition, null, new Color(cr.A, 255, 255) * afA,
+                    image, namePosition, null, new Color(captionColor.A, 255, 255) * captionAlpha,
                     0f, new Vector2(0f, 0f),
                     GameContext.ResolutionScale, SpriteEffects.None, 0f, 1);
                 namePosition.X += image.Width * GameContext.ResolutionScale + 5f;
             }
             DrawingManager.DrawOnHudLayer(
-                GetScreenManager().GetMainFont(), achievements[j].Caption(), namePosition, cr * afA, 0f, Vector2.Zero, realScale,
+                GetScreenManager().GetMainFont(), scoreLists[j].Caption(), namePosition, captionColor * captionAlpha, 0f, Vector2.Zero, realScale,
                 SpriteEffects.None, 0f, 1);
 
 
             // Always ten rows, even for lists with fewer entries; rows past Count only draw the
             // separator arrow.
-            for (int i = 0, l = 10; i < l; i++)
+            for (int i = 0; i < 10; i++)
             {
                 Color c = Color.Yellow;
                 float a = TransitionAlpha();
                 
-                Vector2 rankPosition = new Vector2(100f + incrementX * j, 115 + (i * 50) + bonusY);
+                Vector2 rankPosition = new Vector2(100f + incrementX * j, 115 + (i * 50) + slideY);
                 float origX = rankPosition.X;
 
-                if (i < achievements[j].Count)
+                if (i < scoreLists[j].Count)
                 {
-                    ScoreEntry data = achievements[j][i];
+                    ScoreEntry data = scoreLists[j][i];
 
                     if (data.ScoreText().Length > 0)
                     {
@@ -239,7 +239,7 @@ sealed class HighScoresScreen : GameScreen
                     // up whether or not a label is shown.
                     rankPosition.X += 10f;
 
-                    if (achievements[j].IsDirty() && data.Label.Length > 0 && !GameContext.IsTrialMode)
+                    if (scoreLists[j].IsDirty() && data.Label.Length > 0 && !GameContext.IsTrialMode)
                     {
                         rankPosition.X += 15f;
 
@@ -292,7 +292,7 @@ sealed class HighScoresScreen : GameScreen
                 rankPosition.Y -= 15f;
                 // No separator above the first row, and none on the second list when it holds a
                 // single empty entry.
-                if (i > 0 && !(j == 1 && achievements[j].Count == 1 && achievements[j][0].ScoreText().Length == 0))
+                if (i > 0 && !(j == 1 && scoreLists[j].Count == 1 && scoreLists[j][0].ScoreText().Length == 0))
                 {
                     DrawingManager.DrawOnHudLayer(
                         arrow, rankPosition - new Vector2(100f * j, 0f), null, Color.White * TransitionAlpha() * 0.5f,
@@ -303,7 +303,7 @@ sealed class HighScoresScreen : GameScreen
             
             DrawingManager.DrawOnHudLayer(
                 arrow, new Vector2(640f, 340f), null, Color.White * TransitionAlpha() * 0.5f,
-                (float)(Math.PI * 0.5), new Vector2((float)arrow.Width * 0.5f, (float)arrow.Height * 0.5f),
+                (float)(Math.PI * 0.5), new Vector2(arrow.Width * 0.5f, arrow.Height * 0.5f),
                 new Vector2(0.75f, 1f), SpriteEffects.None, 0f, 1);
         }
 
@@ -315,8 +315,8 @@ sealed class HighScoresScreen : GameScreen
         DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), description, hintPosition, Color.White * TransitionAlpha(), 
             0f, Vector2.Zero, 0.6f, SpriteEffects.None, 0f, 1);
 
-        if (GetScreenManager().CanPlayerCommunicate(GameContext.ActivePlayerIndex) && playerRanking > 0 &&
-            achievements.Count > 0 && achievements[0].Count > 0 && achievements[0][0].Score > 0)
+        if (GetScreenManager().CanPlayerCommunicate(GameContext.ActivePlayerIndex) && playerScore > 0 &&
+            scoreLists.Count > 0 && scoreLists[0].Count > 0 && scoreLists[0][0].Score > 0)
         {
             hintPosition = new Vector2(800f, GameContext.ReferenceResolution.Y - 100);
             DrawingManager.DrawOnHudLayer(GetScreenManager().HighlightTexture, hintPosition, null,

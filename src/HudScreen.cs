@@ -26,9 +26,9 @@ public sealed class HudScreen : MenuScreen
 		startEntry.Selected += OnStartSelected;
 		GetEntries().Add(startEntry);
 
-		MenuEntry optionsEntry = new MenuEntry(StringTable.ResolveString(488860393));
-		optionsEntry.Selected += OnOptionsSelected;
-		GetEntries().Add(optionsEntry);
+		MenuEntry highScoresEntry = new MenuEntry(StringTable.ResolveString(488860393));
+		highScoresEntry.Selected += OnHighScoresSelected;
+		GetEntries().Add(highScoresEntry);
 
 		MenuEntry creditsEntry = new MenuEntry(StringTable.ResolveString(488859935));
 		creditsEntry.Selected += OnCreditsSelected;
@@ -68,7 +68,7 @@ public sealed class HudScreen : MenuScreen
 		GetScreenManager().AddScreen(new IntroScreen());
 	}
 
-	protected void OnOptionsSelected(object sender, PlayerIndexEventArgs e)
+	protected void OnHighScoresSelected(object sender, PlayerIndexEventArgs e)
 	{
 		GetScreenManager().AddScreen(new HighScoresScreen());
 	}

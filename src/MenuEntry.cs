@@ -17,7 +17,7 @@ public sealed class MenuEntry
 
 	protected string text;
 	protected float selectionFade;
-	float TIME;
+	float time;
 
 	#endregion
 
@@ -90,11 +90,11 @@ public sealed class MenuEntry
 	/// <summary>
 	/// Draws the menu Entry.
 	/// </summary>
-	public void Draw(MenuScreen screen, Vector2 position, bool isSelected, float TIME)
+	public void Draw(MenuScreen screen, Vector2 position, bool isSelected, float deltaTime)
 	{
 		// The field accumulates the per-frame argument; the text pulse and the arrow use this
 		// running total.
-		this.TIME += TIME;
+		this.time += deltaTime;
 
 		Color color = isSelected ? Color.Red : Color.Yellow;
 
@@ -104,7 +104,7 @@ public sealed class MenuEntry
 		else
 			color *= screen.TransitionAlpha();
 
-		float pulsate = (float)Math.Sin(this.TIME * 6) + 1;
+		float pulsate = (float)Math.Sin(this.time * 6) + 1;
 		// pulsate lies in 0..2, so scale lies in 1..1.1. For example, selectionFade 0.5 with
 		// pulsate 2 gives 1.05.
 		float scale = 1 + pulsate * 0.05f * selectionFade;

@@ -48,8 +48,8 @@ public abstract class MenuScreen : GameScreen
         return menuEntries;
     }
 
-    protected void SetSelectedIndex (int newEntry) {
-        SelectedIndex = newEntry;
+    protected void SetSelectedIndex (int index) {
+        SelectedIndex = index;
     }
 
     protected int GetSelectedIndex()
@@ -221,25 +221,25 @@ public abstract class MenuScreen : GameScreen
         float trans=(float)Math.Pow(GetTransitionPosition(), 2.0);
         // The offset is trans * 18 pixels at most; at transition position 0.5, trans is 0.25,
         // giving 4.5 pixels.
-        float value = 0.6f;
+        float slideFactor = 0.6f;
         // An exiting menu slides down, one covered by a new screen slides up, one being uncovered
         // comes from below, and one opening comes from above.
         if (((GetCurrentState() == GameState.TransitionOn) || (GetCurrentState() == GameState.TransitionOff)) && GetIsExiting())
         {
-            position.Y+=(trans*(30.0f*value));
+            position.Y+=(trans*(30.0f*slideFactor));
         }
         else if ((GetCurrentState() == GameState.TransitionOff) && !GetIsExiting())
         {
-            position.Y -= (trans * (30.0f * value));
+            position.Y -= (trans * (30.0f * slideFactor));
         }
         else if ((GetCurrentState() == GameState.TransitionOn) && IsCoveredByOtherScreen())
         {
-            position.Y += (trans * (30.0f * value));
+            position.Y += (trans * (30.0f * slideFactor));
 
         }
         else if ((GetCurrentState() == GameState.TransitionOn))
         {
-            position.Y -= (trans * (30.0f * value));
+            position.Y -= (trans * (30.0f * slideFactor));
         }
 
         // Draw each menu entry in turn.

@@ -51,7 +51,7 @@ sealed class SplashScreen : GameScreen
     /// <summary>
     /// Makes sure the smoke effects are spawned only once.
     /// </summary>
-    bool _queued;
+    bool _smokeSpawned;
 
     /// <summary>
     /// Intro animation still running
@@ -79,7 +79,7 @@ sealed class SplashScreen : GameScreen
         _fadeTimeout = 0.4f;
 
         _queueCreation = false;
-        _queued = false;
+        _smokeSpawned = false;
 
         _isSoundAlreadyPlayed = false;
         _isIntroRunning = true;
@@ -143,7 +143,7 @@ sealed class SplashScreen : GameScreen
                     if (!GetIsExiting())
                     {
                         // We've completed, change to title screen
-                        transitionToGame();
+                        transitionToTitle();
                     }
                 }
             }
@@ -189,7 +189,7 @@ sealed class SplashScreen : GameScreen
                 }
 
                 // Spawn smoke effects at both sides of the title, 40 pixels below the center
-                if (_playOffset > 0.98 && _queued == false)
+                if (_playOffset > 0.98 && _smokeSpawned == false)
                 {
                     // Smoke spawns at the left and right edges of the title, 40 pixels below the
                     // centre of the screen; _btwImage must be loaded by now.
@@ -200,7 +200,7 @@ sealed class SplashScreen : GameScreen
                     SceneManager.ParticleEffectManager.SpawnEffect(1,
                        new Vector2((GetScreenManager().GetGraphicsDevice().Viewport.Width + _btwImage.Width) * 0.5f,
                            (GetScreenManager().GetGraphicsDevice().Viewport.Height * 0.5f) + 40.0f), Color.Gray);
-                    _queued = true;
+                    _smokeSpawned = true;
                 }
             }
         }
@@ -294,19 +294,19 @@ sealed class SplashScreen : GameScreen
             0f, Vector2.Zero, GameContext.ResolutionScale, SpriteEffects.None, 0.0f,1);
         
         // Calculate title position
-        Vector2 starPosition = new Vector2((GameContext.ReferenceResolution.X - _btwImage.Width * GameContext.ResolutionScale) / 2.0f,
+        Vector2 titlePosition = new Vector2((GameContext.ReferenceResolution.X - _btwImage.Width * GameContext.ResolutionScale) / 2.0f,
                               (int)playLogoOffset + 418 * GameContext.ResolutionScale - ((1.0f - explosionOffset) * 1200 * GameContext.ResolutionScale));
 
         // Draw title
-        DrawingManager.DrawOnHudLayer(_btwImage, starPosition,null,
+        DrawingManager.DrawOnHudLayer(_btwImage, titlePosition,null,
                               new Color(255, 255, 255) * _fadeOffset, 0.0f,
                               Vector2.Zero , GameContext.ResolutionScale, SpriteEffects.None, 0.0f,1);
     }
 
     /// <summary>
-    /// Transition to game from the splash screen
+    /// Transition to the title screen from the splash screen
     /// </summary>
-    private void transitionToGame()
+    private void transitionToTitle()
     {
         // Get bloom effect
         BloomEffect bloomEffect = (BloomEffect)DrawingManager.EmbeddedFloodedEffects[1];

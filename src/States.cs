@@ -43,7 +43,7 @@ public sealed class MessageBoxScreen : GameScreen
 
     int playerIndex;
 
-    float xButtonSize = 0.7f;
+    float buttonScale = 0.7f;
 
     Vector2 okButtonPosition;
     Vector2 cancelButtonPosition;
@@ -282,7 +282,7 @@ public sealed class MessageBoxScreen : GameScreen
                     buttonPosition,
                     null, color, 0, new Vector2(GetScreenManager().AcceptButtonTexture.Width * 0.5f,
                     GetScreenManager().AcceptButtonTexture.Height * 0.5f),
-                    xButtonSize,
+                    buttonScale,
                     SpriteEffects.None, 0, 1);
 
                 buttonPosition.X += 43;
@@ -316,7 +316,7 @@ public sealed class MessageBoxScreen : GameScreen
                 buttonPosition,
                 null, color, 0, new Vector2(GetScreenManager().CancelButtonTexture.Width * 0.5f,
                 GetScreenManager().CancelButtonTexture.Height * 0.5f),
-                xButtonSize,
+                buttonScale,
                 SpriteEffects.None, 0, 1);
 
             buttonPosition.X += 43;
@@ -329,7 +329,7 @@ public sealed class MessageBoxScreen : GameScreen
         }
     }
     
-    private void LoadedContent()
+    private void FinishLoading()
     {
         base.LoadContent();
     }
@@ -366,7 +366,7 @@ public sealed class MessageBoxScreen : GameScreen
             locationBeforeTitle.Y += this.bigImage.Height * .4f;
         }
         
-        LoadedContent();
+        FinishLoading();
     }
 }
 
@@ -395,7 +395,7 @@ public sealed class Features : DrawableGameComponent
 
     public Camera MainCamera;
 
-    GameplayScreen2 gameplayScreen;
+    GameplayScreen2 backgroundScreen;
 
     private EventHandler<SignedOutEventArgs> UserHasSignedOut;
 
@@ -586,9 +586,9 @@ public sealed class Features : DrawableGameComponent
         }
 
         // Unloaded separately because it is not in the screens list.
-        if (gameplayScreen != null)
+        if (backgroundScreen != null)
         {
-            gameplayScreen.UnloadContent();
+            backgroundScreen.UnloadContent();
         }
     }
 
@@ -601,11 +601,11 @@ public sealed class Features : DrawableGameComponent
         totalTime += dt;
         GameContext.IsSignedInOnline = GameContext.IsPlayerSignedInToLive(GameContext.ActivePlayerIndex);
         input.Update(dt);
-        if (gameplayScreen != null && gameplayScreen.IsLoaded)
+        if (backgroundScreen != null && backgroundScreen.IsLoaded)
         {
-            // The gameplay screen lives outside the stack and is updated first, every frame, told
+            // The background screen lives outside the stack and is updated first, every frame, told
             // it is unfocused and covered, so it never gets HandleInput from this loop.
-            gameplayScreen.Update(dt, true, true);
+            backgroundScreen.Update(dt, true, true);
         }
         // Make a copy of the master screen list, to avoid confusion if
         // the process of updating one screen adds or removes others.
@@ -671,11 +671,11 @@ public sealed class Features : DrawableGameComponent
 
         FloodedCore.DrawIceCreamScene(GetGraphicsDevice(), dt, SceneManager.ActiveScene);
 
-        if (gameplayScreen != null && gameplayScreen.IsLoaded)
+        if (backgroundScreen != null && backgroundScreen.IsLoaded)
         {
-            // Gameplay is drawn before the stack so every screen in the list draws over it; the
+            // The background is drawn before the stack so every screen in the list draws over it; the
             // list is drawn in order, bottom screen first.
-            gameplayScreen.Draw(dt);
+            backgroundScreen.Draw(dt);
         }
 
         screensToDraw.Clear();
@@ -749,7 +749,7 @@ public sealed class Features : DrawableGameComponent
         // reference to the previous one.
         if (screen is GameplayScreen2)
         {
-            gameplayScreen = (GameplayScreen2)screen;
+            backgroundScreen = (GameplayScreen2)screen;
             return;
         }
 
@@ -790,7 +790,7 @@ public sealed class Features : DrawableGameComponent
 
         if (screen is GameplayScreen2)
         {
-            gameplayScreen = null;
+            backgroundScreen = null;
             return;
         }
 
@@ -818,16 +818,16 @@ public sealed class Features : DrawableGameComponent
                     RemoveScreen(screen);
                 }
             }
-            if (gameplayScreen != null)
+            if (backgroundScreen != null)
             {
-                gameplayScreen.ExitScreen();
-                // gameplayScreen is read again after ExitScreen because RemoveScreen sets it to
+                backgroundScreen.ExitScreen();
+                // backgroundScreen is read again after ExitScreen because RemoveScreen sets it to
                 // null; it is cleared below either way.
-                if (gameplayScreen != null && gameplayScreen.GetIsExiting())
+                if (backgroundScreen != null && backgroundScreen.GetIsExiting())
                 {
-                    RemoveScreen(gameplayScreen);
+                    RemoveScreen(backgroundScreen);
                 }
-                gameplayScreen = null;
+                backgroundScreen = null;
             }
         }
         else
@@ -836,9 +836,9 @@ public sealed class Features : DrawableGameComponent
             {
                 screen.ExitScreen();
             }
-            if (gameplayScreen != null)
+            if (backgroundScreen != null)
             {
-                gameplayScreen.ExitScreen();
+                backgroundScreen.ExitScreen();
             }
         }
     }
@@ -856,7 +856,7 @@ public sealed class Features : DrawableGameComponent
     {
         for (int i = 0; i < screens.Count; i++)
         {
-            // Exact type match only; subclasses do not count, and the gameplay screen is never
+            // Exact type match only; subclasses do not count, and the background screen is never
             // found here because it is not in the list.
             if (screens[i].GetType() == screenToCheck)
             {
@@ -888,7 +888,7 @@ public sealed class Features : DrawableGameComponent
 
     public bool CanPlayerCommunicate(PlayerIndex player)
     {
-        bool going = false;
+        bool canCommunicate = false;
 
         SignedInGamer gamer = Gamer.SignedInGamers[player];
 
@@ -897,14 +897,14 @@ public sealed class Features : DrawableGameComponent
             !gamer.IsSignedInToLive ||
             gamer.Privileges.AllowCommunication == GamerPrivilegeSetting.Blocked)
         {
-            going = false;
+            canCommunicate = false;
         }
         else
         {
-            going = true;
+            canCommunicate = true;
         }
 
-        return going;
+        return canCommunicate;
     }
     #endregion
 

@@ -20,13 +20,13 @@ sealed class TitleScreen : GameScreen
     #region Properties
 
     private Texture2D image;
-    private Texture2D image_;
+    private Texture2D signInLogo;
     private Texture2D extraImage;
 
     /// <summary>Countdown before the game starts once a profile is loaded</summary>
-    private float anim_Alpha;
+    private float startDelay;
     /// <summary>Fade-in alpha of the title</summary>
-    private float anim_Back;
+    private float titleAlpha;
     /// <summary>Still waiting for a player to choose a profile</summary>
     private bool awaitingPlayer;
     private Vector2 stringPosition;
@@ -34,11 +34,11 @@ sealed class TitleScreen : GameScreen
     /// <summary>Signing in or loading the profile</summary>
     private bool profileDataLoading;
     /// <summary>The signing in message has been shown</summary>
-    private bool needsToWait;
+    private bool signingInShown;
     /// <summary>Player is attempting to sign in</summary>
     private bool attemptingSignIn;
     /// <summary>The storage device selector is open</summary>
-    private bool isWaitingForSignIn;
+    private bool isSelectorOpen;
     /// <summary>Has started exiting the screen</summary>
     private bool isExiting;
     private int pressedPlayer;
@@ -56,8 +56,8 @@ sealed class TitleScreen : GameScreen
         SetTransitionOffTime(TimeSpan.FromSeconds(1.0));
 
         // Seconds counted down after the profile loads before gameplay is started.
-        anim_Alpha = 2f;
-        anim_Back = 0f;
+        startDelay = 2f;
+        titleAlpha = 0f;
         awaitingPlayer = true;
         isExiting = false;
         
@@ -82,12 +82,12 @@ sealed class TitleScreen : GameScreen
     public override void UnloadContent()
     {
         image = null;
-        image_ = null;
+        signInLogo = null;
         extraImage = null;
         base.UnloadContent();
     }
 
-    private void DisplayData()
+    private void FinishLoading()
     {
         base.LoadContent();
     }
@@ -100,9 +100,9 @@ sealed class TitleScreen : GameScreen
     {
         ContentManager content = GetScreenManager().GetContent();
         image = content.Load<Texture2D>(@"Gui/BTWIntro");
-        image_ = content.Load<Texture2D>(@"Gui/SignUpLogoAlpha");
+        signInLogo = content.Load<Texture2D>(@"Gui/SignUpLogoAlpha");
 
-        DisplayData();
+        FinishLoading();
     }
     #endregion
 
@@ -115,15 +115,15 @@ sealed class TitleScreen : GameScreen
     {
         if (awaitingPlayer)
         {
-            anim_Back = Math.Min(anim_Back + elapsedTime * 0.5f, 1f);
+            titleAlpha = Math.Min(titleAlpha + elapsedTime * 0.5f, 1f);
         }
         else
         {
-            anim_Alpha -= elapsedTime;
+            startDelay -= elapsedTime;
             
             // isExiting guards against queueing gameplay twice in the frames before ExitScreen
             // takes effect.
-            if (anim_Alpha < 0f && !GetIsExiting() && !isExiting)
+            if (startDelay < 0f && !GetIsExiting() && !isExiting)
             {
                 preExitScreen();
             }
@@ -137,7 +137,7 @@ sealed class TitleScreen : GameScreen
         
         // The storage selector opens only after the sign-in message has been drawn and the guide
         // is closed, since it cannot show while the guide is visible.
-        if (awaitingPlayer && attemptingSignIn && needsToWait && !isWaitingForSignIn && !Guide.IsVisible)
+        if (awaitingPlayer && attemptingSignIn && signingInShown && !isSelectorOpen && !Guide.IsVisible)
         {
             try{
                 // The user has indicated who they are trying to choose to play as,
@@ -147,7 +147,7 @@ sealed class TitleScreen : GameScreen
                 // The selector completes asynchronously in OnStorageDeviceSelected; if the call
                 // throws, the loading state is dropped so the player can press again.
                 StorageDevice.BeginShowSelector(OnStorageDeviceSelected, null);
-                isWaitingForSignIn = true;
+                isSelectorOpen = true;
             }
             catch
             {
@@ -216,24 +216,24 @@ sealed class TitleScreen : GameScreen
         if (awaitingPlayer)
         {
             GetScreenManager().DrawFade(1f, 1);
-            alpha = anim_Back;
+            alpha = titleAlpha;
         } else
         {
             GetScreenManager().DrawFade(1f - TransitionAlpha(), 1);
-            alpha = MathHelper.Clamp(anim_Back * (1f - TransitionAlpha()), 0f, 1f);
+            alpha = MathHelper.Clamp(titleAlpha * (1f - TransitionAlpha()), 0f, 1f);
         }
 
         Color col = new Color(1f, 1f, 1f) * alpha;
         
         DrawingManager.DrawOnHudLayer(
             image, stringPosition, null, col,
-            0f, new Vector2((float)image.Width * 0.5f, (float)image.Height * 0.5f),
+            0f, new Vector2(image.Width * 0.5f, image.Height * 0.5f),
             GameContext.ResolutionScale, SpriteEffects.None, 0f, 1);
         if (!profileDataLoading && !isExiting)
         {
             if(GameContext.IsPlayingOnWindows || GameContext.IsPlayingOnXbox){
-                DrawingManager.DrawOnHudLayer(image_,
-                    new Vector2(GameContext.ReferenceResolution.X - (150 + image_.Width) * GameContext.ResolutionScale, GameContext.ReferenceResolution.Y - (100 + image_.Height) * GameContext.ResolutionScale), null,
+                DrawingManager.DrawOnHudLayer(signInLogo,
+                    new Vector2(GameContext.ReferenceResolution.X - (150 + signInLogo.Width) * GameContext.ResolutionScale, GameContext.ReferenceResolution.Y - (100 + signInLogo.Height) * GameContext.ResolutionScale), null,
                     col, 0f, Vector2.Zero, GameContext.ResolutionScale, SpriteEffects.None, 0f,
                     1);
             }
@@ -242,7 +242,7 @@ sealed class TitleScreen : GameScreen
         if(profileDataLoading || isExiting){
             // Set from Draw, so the storage selector in Update waits until this message has
             // appeared at least once.
-            needsToWait = true;
+            signingInShown = true;
             string text = "Signing In...";
             DrawingManager.DrawOnHudLayer(GetScreenManager().GetMainFont(), text,
                 new Vector2(GameContext.ReferenceResolution.X * 0.5f, GameContext.ReferenceResolution.Y - 300f * GameContext.ResolutionScale),
@@ -260,7 +260,7 @@ sealed class TitleScreen : GameScreen
         {
             // Cleared before EndShowSelector; a cancelled selection resets newPlayer so another
             // button press can start over.
-            isWaitingForSignIn = false;
+            isSelectorOpen = false;
 
             // We test to see if the player followed through with choosing
             // a storage device.
@@ -274,7 +274,7 @@ sealed class TitleScreen : GameScreen
                 // Make sure we load preferences for later purposes!
                 AudioManager.LoadPreferences();
 
-                // Leaving the waiting state starts the anim_Alpha countdown in Update.
+                // Leaving the waiting state starts the startDelay countdown in Update.
                 awaitingPlayer = false;
                 return;
             }

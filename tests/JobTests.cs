@@ -59,7 +59,7 @@ public sealed class JobTests
         game.WaitFor<HudScreen>();
         Assert.IsType<HudScreen>(game.Top);
         Assert.True(GameContext.IsSignedInOnline);
-        GameplayScreen2 background = GameDriver.Field<GameplayScreen2>(game.Screens, "gameplayScreen");
+        GameplayScreen2 background = GameDriver.Field<GameplayScreen2>(game.Screens, "backgroundScreen");
         Assert.True(background != null && background.IsLoaded && !GameplayScreen2.IsPaused);
     }
 
@@ -135,7 +135,7 @@ public sealed class JobTests
         game.Press(Buttons.A);
         HighScoresScreen scores = game.WaitFor<HighScoresScreen>();
         Assert.IsType<HudScreen>(game.Stack[^2]);
-        ScoreEntry top = GameDriver.Field<System.Collections.Generic.List<ScoreList>>(scores, "achievements")[0][0];
+        ScoreEntry top = GameDriver.Field<System.Collections.Generic.List<ScoreList>>(scores, "scoreLists")[0][0];
         Assert.Equal((10L, Gamer.SignedInGamers[PlayerIndex.One].Gamertag), (top.Score, top.PlayerName));
     }
 
@@ -273,6 +273,6 @@ public sealed class JobTests
         SignedInGamer.SignOut(PlayerIndex.One);
         Assert.True(game.Until(() => game.Stack.Length == 1, 120), "screens left: " + game.Stack.Length);
         game.WaitFor<TitleScreen>();
-        Assert.Null(GameDriver.Field(game.Screens, "gameplayScreen"));
+        Assert.Null(GameDriver.Field(game.Screens, "backgroundScreen"));
     }
 }

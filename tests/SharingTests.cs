@@ -25,7 +25,7 @@ public class SharingTests
         game.Press(Buttons.DPadDown);
         game.Press(Buttons.A);
         HighScoresScreen screen = game.WaitFor<HighScoresScreen>();
-        List<ScoreList> lists = GameDriver.Field<List<ScoreList>>(screen, "achievements");
+        List<ScoreList> lists = GameDriver.Field<List<ScoreList>>(screen, "scoreLists");
 
         Assert.Equal(2, lists.Count);
         ScoreList board = lists[0];
