@@ -32,7 +32,7 @@ sealed class FlameBullet
     /// </summary>
     private int[] tiles = new int[6];
     private ParticlePool particlePool;
-    private ParticleEffect px;
+    private ParticleEffect explosion;
 
     private Vector2 savedPosition;
     private Vector2 savedVelocity;
@@ -111,11 +111,11 @@ sealed class FlameBullet
         this.drawReqPropeller.scaleRatio = new Vector2(1.0f);
         this.drawReqPropeller.sourceRectangle = GameContext.SurfaceMaterial.GetTileByName("propeller-spin").SourceRectangle;
 
-        this.px = new ParticleEffect();
-        SceneManager.ActiveScene.GetTemplateItem("ParticleEffect-bomb-explosion").CopyValuesTo(this.px);
+        this.explosion = new ParticleEffect();
+        SceneManager.ActiveScene.GetTemplateItem("ParticleEffect-bomb-explosion").CopyValuesTo(this.explosion);
         // The explosion stays stopped until a hit with the player calls Play.
-        this.px.Layer = 1;
-        this.px.Stop();
+        this.explosion.Layer = 1;
+        this.explosion.Stop();
 
         // off we go
         this.Reset(aWithoutBody);
@@ -195,9 +195,9 @@ sealed class FlameBullet
             this.impact = true;
             
             // Physics units become pixels at 64 per unit for the effect position.
-            this.px.Position = this.currentBody.Position * 64.0f;
-            this.px.Reset();
-            this.px.Play();
+            this.explosion.Position = this.currentBody.Position * 64.0f;
+            this.explosion.Reset();
+            this.explosion.Play();
 
             // Two sparks are emitted at ±0.15625 units, which is 10 px on each side of centre.
             this.particlePool.Emit(this.currentBody.Position + new Vector2(-0.15625f, 0));
@@ -225,11 +225,11 @@ sealed class FlameBullet
         {
             // Keep updating while the effect plays or any particle is still live (fewer free than
             // total).
-            if (this.px.IsPlaying || this.px.Emitter.ParticleTypes[0].TotalParticleCount > this.px.Emitter.ParticleTypes[0].FreeParticleCount)
-                this.px.Update(aSeconds);
+            if (this.explosion.IsPlaying || this.explosion.Emitter.ParticleTypes[0].TotalParticleCount > this.explosion.Emitter.ParticleTypes[0].FreeParticleCount)
+                this.explosion.Update(aSeconds);
             else
             {
-                this.px.Stop();
+                this.explosion.Stop();
                 this.IsActive = false;
             }
 
@@ -282,7 +282,7 @@ sealed class FlameBullet
     {
         if (this.dead)
         {
-            this.px.Draw(aSeconds);
+            this.explosion.Draw(aSeconds);
             return;
         }
 

@@ -109,8 +109,7 @@ public sealed class MenuEntry
 		// pulsate 2 gives 1.05.
 		float scale = 1 + pulsate * 0.05f * selectionFade;
 
-		Features ScreenManager = screen.GetScreenManager();
-		SpriteFont font = ScreenManager.GetMainFont();
+		SpriteFont font = screen.GetScreenManager().GetMainFont();
 
 		DrawingManager.DrawOnHudLayer(arrowTexture, position, null, Color.Red * screen.TransitionAlpha(), 0,
 			new Vector2 (arrowTexture.Width * 0.5f, arrowTexture.Height * 0.5f), 1.1f, SpriteEffects.None, 0, 1);

@@ -8,61 +8,61 @@ using System.Runtime.InteropServices;
     Inherited = false, AllowMultiple = true)]
 sealed class SettingAttribute : Attribute
 {
-    bool msg;
-    bool msHud;
-    string asset;
-    bool logText;
+    bool enabled;
+    bool visible;
+    string label;
+    bool editable;
 
     /// <summary>
     /// Defaults: every flag true, with the label set to the asset path.
     /// </summary>
     public SettingAttribute()
     {
-        this.msg = true;
-        this.msHud = true;
+        this.enabled = true;
+        this.visible = true;
         // This asset path is a default that SetLabel can replace.
-        this.asset = "Sprites/progress";
-        this.logText = true;
+        this.label = "Sprites/progress";
+        this.editable = true;
     }
 
     public bool GetEnabled()
     {
-        return this.msg;
+        return this.enabled;
     }
 
     public void SetEnabled(bool value)
     {
-        this.msg = value;
+        this.enabled = value;
     }
 
     public bool GetVisible()
     {
-        return this.msHud;
+        return this.visible;
     }
 
     public void SetVisible(bool value)
     {
-        this.msHud = value;
+        this.visible = value;
     }
 
     public string GetLabel()
     {
-        return this.asset;
+        return this.label;
     }
 
     public void SetLabel(string value)
     {
-        this.asset = value;
+        this.label = value;
     }
 
     public bool GetEditable()
     {
-        return this.logText;
+        return this.editable;
     }
 
     public void SetEditable(bool value)
     {
-        this.logText = value;
+        this.editable = value;
     }
 }
 
@@ -73,31 +73,31 @@ sealed class SettingAttribute : Attribute
 [ComVisible(true)]
 sealed class ToggleAttribute : Attribute
 {
-    bool isUsed;
-    bool isAti;
+    bool value;
+    bool enabledByDefault;
 
     /// <summary>
-    /// The given value is returned by GetValue; isAti starts true whatever the argument.
+    /// The given value is returned by GetValue; enabledByDefault starts true whatever the argument.
     /// </summary>
-    public ToggleAttribute(bool setIsUsed)
+    public ToggleAttribute(bool value)
     {
-        this.isUsed = setIsUsed;
-        // Independent of setIsUsed; only SetEnabledByDefault can change it.
-        this.isAti = true;
+        this.value = value;
+        // Independent of value; only SetEnabledByDefault can change it.
+        this.enabledByDefault = true;
     }
 
     public bool GetValue()
     {
-        return this.isUsed;
+        return this.value;
     }
 
     public bool GetEnabledByDefault()
     {
-        return this.isAti;
+        return this.enabledByDefault;
     }
 
     public void SetEnabledByDefault(bool val)
     {
-        this.isAti = val;
+        this.enabledByDefault = val;
     }
 }

@@ -496,8 +496,7 @@ public sealed class Features : DrawableGameComponent
         {
             SceneManager.ParticleEffectManager = new ParticleEffectManager(GetContent(), GetGraphicsDevice());
         }
-        string fileName = "DebrisParticleEffectTemplateOnlyOne";
-        SceneSerializer.DeSerializeScene(fileName, SceneManager.ActiveScene);
+        SceneSerializer.DeSerializeScene("DebrisParticleEffectTemplateOnlyOne", SceneManager.ActiveScene);
 
         ParticleEffect debrisEffect = (ParticleEffect)SceneManager.ActiveScene.GetTemplateItem("Debris");
         debrisEffect.LoadMaterials(content);

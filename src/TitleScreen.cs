@@ -29,7 +29,7 @@ sealed class TitleScreen : GameScreen
     private float titleAlpha;
     /// <summary>Still waiting for a player to choose a profile</summary>
     private bool awaitingPlayer;
-    private Vector2 stringPosition;
+    private Vector2 imagePosition;
     private Rectangle effectBounds;
     /// <summary>Signing in or loading the profile</summary>
     private bool profileDataLoading;
@@ -61,7 +61,7 @@ sealed class TitleScreen : GameScreen
         awaitingPlayer = true;
         isExiting = false;
         
-        stringPosition = new Vector2(GameContext.ReferenceResolution.X * 0.5f, GameContext.ReferenceResolution.Y * 0.5f);
+        imagePosition = new Vector2(GameContext.ReferenceResolution.X * 0.5f, GameContext.ReferenceResolution.Y * 0.5f);
         effectBounds = new Rectangle(0, 0, GameContext.ReferenceResolution.X, GameContext.ReferenceResolution.Y);
 
         SetPopup(true);
@@ -226,7 +226,7 @@ sealed class TitleScreen : GameScreen
         Color col = new Color(1f, 1f, 1f) * alpha;
         
         DrawingManager.DrawOnHudLayer(
-            image, stringPosition, null, col,
+            image, imagePosition, null, col,
             0f, new Vector2(image.Width * 0.5f, image.Height * 0.5f),
             GameContext.ResolutionScale, SpriteEffects.None, 0f, 1);
         if (!profileDataLoading && !isExiting)

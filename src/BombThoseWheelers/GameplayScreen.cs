@@ -113,11 +113,11 @@ namespace BombThoseWheelers
             // name "BMFX".
             if (SceneManager.ActiveScene.GetSceneItem("BMFX") == null)
             {
-                BloomEffect bmFX = (BloomEffect)DrawingManager.EmbeddedFloodedEffects[1];
-                PostProcessAnimation pPA = new PostProcessAnimation(bmFX);
-                pPA.Layer = 1;
-                pPA.Name = "BMFX";
-                SceneManager.ActiveScene.RegisterSceneItem(pPA);
+                BloomEffect bloomEffect = (BloomEffect)DrawingManager.EmbeddedFloodedEffects[1];
+                PostProcessAnimation bloomAnimation = new PostProcessAnimation(bloomEffect);
+                bloomAnimation.Layer = 1;
+                bloomAnimation.Name = "BMFX";
+                SceneManager.ActiveScene.RegisterSceneItem(bloomAnimation);
             }
 
             MainGame.PhysicsWorld.Clear();
