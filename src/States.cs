@@ -385,7 +385,7 @@ public sealed class Features : DrawableGameComponent
     SpriteFont debugFont;
     SpriteFont bigFont;
 
-    public Texture2D Pixel;
+    public Texture2D BackgroundImage;
     public Texture2D CancelButtonTexture;
     public Texture2D AcceptButtonTexture;
     public Texture2D CursorTexture;
@@ -487,7 +487,7 @@ public sealed class Features : DrawableGameComponent
         m_spriteBatch = new SpriteBatch(GetGraphicsDevice());
         DrawingManager.LoadContent(GetGraphicsDevice(), true, false, false);
 
-        Pixel = content.Load<Texture2D>("MainBackgroundImage");
+        BackgroundImage = content.Load<Texture2D>("MainBackgroundImage");
         debugFont = content.Load<SpriteFont>("DebugFont");
         bigFont = content.Load<SpriteFont>("BigFont");
 
@@ -572,7 +572,7 @@ public sealed class Features : DrawableGameComponent
 
         debugFont = null;
         bigFont = null;
-        Pixel = null;
+        BackgroundImage = null;
         CancelButtonTexture = null;
         AcceptButtonTexture = null;
         CursorTexture = null;
